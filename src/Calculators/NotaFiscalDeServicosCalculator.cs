@@ -9,11 +9,6 @@ namespace QuateVel.Calculators
     {
         public void CalculaValorTotalDosServicos(NotaFiscalDeServicosDTO nota)
         {
-            // Any nonzero reimbursement leaves the stored services total untouched.
-            if (nota.ValorDoReembolso != 0)
-            {
-                return;
-            }
             try
             {
                 nota.ValorTotalDosServicos = nota.Itens.Sum(i => i.Valor) - nota.ValorDoReembolso;

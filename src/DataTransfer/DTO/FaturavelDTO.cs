@@ -1,0 +1,13 @@
+namespace DataTransfer.DTO
+{
+    public class FaturavelDTO
+    {
+        public int Id { get; set; }
+        public string Origem { get; set; }
+        public decimal ValorNFsFornecedores { get; set; }
+        public decimal ValorRetencoes { get; set; }
+        public decimal ValorTotalAjustado { get; set; }
+        public decimal? ValorMateriais { get; set; }
+        public decimal? ValorServicos { get; set; }
+    }
+}

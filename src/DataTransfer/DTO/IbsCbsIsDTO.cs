@@ -1,0 +1,80 @@
+using Newtonsoft.Json;
+
+namespace DataTransfer.DTO
+{
+    /// <summary>
+    /// IBS, CBS e imposto seletivo de uma nota, como a calculadora da reforma tributária os
+    /// devolve; as alíquotas permitem refazer o fechamento quando muda a base de cálculo.
+    /// </summary>
+    public class IbsCbsIsDTO
+    {
+        public IbsCbsDTO IbsCbs { get; set; }
+        public IsDTO Is { get; set; }
+
+        public IbsCbsIsDTO Clona() => JsonConvert.DeserializeObject<IbsCbsIsDTO>(JsonConvert.SerializeObject(this));
+
+        public static void Copia(IbsCbsIsDTO origem, IbsCbsIsDTO destino)
+        {
+            destino.IbsCbs = origem.IbsCbs;
+            destino.Is = origem.Is;
+        }
+
+        public class IbsCbsDTO
+        {
+            public RegimeGeralDTO IbsCbsRegimeGeral { get; set; }
+            public MonofasicoDTO IbsCbsMonofasico { get; set; }
+            public CreditoPresumidoOperacaoDTO CreditoPresumidoOperacao { get; set; }
+            public CreditoPresumidoIbsZfmDTO CreditoPresumidoIbsZfm { get; set; }
+            public TransferenciaDeCreditoDTO TransferenciaDeCredito { get; set; }
+        }
+
+        public class IsDTO
+        {
+            public decimal? ValorIs { get; set; }
+        }
+
+        public class RegimeGeralDTO
+        {
+            public decimal ValorBcIbsCbs { get; set; }
+            // IBS estadual e municipal; ValorIbs é a soma dos dois.
+            public TributoDTO IbsUf { get; set; }
+            public TributoDTO IbsMun { get; set; }
+            public decimal? ValorIbs { get; set; }
+            public TributoDTO Cbs { get; set; }
+        }
+
+        public class TributoDTO
+        {
+            public decimal? Aliquota { get; set; }
+            public decimal? ValorTributo { get; set; }
+        }
+
+        public class MonofasicoDTO
+        {
+            public decimal? TotalIbsMonofasico { get; set; }
+            public decimal? TotalCbsMonofasico { get; set; }
+        }
+
+        public class CreditoPresumidoOperacaoDTO
+        {
+            public CreditoPresumidoDTO CreditoPresumidoIbs { get; set; }
+            public CreditoPresumidoDTO CreditoPresumidoCbs { get; set; }
+        }
+
+        public class CreditoPresumidoDTO
+        {
+            public decimal? ValorCredito { get; set; }
+        }
+
+        public class CreditoPresumidoIbsZfmDTO
+        {
+            public decimal? Valor { get; set; }
+        }
+
+        public class TransferenciaDeCreditoDTO
+        {
+            public decimal? ValorIbs { get; set; }
+            public decimal? ValorCbs { get; set; }
+        }
+    }
+}

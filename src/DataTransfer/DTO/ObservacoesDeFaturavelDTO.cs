@@ -1,0 +1,7 @@
+namespace DataTransfer.DTO
+{
+    public class ObservacoesDeFaturavelDTO
+    {
+        public string Texto { get; set; }
+    }
+}

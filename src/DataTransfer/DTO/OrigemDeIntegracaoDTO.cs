@@ -1,0 +1,8 @@
+namespace DataTransfer.DTO
+{
+    public class OrigemDeIntegracaoDTO
+    {
+        public int IdCliente { get; set; }
+        public int IdContaDebito { get; set; }
+    }
+}

@@ -1,0 +1,40 @@
+namespace DataTransfer.DTO
+{
+    public class ServicoISSDTO
+    {
+        public int Id { get; set; }
+        public byte[] TimeStamp { get; set; }
+        public string Codigo { get; set; }
+        public string Descricao { get; set; }
+        public string CodigoCnae { get; set; }
+        public string CodigoMunicipal { get; set; }
+        public int? IdServicoNbs { get; set; }
+        public int? IdSituacaoTributaria { get; set; }
+        public int? IdClasseTributaria { get; set; }
+
+        // Item da lista de serviços com dois dígitos antes do ponto ("1.01" -> "01.01"), para ordenar.
+        public string CodigoFormatado => Codigo?.PadLeft(5, '0');
+
+        public string Descricao80
+        {
+            get
+            {
+                string texto = CodigoFormatado + " - " + Descricao;
+                return texto.Length > 80 ? texto.Substring(0, 80) : texto;
+            }
+        }
+
+        public static void Copia(ServicoISSDTO origem, ServicoISSDTO destino)
+        {
+            destino.Id = origem.Id;
+            destino.TimeStamp = origem.TimeStamp;
+            destino.Codigo = origem.Codigo;
+            destino.Descricao = origem.Descricao;
+            destino.CodigoCnae = origem.CodigoCnae;
+            destino.CodigoMunicipal = origem.CodigoMunicipal;
+            destino.IdServicoNbs = origem.IdServicoNbs;
+            destino.IdSituacaoTributaria = origem.IdSituacaoTributaria;
+            destino.IdClasseTributaria = origem.IdClasseTributaria;
+        }
+    }
+}

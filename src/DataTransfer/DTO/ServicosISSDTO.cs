@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace DataTransfer.DTO
+{
+    public class ServicosISSDTO
+    {
+        public List<ServicoISSDTO> Servicos { get; set; }
+    }
+}

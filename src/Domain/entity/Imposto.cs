@@ -1,0 +1,13 @@
+namespace Domain.entity
+{
+    public class Imposto
+    {
+        public int Id { get; set; }
+        public string Nome { get; set; }
+        public bool Ativo { get; set; }
+        public decimal Aliquota { get; set; }
+        public decimal Retencao { get; set; }
+        public decimal ValorMinimoRetencao { get; set; }
+        public decimal AliquotaFormacaoDePreco { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+namespace Facilities.classes
+{
+    /// <summary>
+    /// Códigos de acesso passados a Login.PodeAcessar.
+    /// </summary>
+    public enum AcessosEnum
+    {
+        NotasFiscaisDeServicosInclusao = 1136,
+        NotasFiscaisDeServicosAlteracao = 1137,
+        NotasFiscaisDeServicosCancelamento = 1138,
+        DocumentosAFaturarInclusao = 1150,
+        GerenciamentoDeModelosDeDocumentosInclusao = 1160,
+        ModelosDeEmailAlteracao = 405,
+        AtribuicaoDeCompetenciaNotasFiscaisRecebidas = 569,
+        GeracaoDeArquivosDeRemessaInclusao = 620,
+        FaturamentoFaturamento = 640
+    }
+}
