@@ -57,7 +57,7 @@ namespace QuateVel.ViewModels
             {
                 if (Ativo == value) return;
                 Item.Ativo = value;
-                notify(value: bv.Ativo);
+                notify(nameof(Ativo));
             }
         }
 
@@ -68,7 +68,7 @@ namespace QuateVel.ViewModels
             {
                 if (IdServico == value) return;
                 Item.IdServico = value;
-                notify(value: bv.IdServico);
+                notify(nameof(IdServico));
             }
         }
 
@@ -79,7 +79,7 @@ namespace QuateVel.ViewModels
             {
                 if (string.Equals(NomeDoServico, value, StringComparison.Ordinal)) return;
                 Item.NomeDoServico = value;
-                notify(value: bv.NomeDoServico);
+                notify(nameof(NomeDoServico));
             }
         }
 
@@ -90,7 +90,7 @@ namespace QuateVel.ViewModels
             {
                 if (string.Equals(DescricaoParaNF, value, StringComparison.Ordinal)) return;
                 Item.DescricaoParaNF = value;
-                notify(value: bv.DescricaoParaNF);
+                notify(nameof(DescricaoParaNF));
             }
         }
 
@@ -101,7 +101,7 @@ namespace QuateVel.ViewModels
             {
                 if (string.Equals(AbreviaturaDaUnidadeDeMedida, value, StringComparison.Ordinal)) return;
                 Item.AbreviaturaDaUnidadeDeMedida = value;
-                notify(value: bv.AbreviaturaDaUnidadeDeMedida);
+                notify(nameof(AbreviaturaDaUnidadeDeMedida));
             }
         }
 
@@ -112,7 +112,7 @@ namespace QuateVel.ViewModels
             {
                 if (decimal.Equals(ValorTotal, value)) return;
                 Item.ValorTotal = value;
-                notify(value: bv.ValorTotal);
+                notify(nameof(ValorTotal));
             }
         }
 
@@ -123,7 +123,7 @@ namespace QuateVel.ViewModels
             {
                 if (decimal.Equals(Comissao, value)) return;
                 Item.Comissao = value;
-                notify(value: bv.Comissao);
+                notify(nameof(Comissao));
             }
         }
 
@@ -134,7 +134,7 @@ namespace QuateVel.ViewModels
             {
                 if (DiaDeVencimento == value) return;
                 Item.DiaDeVencimento = value;
-                notify(value: bv.DiaDeVencimento);
+                notify(nameof(DiaDeVencimento));
             }
         }
 
@@ -145,7 +145,7 @@ namespace QuateVel.ViewModels
             {
                 if (Nullable.Equals(VencimentoPrimeiraFatura, value)) return;
                 Item.VencimentoPrimeiraFatura = value;
-                notify(value: bv.VencimentoPrimeiraFatura);
+                notify(nameof(VencimentoPrimeiraFatura));
             }
         }
 
@@ -156,11 +156,11 @@ namespace QuateVel.ViewModels
             {
                 if (string.Equals(FormaDeRemuneracao, value, StringComparison.Ordinal)) return;
                 Item.FormaDeRemuneracao = value;
-                notify(value: bv.IsDiaDeVencimentoVisivel);
-                notify(value: bv.IsGerarParcelasVisivel);
-                notify(value: bv.IsVencimentoPrimeiraFaturaVisivel);
-                notify(value: bv.IsCronogramaDePagamentosVisivel);
-                notify(value: bv.FormaDeRemuneracao);
+                notify(nameof(IsDiaDeVencimentoVisivel));
+                notify(nameof(IsGerarParcelasVisivel));
+                notify(nameof(IsVencimentoPrimeiraFaturaVisivel));
+                notify(nameof(IsCronogramaDePagamentosVisivel));
+                notify(nameof(FormaDeRemuneracao));
             }
         }
 
@@ -174,7 +174,7 @@ namespace QuateVel.ViewModels
             {
                 if (string.Equals(NomeDoSacado, value, StringComparison.Ordinal)) return;
                 Item.NomeDoSacado = value;
-                notify(value: bv.NomeDoSacado);
+                notify(nameof(NomeDoSacado));
             }
         }
 
@@ -185,7 +185,7 @@ namespace QuateVel.ViewModels
             {
                 if (IdContaDeReceita == value) return;
                 Item.IdContaDeReceita = value;
-                notify(value: bv.IdContaDeReceita);
+                notify(nameof(IdContaDeReceita));
             }
         }
 
@@ -196,7 +196,7 @@ namespace QuateVel.ViewModels
             {
                 if (Nullable.Equals(IdServicoNBS, value)) return;
                 Item.IdServicoNBS = value;
-                notify(value: bv.IdServicoNBS);
+                notify(nameof(IdServicoNBS));
             }
         }
 
@@ -213,7 +213,7 @@ namespace QuateVel.ViewModels
                 Item.IdServicoISS = value;
                 Item.IdServicoNBS = null;
                 carregaServicosNbs();
-                notify(value: bv.IdServicoISS);
+                notify(nameof(IdServicoISS));
             }
         }
 

@@ -18,7 +18,7 @@ namespace QuateVel.ViewModels
             {
                 if (Equals(item, value)) return;
                 item = value;
-                notify(value: bv.Item);
+                notify(nameof(Item));
             }
         }
         public List<ContaContabilDTO> Contas => Cache.ContaContabilCache.ContasDeReceita;
@@ -34,7 +34,7 @@ namespace QuateVel.ViewModels
             {
                 if (modoConsulta == value) return;
                 modoConsulta = value;
-                notify(value: bv.ModoConsulta);
+                notify(nameof(ModoConsulta));
             }
         }
 

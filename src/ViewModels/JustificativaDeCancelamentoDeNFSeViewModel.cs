@@ -94,7 +94,7 @@ namespace QuateVel.ViewModels
                 mensagemErro.AppendLine("A justificativa deve conter pelo menos 15 caracteres!");
             }
 
-            if (justificativaFoiInformada && Justificativa.Trim().Length > 100)
+            if (justificativaFoiInformada && Justificativa.Trim().Length > 1000)
             {
                 mensagemErro.AppendLine("A justificativa deve conter no máximo 1000 caracteres!");
             }

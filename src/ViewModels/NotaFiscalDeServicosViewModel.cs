@@ -20,6 +20,7 @@ using Presentation.Infra.Lookup;
 using Constants.VO;
 using WebserviceClients;
 using WebserviceClients.Rest;
+using Services = WebserviceClients.Services;
 
 namespace QuateVel.ViewModels
 {

@@ -27,7 +27,7 @@ namespace QuateVel.ViewModels
                 if (isModoConsulta == value)
                     return;
                 isModoConsulta = value;
-                NotifyPropertyChanged(b => b.IsModoConsulta);
+                OnPropertyChanged(nameof(IsModoConsulta));
             }
         }
 
@@ -116,7 +116,8 @@ namespace QuateVel.ViewModels
 
         private void validaDescricao()
         {
-            
+            if (reembolsos.Any(r => string.IsNullOrWhiteSpace(r.Descricao)))
+                errors[nameof(ReembolsoVM.Descricao)] = new List<string> { "Informe a descrição de todos os reembolsos!" };
         }
 
         /// <summary>

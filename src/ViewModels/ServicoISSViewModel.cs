@@ -30,9 +30,9 @@ namespace QuateVel.ViewModels
                 if (isModoConsulta == value)
                     return;
                 isModoConsulta = value;
-                NotifyPropertyChanged(b => b.VisibilidadeDoBotaoSalvar);
-                NotifyPropertyChanged(b => b.RotuloDoBotaoCancelar);
-                NotifyPropertyChanged(b => b.IsModoConsulta);
+                OnPropertyChanged(nameof(VisibilidadeDoBotaoSalvar));
+                OnPropertyChanged(nameof(RotuloDoBotaoCancelar));
+                OnPropertyChanged(nameof(IsModoConsulta));
             }
         }
 
@@ -41,9 +41,9 @@ namespace QuateVel.ViewModels
         public bool IsClasseTributariaVisivel => true;
         public string Codigo => servico.Codigo;
         public string Descricao => servico.Descricao;
-        public int? IdServicoNbs { get => 0; set { if (IdServicoNbs == value) return; NotifyPropertyChanged(b => b.IdServicoNbs); } }
-        public int? IdSituacaoTributaria { get => 0; set { if (IdSituacaoTributaria == value) return; NotifyPropertyChanged(b => b.IdSituacaoTributaria); } }
-        public int? IdClasseTributaria { get => 0; set { if (IdClasseTributaria == value) return; NotifyPropertyChanged(b => b.IdClasseTributaria); } }
+        public int? IdServicoNbs { get => servico.IdServicoNbs; set { if (IdServicoNbs == value) return; servico.IdServicoNbs = value; OnPropertyChanged(nameof(IdServicoNbs)); } }
+        public int? IdSituacaoTributaria { get => servico.IdSituacaoTributaria; set { if (IdSituacaoTributaria == value) return; servico.IdSituacaoTributaria = value; IdClasseTributaria = null; carregaClassesTributarias(); OnPropertyChanged(nameof(IdSituacaoTributaria)); } }
+        public int? IdClasseTributaria { get => servico.IdClasseTributaria; set { if (IdClasseTributaria == value) return; servico.IdClasseTributaria = value; OnPropertyChanged(nameof(IdClasseTributaria)); } }
 
         public ExtendedObservableCollection<ServicoNbsVM> ServicosNbs { get; } = new ExtendedObservableCollection<ServicoNbsVM>();
         public ExtendedObservableCollection<SituacaoTributariaVM> SituacoesTributarias { get; } = new ExtendedObservableCollection<SituacaoTributariaVM>();
@@ -128,6 +128,23 @@ namespace QuateVel.ViewModels
 
         private void carregaClassesTributarias()
         {
+            try
+            {
+                viewServices.ShowWaitCursor();
+                var lista = CacheLocal.ClassesTributarias
+                    .Where(c => c.IsNFSe && c.IdCST == IdSituacaoTributaria)
+                    .OrderBy(c => c.Codigo)
+                    .Select(c => new ClasseTributariaVM(c));
+                ClassesTributarias.Replace(lista.ToList());
+            }
+            catch (Exception ex)
+            {
+                viewServices.ShowError(ex);
+            }
+            finally
+            {
+                viewServices.ShowDefaultCursor();
+            }
         }
 
         public class ServicoNbsVM : VmBase

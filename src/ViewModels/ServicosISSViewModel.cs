@@ -34,7 +34,7 @@ namespace QuateVel.ViewModels
                 if (string.Equals(textToSearch, value, StringComparison.Ordinal))
                     return;
                 textToSearch = value;
-                NotifyPropertyChanged(b => b.TextToSearch);
+                OnPropertyChanged(nameof(TextToSearch));
                 try
                 {
                     viewServices.ShowWaitCursor();
@@ -65,7 +65,7 @@ namespace QuateVel.ViewModels
                 if (Equals(servicosSelecionados, value))
                     return;
                 servicosSelecionados = value;
-                NotifyPropertyChanged(b => b.ServicosSelecionados);
+                OnPropertyChanged(nameof(ServicosSelecionados));
             }
         }
 
@@ -185,9 +185,9 @@ namespace QuateVel.ViewModels
             public int Id => Servico.Id;
             public string Codigo => Servico.Codigo;
             public string Descricao => Servico.Descricao;
-            public string CodigoNbs => null;
-            public string Cst => null;
-            public string CodigoClasseTributaria => null;
+            public string CodigoNbs => CacheLocal.ServicosNbs.FirstOrDefault(n => n.Id == Servico.IdServicoNbs)?.Codigo;
+            public string Cst => CacheLocal.SituacoesTributarias.FirstOrDefault(s => s.Id == Servico.IdSituacaoTributaria)?.Cst;
+            public string CodigoClasseTributaria => CacheLocal.ClassesTributarias.FirstOrDefault(c => c.Id == Servico.IdClasseTributaria)?.Codigo;
 
             public ServicoVM(ServicoISSDTO servico)
             {

@@ -2,6 +2,7 @@ namespace DataTransfer.DTO
 {
     public class ContaDeEmailDTO
     {
+        public int Id { get; set; }
         public string Descricao { get; set; }
         public string ServidorSMTP { get; set; }
         public int Porta { get; set; }

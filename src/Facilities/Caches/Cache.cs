@@ -1,0 +1,19 @@
+using System.Collections.Generic;
+
+namespace Facilities.Caches
+{
+    public static class Cache
+    {
+        public static void Atualiza(List<CacheBase> caches) => caches.ForEach(c => c.Atualiza());
+
+        public static ParametroDeSistemaCache ParametroDeSistemaCache { get; } = new ParametroDeSistemaCache();
+        public static EmpresaCache EmpresaCache { get; } = new EmpresaCache();
+        public static ContaContabilCache ContaContabilCache { get; } = new ContaContabilCache();
+        public static UnidadeDeNegocioCache UnidadeDeNegocioCache { get; } = new UnidadeDeNegocioCache();
+        public static ClienteFornecedorCache ClienteFornecedorCache { get; } = new ClienteFornecedorCache();
+        public static UnidadeDeMedidaCache UnidadeDeMedidaCache { get; } = new UnidadeDeMedidaCache();
+        public static AnoAgricolaCache AnoAgricolaCache { get; } = new AnoAgricolaCache();
+        public static MunicipioCache MunicipioCache { get; } = new MunicipioCache();
+        public static ModeloDeDocumentoCache ModeloDeDocumentoCache { get; } = new ModeloDeDocumentoCache();
+    }
+}

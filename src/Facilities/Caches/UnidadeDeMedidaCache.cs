@@ -1,0 +1,10 @@
+namespace Facilities.Caches
+{
+    // Nenhum dado deste cadastro é lido por estas telas; só participa de Cache.Atualiza
+    public class UnidadeDeMedidaCache : CacheBase
+    {
+        public override void Atualiza()
+        {
+        }
+    }
+}

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq.Expressions;
+using System.Runtime.CompilerServices;
+
+namespace GRBase.viewModel
+{
+    public class VmBase : INotifyPropertyChanged
+    {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected Dictionary<string, List<string>> errors { get; } = new Dictionary<string, List<string>>();
+
+        public bool HasErrors => errors.Count > 0;
+
+        protected void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        protected void OnPropertyChanged<T>(Expression<Func<T>> propriedade)
+        {
+            OnPropertyChanged(((MemberExpression)propriedade.Body).Member.Name);
+        }
+
+        protected void notify([CallerMemberName] string propertyName = null) => OnPropertyChanged(propertyName);
+
+        protected void notify<T>(Expression<Func<T>> propriedade) => OnPropertyChanged(propriedade);
+
+        protected void Notify(string propertyName) => OnPropertyChanged(propertyName);
+
+        // Um nome vazio avisa a tela de que todas as propriedades mudaram.
+        public void NotifyAll() => OnPropertyChanged(string.Empty);
+    }
+}

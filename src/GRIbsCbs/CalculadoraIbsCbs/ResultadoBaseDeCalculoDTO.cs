@@ -1,0 +1,7 @@
+namespace GRIbsCbs.CalculadoraIbsCbs
+{
+    public class ResultadoBaseDeCalculoDTO
+    {
+        public decimal baseCalculo { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Configuration;
+using DataTransfer.DTO;
+
+namespace GRNFSe.BethaSistemas
+{
+    public static class NFSeBethaSistemasService
+    {
+        public static string Endereco { get; set; } = ConfigurationManager.AppSettings["EnderecoBetha"];
+
+        public static void EnviaLoteSincrono(EmpresaDTO empresa, LoteDeRPSDTO lote) => NFSeComum.EnviaLoteSincrono(Endereco, empresa, lote);
+
+        public static void CancelaNota(EmpresaDTO empresa, NotaFiscalDeServicosDTO nota) => NFSeComum.CancelaNota(Endereco, empresa, nota);
+    }
+}

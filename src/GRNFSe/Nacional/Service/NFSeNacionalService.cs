@@ -1,0 +1,54 @@
+using System;
+using System.Configuration;
+using DataTransfer.DTO;
+using Infra.TypeExtension;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace GRNFSe.Nacional.Service
+{
+    /// <summary>
+    /// Emissor nacional: uma DPS por chamada, em JSON; a resposta traz a chave de acesso da NFS-e.
+    /// </summary>
+    public static class NFSeNacionalService
+    {
+        public static string Endereco { get; set; } = ConfigurationManager.AppSettings["EnderecoNacional"];
+
+        public static void EnviaDPS(EmpresaDTO empresa, NotaFiscalDeServicosDTO nota)
+        {
+            var resposta = envia(Endereco + "/nfse", new
+            {
+                cnpjPrestador = empresa.Cnpj.DesformataCnpjCpf(),
+                codigoMunicipio = empresa.EnderecoDaSede.CodigoIbgeDoMunicipio,
+                serie = nota.Serie,
+                numeroDps = nota.NumeroDoRPS,
+                dataEmissao = nota.DataDeEmissao.ToString("yyyy-MM-dd"),
+                valorServicos = nota.ValorTotalDosServicos,
+                codigoServico = nota.CodigoDoServicoISS,
+                cpfCnpjTomador = nota.CnpjCpfDoCliente?.DesformataCnpjCpf(),
+                nomeTomador = nota.NomeDoCliente,
+                descricao = nota.DiscriminacaoDosServicos
+            });
+
+            nota.ChaveDeAcesso = (string)resposta["chaveAcesso"];
+            nota.NumeroDaNota = (int)resposta["numero"];
+            nota.CodigoDeVerificacao = (string)resposta["codigoVerificacao"];
+        }
+
+        public static void CancelaNFSe(EmpresaDTO empresa, NotaFiscalDeServicosDTO nota, string justificativa) =>
+            envia(Endereco + "/nfse/" + nota.ChaveDeAcesso + "/eventos", new { cnpjAutor = empresa.Cnpj.DesformataCnpjCpf(), codigoMotivo = 1, justificativa });
+
+        // Endereço de visualização da DANFSe da nota.
+        public static string ConsultaDanfe(EmpresaDTO empresa, string chaveDeAcesso) => Endereco + "/danfse/" + chaveDeAcesso;
+
+        static JObject envia(string endereco, object corpo)
+        {
+            var resposta = JObject.Parse(NFSeComum.Posta(endereco, JsonConvert.SerializeObject(corpo), "application/json"));
+
+            if (resposta["erro"] != null)
+                throw new Exception((string)resposta["erro"]);
+
+            return resposta;
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+namespace Infra.Email
+{
+    public static class ValidadorDeEmail
+    {
+        /// <summary>
+        /// Um ou mais endereços separados por ";" ou ","; todos devem ser válidos.
+        /// </summary>
+        public static bool Valida(string enderecos)
+        {
+            var lista = (enderecos ?? string.Empty).Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries).Select(e => e.Trim()).ToList();
+            return lista.Any() && lista.All(e => Regex.IsMatch(e, @"^[^@\s]+@[^@\s]+\.[^@\s]+$"));
+        }
+    }
+}

@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Net.Mail;
+using System.Windows.Forms;
+using DataTransfer.DTO;
+using GRBase.generico;
+using Infra.Email;
+using QuateVel.ViewModels;
+
+namespace QuateVel.Views
+{
+    /// <summary>
+    /// Consulta de uma nota emitida: o endereço da nota na plataforma ou o seu PDF, e o envio da
+    /// nota por e-mail com o modelo da empresa.
+    /// </summary>
+    public class ConsultaNotaFiscalDeServicosView : GenericFormChild
+    {
+        private readonly ConsultaNotaFiscalDeServicosViewModel viewModel;
+        private readonly LinkLabel lkNota;
+        private readonly TextBox txDe, txPara, txAssunto, txTexto;
+
+        public ConsultaNotaFiscalDeServicosView(NotaFiscalDeServicosDTO nota)
+        {
+            viewModel = new ConsultaNotaFiscalDeServicosViewModel(nota);
+
+            var campos = Tela.Painel(1);
+            lkNota = campos.Campo("Nota", new LinkLabel { AutoSize = true, UseMnemonic = false });
+            txDe = campos.Campo("De", new TextBox { ReadOnly = true });
+            txPara = campos.Campo("Para", new TextBox());
+            txAssunto = campos.Campo("Assunto", new TextBox());
+            txTexto = campos.Campo("Texto", new TextBox { Multiline = true, Height = 200, ScrollBars = ScrollBars.Vertical });
+            lkNota.LinkClicked += (s, e) => abre(lkNota.Text);
+
+            this.Monta("Nota fiscal de serviços " + nota.NumeroDaNota, 640, 380,
+                new Control[] { Tela.Botao("Enviar por e-mail", enviaEmail), Tela.Botao("Fechar", DialogResult.Cancel) }, campos);
+            Load += view_Load;
+        }
+
+        /// <summary>
+        /// IPM e Elotech mostram o endereço de consulta da nota; Sonner, Betha, Gif e Nacional
+        /// entregam a nota num PDF, que já se abre.
+        /// </summary>
+        private void view_Load(object sender, EventArgs e)
+        {
+            try
+            {
+                showWaitCursor();
+                string pdf = viewModel.IsPlataformaNFSeSonner ? viewModel.PdfFileNameSonner
+                    : viewModel.IsPlataformaNFSeBethaSistemas ? viewModel.PdfFileNameBethaSistemas
+                    : viewModel.IsPlataformaNFSeNacional ? viewModel.PdfFileNameNacional
+                    : viewModel.IsPlataformaNFSeGif ? viewModel.Url
+                    : null;
+                lkNota.Text = pdf ?? viewModel.Url;
+                txDe.Text = viewModel.RemetenteDoEmail;
+                txPara.Text = viewModel.DestinatarioDoEmail;
+                txAssunto.Text = viewModel.AssuntoDoEmail;
+                txTexto.Lines = viewModel.CorpoDoEmail.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None);
+
+                if (pdf != null)
+                {
+                    abre(pdf);
+                }
+            }
+            catch (Exception ex)
+            {
+                showMessage(ex);
+            }
+            finally
+            {
+                showDefaultCursor();
+            }
+        }
+
+        private void abre(string endereco)
+        {
+            try
+            {
+                Process.Start(endereco);
+            }
+            catch (Exception ex)
+            {
+                showMessage(ex);
+            }
+        }
+
+        // O texto vai em HTML, como no envio das notas por e-mail
+        private void enviaEmail()
+        {
+            try
+            {
+                showWaitCursor();
+                var conta = viewModel.ContaDeEmail;
+                new EmailSender().Send(new ParametrosParaEMail
+                {
+                    Host = conta.ServidorSMTP,
+                    Porta = conta.Porta,
+                    NomeDoUsuario = conta.Usuario,
+                    Senha = conta.Senha,
+                    Token = conta.Token,
+                    IsSslHabilitado = conta.IsSslHabilitado,
+                    EmailsParaResposta = conta.EmailParaResposta,
+                    Remetente = viewModel.RemetenteDoEmail,
+                    Destinatarios = txPara.Text.Split(';').ToList(),
+                    Assunto = txAssunto.Text,
+                    Texto = string.Join("<br/>", txTexto.Lines)
+                }, new List<Attachment>());
+                showDefaultCursor();
+                showInfo("E-mail enviado para " + txPara.Text);
+            }
+            catch (Exception ex)
+            {
+                showMessage(ex);
+            }
+            finally
+            {
+                showDefaultCursor();
+            }
+        }
+    }
+}

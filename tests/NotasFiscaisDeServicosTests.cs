@@ -1,0 +1,195 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DataTransfer.DTO;
+using Facilities.Caches;
+using Facilities.classes;
+using QuateVel.ViewModels;
+using WebserviceClients.Rest;
+using WebserviceClients.Services;
+using Xunit;
+
+namespace QuateVel.Tests
+{
+    /// <summary>
+    /// A lista das notas fiscais de serviços (NotasFiscaisDeServicosViewModel) acionada como pelos
+    /// botões e menus da tela, sobre o servidor stand-in.
+    /// </summary>
+    [Collection("Servidor")]
+    public class NotasFiscaisDeServicosTests
+    {
+        // N4: a nota criada no servidor, editada e gravada entra antes da linha de totais
+        [Fact]
+        public void IncluiNota()
+        {
+            var tela = new TelaDeNotas(5);
+            var linhas = tela.Vm.Notas.Count;
+            var total = tela.Vm.Notas.Last().ValorTotalBruto;
+
+            var i = tela.Inclui(2);
+
+            var linha = tela.Linha(i);
+            Assert.Equal(linhas + 1, tela.Vm.Notas.Count);
+            Assert.IsType<NotasFiscaisDeServicosViewModel.SumarioVM>(tela.Vm.Notas.Last());
+            Assert.Equal(total + 1000M, tela.Vm.Notas.Last().ValorTotalBruto);
+            Assert.Equal("Beta Comércio S.A.", linha.NomeDoCliente);
+            Assert.Equal(linha.Nota.Id, tela.NaArvore.Id);
+            Assert.Equal(1000M, TelaDeNotas.Consulta(linha.Nota.Id).ValorTotalDosServicos);
+
+            // Fechado o editor sem gravar, nada muda
+            tela.Edicao = null;
+            Assert.False(tela.Vm.IncluiNota());
+            Assert.Equal(linhas + 1, tela.Vm.Notas.Count);
+        }
+
+        // N5: itens da fila faturados numa nota por cliente, calculadas e gravadas juntas (IncluiRPSs)
+        [Fact]
+        public void GeraNotasDaFila()
+        {
+            FaturavelDTO faturavel(int cliente, decimal valor) => RestClient.Post<FaturavelDTO>("AdministracaoAPI/Cadastros/Salva/Faturaveis",
+                new { IdEmpresa = 1, IdCliente = cliente, Origem = "Contrato de serviços", Descricao = $"Suporte {valor}", ValorTotalAjustado = valor, ValorServicos = valor, IdContaDeReceita = 3 });
+            var tela = new TelaDeNotas(1) { EditarNotas = false };
+            tela.Empresa = Cache.EmpresaCache.Consulta(1);
+            tela.Faturaveis = new List<FaturavelDTO> { faturavel(1, 1500M), faturavel(1, 1200M), faturavel(2, 800M) };
+            var linhas = tela.Vm.Notas.Count;
+
+            tela.Vm.IncluiNotasAPartirDaFilaDeFaturamento();
+
+            Assert.Empty(tela.Mensagens);
+            Assert.Empty(tela.Editores);
+            tela.Vm.RecuperaECarregaNotas();
+            var novas = tela.Vm.Notas.Skip(linhas - 1).Take(2).ToList();
+            Assert.Equal(new[] { 2700M, 800M }, novas.Select(n => n.ValorTotalBruto));
+            Assert.Equal(new[] { "Alfa Indústria Ltda", "Beta Comércio S.A." }, novas.Select(n => n.NomeDoCliente));
+            Assert.Equal(2533.95M, novas[0].ValorTotalLiquido);
+            Assert.Equal(2, TelaDeNotas.Consulta(novas[0].Nota.Id).Itens.Count);
+            Assert.Equal(2, tela.NaArvore.IdCliente);
+        }
+
+        // N6 e N7: o editor abre só para consulta na nota cancelada e na consulta (a transmitida: PlataformasNFSeTests)
+        [Fact]
+        public void AlteraEConsultaNota()
+        {
+            // No mês da nota cancelada do seed, onde a nota incluída entra sem recarregar a lista
+            var tela = new TelaDeNotas(4, new DateTime(2026, 12, 1));
+            var cancelada = tela.Vm.Notas.ToList().FindIndex(n => n.DataDoCancelamento != null);
+            var i = tela.Inclui();
+            tela.Edicao = nota => nota.ValorTotalDosServicos = 1250M;
+
+            tela.Vm.AlteraNota(new[] { i });
+            tela.Vm.AlteraNota(new[] { cancelada });
+            tela.Vm.ConsultaNota(new[] { i });
+
+            Assert.Equal(new[] { false, false, true, true }, tela.Editores.Select(e => e.ModoConsulta));
+            Assert.Equal(1250M, tela.Linha(i).ValorTotalBruto);
+            Assert.Equal(1250M, TelaDeNotas.Consulta(tela.Linha(i).Nota.Id).ValorTotalDosServicos);
+            Assert.Empty(tela.Mensagens);
+        }
+
+        // N13: a fatura e a conta a receber do valor líquido; nota já faturada é recusada
+        [Fact]
+        public void FaturaNota()
+        {
+            var tela = new TelaDeNotas(5);
+            var i = tela.Inclui();
+
+            tela.Vm.Fatura(new[] { i });
+            tela.Vm.Fatura(new[] { i });
+
+            var linha = tela.Linha(i);
+            var conta = Financeiro2.ListaContasAReceberDeFaturas(Login.SessionId, new[] { linha.IdFatura.Value }).Single();
+            Assert.Equal(linha.ValorTotalLiquido, conta.SaldoAReceber);
+            Assert.Equal(new[] { "Confirma o faturamento?" }, tela.Perguntas);
+            Assert.Equal("Para esta operação selecione apenas notas ainda não faturadas!", tela.Avisos.Single());
+        }
+
+        // N23: o mês de competência atribuído e removido como pelos menus da tela (permissão 569)
+        [Fact]
+        public void AtribuiERemoveMesDeCompetencia()
+        {
+            var tela = new TelaDeNotas(2);
+            var i = tela.Inclui();
+            var id = tela.Linha(i).Nota.Id;
+            Assert.True(tela.Vm.IsAtribuicaoDeCompetenciaHabilitada);
+
+            Servicos.AlteraDataDeReferenciaDeNotaFiscalDeServicos(Login.SessionId, new List<int> { id }, new DateTime(2027, 1, 1));
+            tela.Vm.RecuperaECarregaNotas();
+            Assert.Equal(new DateTime(2027, 1, 1), tela.Linha(i).DataDeReferencia);
+
+            Servicos.AlteraDataDeReferenciaDeNotaFiscalDeServicos(Login.SessionId, new List<int> { id }, null);
+            tela.Vm.RecuperaECarregaNotas();
+            Assert.Null(tela.Linha(i).DataDeReferencia);
+        }
+
+        // N24: as duas caixas gravam METODO_GERACAO_DANFSE ("1" API do governo, "2" sistema)
+        [Fact]
+        public void AlteraMetodoDeGeracaoDaDanfse()
+        {
+            var vm = new TelaDeNotas(6).Vm;
+            var avisos = new List<string>();
+            vm.PropertyChanged += (s, e) => avisos.Add(e.PropertyName);
+            string gravado()
+            {
+                Cache.ParametroDeSistemaCache.Atualiza();
+                return Cache.ParametroDeSistemaCache.ValorDeParametro("METODO_GERACAO_DANFSE");
+            }
+
+            vm.IsGerarDanfsePeloSistema = true;
+            Assert.False(vm.IsGerarDanfsePelaApiDoGoverno);
+            Assert.Equal("2", gravado());
+
+            vm.IsGerarDanfsePelaApiDoGoverno = true;
+            Assert.False(vm.IsGerarDanfsePeloSistema);
+            Assert.Equal("1", gravado());
+            Assert.Equal(new[] { "IsGerarDanfsePelaApiDoGoverno", "IsGerarDanfsePeloSistema", "IsGerarDanfsePeloSistema", "IsGerarDanfsePelaApiDoGoverno" }, avisos);
+        }
+
+        // Sem seleção ou com a linha de totais nenhuma operação prossegue
+        [Fact]
+        public void RecusaSelecaoVaziaELinhaDeTotais()
+        {
+            var tela = new TelaDeNotas(1);
+            foreach (var selecao in new[] { new int[0], new[] { tela.Vm.Notas.LastIndex } })
+            {
+                tela.Vm.TransmiteNotas(selecao);
+                tela.Vm.CancelaNota(selecao);
+                tela.Vm.AlteraNota(selecao);
+                tela.Vm.ConsultaNota(selecao);
+                tela.Vm.VisualizaNota(selecao);
+                tela.Vm.Fatura(selecao);
+                tela.Vm.EnviaPorEmail(selecao);
+                tela.Vm.SalvaNotasEmPdf(selecao);
+            }
+
+            Assert.Equal(Enumerable.Repeat("Nenhum item selecionado!", 10), tela.Mensagens);
+            Assert.Empty(tela.Editores);
+            Assert.Empty(tela.Perguntas);
+            Assert.Null(tela.Apresentada);
+        }
+
+        // Usuário sem as permissões de cancelamento, faturamento e competência
+        [Fact]
+        public void RecusaSemPermissao()
+        {
+            var tela = new TelaDeNotas(3);
+            var i = tela.Inclui();
+            Ambiente.Entra("consulta");
+            try
+            {
+                tela.Vm.CancelaNota(new[] { i });
+                tela.Vm.Fatura(new[] { i });
+                Assert.False(tela.Vm.IsCancelamentoHabilitado || tela.Vm.IsFaturamentoPermitido || tela.Vm.IsAtribuicaoDeCompetenciaHabilitada);
+            }
+            finally
+            {
+                Ambiente.Entra("admin");
+            }
+
+            Assert.Equal("Sem permissão!", tela.Mensagens.Single());
+            Assert.Empty(tela.Perguntas);
+            var nota = TelaDeNotas.Consulta(tela.Linha(i).Nota.Id);
+            Assert.Null(nota.DataDoCancelamento);
+            Assert.Null(nota.IdFatura);
+        }
+    }
+}

@@ -1,0 +1,219 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Mail;
+using Facilities.classes;
+using Infra.Email;
+using Newtonsoft.Json.Linq;
+using QuateVel.ViewModels;
+using WebserviceClients.Rest;
+using Xunit;
+
+namespace QuateVel.Tests
+{
+    /// <summary>
+    /// Transmissão, consulta, cancelamento, e-mail e PDFs das notas em cada plataforma, pela lista
+    /// de notas e pelos stand-ins das plataformas.
+    /// </summary>
+    [Collection("Servidor")]
+    public class PlataformasNFSeTests
+    {
+        private readonly Ambiente ambiente;
+
+        public PlataformasNFSeTests(Ambiente ambiente)
+        {
+            this.ambiente = ambiente;
+        }
+
+        // N8, N9, N10 e N12 em cada plataforma: 1 Elotech, 2 IPM, 3 Sonner, 4 Gif, 5 Betha, 6 Nacional
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        [InlineData(3)]
+        [InlineData(4)]
+        [InlineData(5)]
+        [InlineData(6)]
+        public void TransmiteVisualizaECancela(int idEmpresa)
+        {
+            var tela = new TelaDeNotas(idEmpresa);
+            var i = tela.Inclui();
+            var vm = tela.Vm;
+
+            vm.TransmiteNotas(new[] { i });
+            if (vm.IsConsultarLotesVisivel)
+            {
+                // Assíncronas: o lote fica não processado até ser consultado
+                Assert.Equal(2, tela.Linha(i).Nota.SituacaoDoLoteDeRPS);
+                Assert.Equal(0, tela.Linha(i).NumeroDaNota);
+                vm.ListaLotes();
+            }
+            var linha = tela.Linha(i);
+            Assert.Empty(tela.Mensagens);
+            Assert.True(linha.NumeroDaNota > 0);
+            Assert.False(string.IsNullOrEmpty(linha.CodigoDeVerificacao));
+
+            vm.TransmiteNotas(new[] { i });
+            Assert.Equal("Entre as notas selecionadas há uma ou mais que já foram transmitidas!", tela.Mensagens.Single());
+
+            vm.VisualizaNota(new[] { i });
+            Assert.Contains($"NFS-e {linha.NumeroDaNota} ", TelaDeNotas.Documento(tela.Apresentada));
+
+            var total = vm.Notas.Last().ValorTotalBruto;
+            vm.CancelaNota(new[] { i });
+            Assert.Equal("Nota cancelada com sucesso!", tela.Avisos.Last());
+            Assert.NotNull(linha.DataDoCancelamento);
+            Assert.Equal(total - 1000M, vm.Notas.Last().ValorTotalBruto);
+            Assert.Equal(idEmpresa == 2 || idEmpresa == 6 ? 1 : 0, tela.PedidosDeJustificativa);
+            Assert.NotNull(TelaDeNotas.Consulta(linha.Nota.Id).DataDoCancelamento);
+            Assert.Contains("CANCELADA", TelaDeNotas.Documento(TelaDeNotas.Consulta(linha.Nota.Id)));
+        }
+
+        [Fact]
+        public void TransmissaoRecusada()
+        {
+            var gif = new TelaDeNotas(4, new DateTime(2026, 12, 1));
+            var cancelada = gif.Vm.Notas.ToList().FindIndex(n => n.DataDoCancelamento != null);
+            gif.Vm.TransmiteNotas(new[] { cancelada });
+            var serie1 = gif.Inclui();
+            var serie2 = gif.Inclui(serie: "2");
+            gif.Vm.TransmiteNotas(new[] { serie1, serie2 });
+
+            var nacional = new TelaDeNotas(6);
+            var notas = new[] { nacional.Inclui(), nacional.Inclui(2) };
+            nacional.Vm.TransmiteNotas(notas);
+
+            Assert.Equal(new[] { "Operação não permitida para notas canceladas!", "Para esta operação selecione apenas notas da mesma série!" }, gif.Mensagens);
+            Assert.Equal("Para esta operação, seleciona apenas uma nota!", nacional.Mensagens.Single());
+            Assert.All(new[] { gif.Linha(serie1), gif.Linha(serie2), nacional.Linha(notas[0]), nacional.Linha(notas[1]) },
+                linha => Assert.Equal(0, TelaDeNotas.Consulta(linha.Nota.Id).IdLoteDeRPS));
+        }
+
+        // N12: o servidor recusa a nota com recebimentos; desistindo da justificativa (IPM) nada se cancela
+        [Fact]
+        public void CancelamentoRecusado()
+        {
+            var recebida = new TelaDeNotas(1, new DateTime(2026, 11, 1));
+            recebida.Vm.CancelaNota(new[] { recebida.Vm.Notas.ToList().FindIndex(n => n.Nota?.Id == 1) });
+            var ipm = new TelaDeNotas(2) { Justificativa = null };
+            var i = ipm.Transmitida();
+            ipm.Vm.CancelaNota(new[] { i });
+
+            Assert.Equal("A fatura desta nota já tem recebimentos; estorne-os antes de cancelar a nota!", recebida.Mensagens.Single());
+            Assert.Null(TelaDeNotas.Consulta(1).DataDoCancelamento);
+            Assert.Equal(1, ipm.PedidosDeJustificativa);
+            Assert.Null(TelaDeNotas.Consulta(ipm.Linha(i).Nota.Id).DataDoCancelamento);
+            Assert.DoesNotContain("CANCELADA", TelaDeNotas.Documento(TelaDeNotas.Consulta(ipm.Linha(i).Nota.Id)));
+        }
+
+        // N10: a nota transmitida só se altera na consulta e segue por e-mail com o modelo da empresa
+        [Fact]
+        public void VisualizaEEnviaAConsultaPorEmail()
+        {
+            var tela = new TelaDeNotas(3);
+            var rps = tela.Inclui();
+            tela.Vm.VisualizaNota(new[] { rps });
+            Assert.Equal("DPS ainda não convertida em NFSe!", tela.Mensagens.Single());
+
+            var i = tela.Transmitida();
+            tela.Vm.AlteraNota(new[] { i });
+            Assert.True(tela.Editores.Last().ModoConsulta);
+            tela.Vm.VisualizaNota(new[] { i });
+            var consulta = new ConsultaNotaFiscalDeServicosViewModel(tela.Apresentada);
+            var numero = tela.Linha(i).NumeroDaNota;
+            Assert.Equal($"Nota fiscal de serviços {numero:#,###} - Londrina Consultoria", consulta.AssuntoDoEmail);
+            Assert.Contains($"<a href={consulta.Url}>Nota Fiscal {numero}</a>", consulta.CorpoDoEmail);
+            Assert.EndsWith("/sonner/documento/" + tela.Linha(i).CodigoDeVerificacao, consulta.Url);
+            Assert.Equal("financeiro@alfa.com.br", consulta.DestinatarioDoEmail);
+
+            // Como o botão "Enviar por e-mail" da consulta, para o endereço digitado
+            var para = $"consulta-{Guid.NewGuid():N}@teste.com.br";
+            var conta = consulta.ContaDeEmail;
+            new EmailSender().Send(new ParametrosParaEMail
+            {
+                Host = conta.ServidorSMTP, Porta = conta.Porta, NomeDoUsuario = conta.Usuario, Senha = conta.Senha,
+                EmailsParaResposta = conta.EmailParaResposta, Remetente = consulta.RemetenteDoEmail,
+                Destinatarios = new List<string> { para }, Assunto = consulta.AssuntoDoEmail, Texto = consulta.CorpoDoEmail
+            }, new List<Attachment>());
+            Assert.Empty(TelaDeNotas.Email(ambiente.PastaDeEmails, para));
+        }
+
+        // N11 (Gif e Nacional): uma mensagem por cliente, com a nota em PDF e os arquivos escolhidos, e o envio no log
+        [Theory]
+        [InlineData(4)]
+        [InlineData(6)]
+        public void EnviaNotasPorEmail(int idEmpresa)
+        {
+            var tela = new TelaDeNotas(idEmpresa);
+            var notas = new[] { tela.Transmitida(1), tela.Transmitida(2) };
+            var anexo = Path.Combine(Path.GetTempPath(), $"anexo-{Guid.NewGuid():N}.txt");
+            File.WriteAllText(anexo, "Relatório de atendimento");
+            var para = notas.Select(n => $"cliente-{Guid.NewGuid():N}@teste.com.br").ToList();
+            TelaDeEnvio envio = null;
+            var recusa = new List<string>();
+            tela.Envio = dto =>
+            {
+                envio = new TelaDeEnvio { Arquivos = new List<string> { anexo } };
+                var vm = new EnvioDeNotasFiscaisDeServicosPorEmailViewModel(envio, dto);
+                vm.Clientes[0].Destinatarios = "financeiro@alfa";
+                vm.Envia();
+                recusa.AddRange(envio.Mensagens);
+                vm.Clientes[0].Destinatarios = para[0];
+                vm.Clientes[1].Destinatarios = para[1];
+                vm.AnexaArquivos(0);
+                vm.Envia();
+                return envio.Fechou == true;
+            };
+
+            tela.Vm.EnviaPorEmail(notas);
+
+            Assert.Equal("O endereço de e-mail do cliente Alfa Indústria Ltda é inválido!", recusa.Single().Trim());
+            Assert.Equal(new[] { recusa.Single() }, envio.Mensagens);
+            Assert.Equal("Concluído!", tela.Avisos.Single());
+            for (var n = 0; n < 2; n++)
+            {
+                var anexos = TelaDeNotas.Email(ambiente.PastaDeEmails, para[n]);
+                Assert.Contains($"NFS-e {tela.Linha(notas[n]).NumeroDaNota} ", anexos.Values.Single(a => a.StartsWith("%PDF")));
+                Assert.Equal(n == 0 ? 2 : 1, anexos.Count);
+                var log = RestClient.Get<List<JObject>>("AdministracaoAPI/Cadastros/Lista", "Transacoes", new { IdDoObjeto = tela.Linha(notas[n]).Nota.Id, Operacao = "Envio por e-mail" });
+                Assert.Equal("Enviada para " + para[n], (string)log.Single()["Descricao"]);
+            }
+            Assert.Equal("Relatório de atendimento", TelaDeNotas.Email(ambiente.PastaDeEmails, para[0])[Path.GetFileName(anexo)]);
+        }
+
+        // N13 e N14: faturada e transmitida, a nota é salva em PDF na pasta escolhida
+        [Theory]
+        [InlineData(3)]
+        [InlineData(4)]
+        [InlineData(6)]
+        public void FaturaESalvaNotasEmPdf(int idEmpresa)
+        {
+            var tela = new TelaDeNotas(idEmpresa);
+            var i = tela.Transmitida();
+            tela.Vm.Fatura(new[] { i });
+            tela.Pasta = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pdfs-" + Guid.NewGuid().ToString("N"))).FullName;
+
+            tela.Vm.SalvaNotasEmPdf(new[] { i });
+
+            Assert.Equal(new[] { "Confirma o faturamento?" }, tela.Perguntas);
+            Assert.Equal("Concluído!", tela.Avisos.Single());
+            var nome = $"{tela.Linha(i).NumeroDaNota} - Alfa Indústria Ltda.pdf";
+            // A Gif monta o caminho com o separador do Windows, que fora dele fica no nome do arquivo
+            var arquivo = new[] { Path.Combine(tela.Pasta, nome), tela.Pasta + "\\" + nome }.First(File.Exists);
+            Assert.Contains($"NFS-e {tela.Linha(i).NumeroDaNota} ", File.ReadAllText(arquivo));
+            Assert.Equal(tela.Pasta, Login.GetPreferencia("NotasFiscaisDeServicosNomeDaPasta"));
+        }
+
+        [Fact]
+        public void SalvaPdfRecusado()
+        {
+            var elotech = new TelaDeNotas(1);
+            elotech.Vm.SalvaNotasEmPdf(new[] { elotech.Inclui() });
+            var sonner = new TelaDeNotas(3);
+            sonner.Vm.SalvaNotasEmPdf(new[] { sonner.Inclui() });
+
+            Assert.Equal("Operação não disponível para notas fiscais de Cascavel!", elotech.Mensagens.Single());
+            Assert.Equal("Para esta operação selecione apenas RPS já convertidos em notas fiscais!", sonner.Avisos.Single());
+        }
+    }
+}
