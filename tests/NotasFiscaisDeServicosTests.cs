@@ -82,6 +82,7 @@ namespace QuateVel.Tests
 
             Assert.Equal(new[] { false, false, true, true }, tela.Editores.Select(e => e.ModoConsulta));
             Assert.Equal(1250M, tela.Linha(i).ValorTotalBruto);
+            Assert.Matches("^[^-]+ - [A-Z]{2}$", tela.Linha(i).NomeDoMunicipioDoCliente);
             Assert.Equal(1250M, TelaDeNotas.Consulta(tela.Linha(i).Nota.Id).ValorTotalDosServicos);
             Assert.Empty(tela.Mensagens);
         }

@@ -1360,9 +1360,8 @@ public class NotasFiscaisDeServicosViewModel : VmBase
         notaVM.Nota.IdContaDeReceita = nota.Receitas.FirstOrDefault()?.IdContaContabil;
         notaVM.Nota.IdUnidadeDeNegocio = nota.Receitas.FirstOrDefault()?.IdUnidadeDeNegocio;
         notaVM.Nota.Serie = nota.Serie;
-        // This copies the municipality together with its state. NotaVM then appends SiglaEstado
-        // again when it builds the displayed name.
-        notaVM.Nota.Cliente.NomeMunicipio = nota.MunicipioDoCliente + " - " + nota.EstadoDoCliente;
+        notaVM.Nota.Cliente.NomeMunicipio = nota.MunicipioDoCliente;
+        notaVM.Nota.Cliente.SiglaEstado = nota.EstadoDoCliente;
         
         notaVM.NotifyAll();
     }
