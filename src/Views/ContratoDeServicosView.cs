@@ -62,7 +62,7 @@ namespace QuateVel.Views
             this.Monta(isModoConsulta ? "Contrato de serviços (consulta)" : "Contrato de serviços", 900, 620,
                 new Control[] { incluir, Tela.Botao("Alterar item", alteraItem), excluir, salvar, Tela.Botao("Fechar", DialogResult.Cancel) },
                 new GroupBox { Text = "Serviços contratados", Dock = DockStyle.Fill, Controls = { gdItens } }, campos);
-            Load += view_Load;
+            Load += CarregaTela;
 
             viewModel = new ContratoDeServicosViewModel(this, contrato, isModoConsulta);
             if (isModoConsulta)
@@ -151,17 +151,5 @@ namespace QuateVel.Views
             viewModel.Itens.ResetBindings();
         }
 
-        private void view_Load(object sender, EventArgs e)
-        {
-            try
-            {
-                AtribuiDataSources();
-                AtribuiDataBindings();
-            }
-            catch (Exception ex)
-            {
-                showMessage(ex);
-            }
-        }
     }
 }

@@ -89,7 +89,7 @@ namespace QuateVel.Views
                 Tela.Botao("Atualizar", () => viewModel.AtualizaView())
             }, grid, topo);
             StartPosition = FormStartPosition.CenterScreen;
-            Load += view_Load;
+            Load += CarregaTela;
 
             viewModel = new ContratosDeServicosViewModel(this);
         }
@@ -166,18 +166,6 @@ namespace QuateVel.Views
             Process.Start(caminho);
         }
 
-        private void view_Load(object sender, EventArgs e)
-        {
-            try
-            {
-                AtribuiDataSources();
-                AtribuiDataBindings();
-            }
-            catch (Exception ex)
-            {
-                showMessage(ex);
-            }
-        }
 
         private void grid_ColumnHeaderMouseClick(object sender, DataGridViewCellMouseEventArgs e)
         {

@@ -35,7 +35,7 @@ namespace QuateVel.Views
             this.Monta("Envio de notas fiscais de serviços por e-mail", 760, 400,
                 new Control[] { Tela.Botao("Anexar arquivos", () => viewModel.AnexaArquivos(gdClientes.CurrentRow?.Index ?? -1)), btEnviar, Tela.Botao("Cancelar", DialogResult.Cancel) },
                 gdClientes, opcoes);
-            Load += view_Load;
+            Load += CarregaTela;
 
             viewModel = new EnvioDeNotasFiscaisDeServicosPorEmailViewModel(this, envio);
         }
@@ -65,17 +65,5 @@ namespace QuateVel.Views
             }
         }
 
-        private void view_Load(object sender, EventArgs e)
-        {
-            try
-            {
-                AtribuiDataSources();
-                AtribuiDataBindings();
-            }
-            catch (Exception ex)
-            {
-                showMessage(ex);
-            }
-        }
     }
 }

@@ -72,7 +72,7 @@ namespace QuateVel.Views
             btOk = Tela.Botao("OK", () => viewModel.AplicaAlteracoes());
             this.Monta("Item do contrato de serviços", 800, 640, new Control[] { btOk, Tela.Botao("Cancelar", DialogResult.Cancel) },
                 gbParcelas, new GroupBox { Text = "Instruções para faturamento", Dock = DockStyle.Top, AutoSize = true, Controls = { faturamento } }, campos);
-            Load += view_Load;
+            Load += CarregaTela;
 
             viewModel = new ItemDeContratoDeServicosViewModel(this, contrato, item, isModoConsulta);
             if (isModoConsulta)
@@ -159,17 +159,5 @@ namespace QuateVel.Views
             btGerar.Visible = viewModel.IsGerarParcelasVisivel;
         }
 
-        private void view_Load(object sender, EventArgs e)
-        {
-            try
-            {
-                AtribuiDataSources();
-                AtribuiDataBindings();
-            }
-            catch (Exception ex)
-            {
-                showMessage(ex);
-            }
-        }
     }
 }

@@ -36,7 +36,7 @@ namespace QuateVel.Views
 
             this.Monta("Parâmetros para as notas fiscais de serviços", 560, 270,
                 new Control[] { Tela.Botao("OK", DialogResult.OK), Tela.Botao("Cancelar", DialogResult.Cancel) }, campos);
-            Load += view_Load;
+            Load += CarregaTela;
         }
 
         public override void AtribuiDataSources()
@@ -76,17 +76,5 @@ namespace QuateVel.Views
             cbServicoNbs.Lista(CacheLocal.ServicosNbs.Where(n => n.IdServicoISS == parametros.IdServicoISS).ToList(), "Nome", "Id");
         }
 
-        private void view_Load(object sender, EventArgs e)
-        {
-            try
-            {
-                AtribuiDataSources();
-                AtribuiDataBindings();
-            }
-            catch (Exception ex)
-            {
-                showMessage(ex);
-            }
-        }
     }
 }

@@ -28,6 +28,20 @@ namespace GRBase.generico
 
         public virtual void AtribuiPermissoes() { }
 
+        // Load das telas que só atribuem as fontes de dados e as ligações
+        protected void CarregaTela(object sender, EventArgs e)
+        {
+            try
+            {
+                AtribuiDataSources();
+                AtribuiDataBindings();
+            }
+            catch (Exception ex)
+            {
+                showMessage(ex);
+            }
+        }
+
         public void showWaitCursor()
         {
             Cursor = Cursors.WaitCursor;

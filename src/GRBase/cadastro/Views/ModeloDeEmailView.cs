@@ -43,7 +43,7 @@ namespace GRBase.cadastro.Views
                 new Control[] { Tela.Botao("Salvar", salva), Tela.Botao("Cancelar", DialogResult.Cancel) }, txTexto, grupo, campos);
             // Sem o texto todo selecionado, que a variável inserida substituiria
             ActiveControl = cbConta;
-            Load += view_Load;
+            Load += CarregaTela;
         }
 
         public override void AtribuiDataSources()
@@ -86,17 +86,5 @@ namespace GRBase.cadastro.Views
             }
         }
 
-        private void view_Load(object sender, EventArgs e)
-        {
-            try
-            {
-                AtribuiDataSources();
-                AtribuiDataBindings();
-            }
-            catch (Exception ex)
-            {
-                showMessage(ex);
-            }
-        }
     }
 }
