@@ -8,8 +8,10 @@ using System.Linq;
 using System.Net;
 using DataTransfer.DTO;
 using Domain.entity;
+using Infra.TypeExtension;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using QuateVel.Factory;
 
 public static class Aplicacao
 {
@@ -93,9 +95,8 @@ public static class Aplicacao
         ["AdministracaoAPI/Login"] = a => entra((string)a[0]["Usuario"], (string)a[0]["Senha"]),
         ["AdministracaoAPI/Preferencias/Salva"] = a => salvaPreferencia((string)a[0]["Chave"], a[0]["Valor"]),
 
-        // Cadastros genéricos: lista (com filtro opcional de igualdade por propriedade), consulta, gravação e exclusão
+        // Cadastros genéricos: lista (com filtro opcional de igualdade por propriedade), gravação e exclusão
         ["AdministracaoAPI/Cadastros/Lista"] = a => itens((string)a[0]).Where(o => a.Length < 2 || ((JObject)a[1]).Properties().All(p => JToken.DeepEquals(o[p.Name] ?? JValue.CreateNull(), p.Value))).ToList(),
-        ["AdministracaoAPI/Cadastros/Consulta"] = a => consulta((string)a[0], a[1]),
         ["AdministracaoAPI/Cadastros/Salva"] = a => salva((string)a[0], (JObject)a[1]),
         ["AdministracaoAPI/Cadastros/Exclui"] = a => exclui((string)a[0], a[1]),
 
@@ -359,7 +360,6 @@ public static class Aplicacao
             nota.CnpjDoCliente = c.Juridica ? c.Cnpj : string.Empty;
             nota.CpfDoCliente = c.Juridica ? string.Empty : c.Cpf;
             nota.EmailDoCliente = c.IsEnvioAutomaticoNFSe ? c.Email : null;
-            nota.EmailParaEnvioDaNota = c.Email;
         }
         return nota;
     }
@@ -389,8 +389,10 @@ public static class Aplicacao
                 });
             }
             nota.ValorTotalDosServicos = nota.Itens.Sum(i => i.Valor);
-            var servicos = string.Join("\r\n", nota.Itens.Select(i => i.Descricao));
-            nota.DiscriminacaoDosServicos = modelo == null ? servicos : ((string)modelo["Texto"]).Replace("[Servicos]", servicos).Replace("[NomeDoCliente]", nota.NomeDoCliente);
+            var discriminacao = new DiscriminacaoDeServicosFactory();
+            nota.DiscriminacaoDosServicos = modelo == null
+                ? discriminacao.CriaDiscriminacao(nota.Itens)
+                : discriminacao.CriaDiscriminacao(nota, null, grupo.Select(s => s.Faturavel.ToObject<FaturavelDTO>()).ToList(), modelo.ToObject<ModeloDeDocumentoDTO>());
             return nota;
         }).ToList();
     }
@@ -532,7 +534,7 @@ public static class Aplicacao
                 {
                     IdEmpresa = n.IdEmpresa,
                     NumeroDaNota = n.NumeroDaNota,
-                    CnpjDaEmpresaSemFormatacao = new string((empresa.Cnpj ?? "").Where(char.IsDigit).ToArray()),
+                    CnpjDaEmpresaSemFormatacao = empresa.Cnpj.RemoveNonNumericChars(),
                     CodigoDeVerificacao = n.CodigoDeVerificacao,
                     DataDeEmissao = n.DataDeEmissao,
                     LinkNFSe = n.LinkNFSe,

@@ -4,7 +4,6 @@
 // emitiu, responde protocolo e consulta aos lotes assíncronos, cancela e serve páginas e PDFs.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -109,15 +108,6 @@ public static class PlataformasNFSe
         return Encoding.ASCII.GetBytes(saida.ToString());
     }
 
-    static void responde(HttpListenerContext contexto, object conteudo, string tipo, int status = 200)
-    {
-        var bytes = conteudo as byte[] ?? Encoding.UTF8.GetBytes(conteudo.ToString());
-        contexto.Response.StatusCode = status;
-        contexto.Response.ContentType = tipo;
-        contexto.Response.OutputStream.Write(bytes, 0, bytes.Length);
-        contexto.Response.Close();
-    }
-
     // GET ".../relatorioNotaFiscal.action?id=<código>" é o PDF da nota (o Link das respostas aponta para
     // ele). Qualquer outro GET é a página de visualização da nota cujo código ou chave é o parâmetro
     // codigoAutenticidade (Elotech) ou o último segmento do caminho, com o link do relatório (Sonner).
@@ -128,15 +118,15 @@ public static class PlataformasNFSe
         var n = localiza(e => e.Codigo == codigo || e.Chave == codigo);
         if (n == null)
         {
-            responde(contexto, "NFS-e não encontrada.", "text/plain; charset=utf-8", 404);
+            Servidor.Responde(contexto, 404, "NFS-e não encontrada.");
         }
         else if (id != null)
         {
-            responde(contexto, pdf(n), "application/pdf");
+            Servidor.Responde(contexto, 200, pdf(n), "application/pdf");
         }
         else
         {
-            responde(contexto, $"<html><body><a href=\"relatorioNotaFiscal.action?id={n.Codigo}\">Imprimir comprovante</a>"
+            Servidor.Responde(contexto, 200, $"<html><body><a href=\"relatorioNotaFiscal.action?id={n.Codigo}\">Imprimir comprovante</a>"
                 + $"<p>NFS-e {n.Numero} série {n.Serie}, emitida em {n.Data:dd/MM/yyyy} por {n.Cnpj} para {n.Tomador}, "
                 + $"valor {n.Valor:0.00}{(n.Cancelada ? ", CANCELADA" : "")}.</p></body></html>", "text/html; charset=utf-8");
         }
@@ -208,7 +198,7 @@ public static class PlataformasNFSe
                 saida = resposta(rpss, new[] { "Operação desconhecida: " + operacao });
             }
         }
-        responde(contexto, saida, "text/xml; charset=utf-8");
+        Servidor.Responde(contexto, 200, saida.ToString(), "text/xml; charset=utf-8");
     }
 
     // Emissor nacional: POST nfse (a DPS em JSON), POST nfse/<chave>/eventos (cancelamento) e
@@ -221,11 +211,11 @@ public static class PlataformasNFSe
         if (contexto.Request.HttpMethod == "GET")
         {
             var nota = localiza(e => e.Chave == chave);
-            if (nota == null) responde(contexto, "DANFSe não encontrada.", "text/plain; charset=utf-8", 404);
-            else responde(contexto, pdf(nota), "application/pdf");
+            if (nota == null) Servidor.Responde(contexto, 404, "DANFSe não encontrada.");
+            else Servidor.Responde(contexto, 200, pdf(nota), "application/pdf");
             return;
         }
-        var corpo = JObject.Parse(new StreamReader(contexto.Request.InputStream, Encoding.UTF8).ReadToEnd());
+        var corpo = JObject.Parse(Servidor.LeCorpo(contexto));
         object saida;
         lock (emitidas)
         {
@@ -247,6 +237,6 @@ public static class PlataformasNFSe
                     : new { chaveAcesso = dps.Chave, numero = dps.Numero, codigoVerificacao = dps.Codigo };
             }
         }
-        responde(contexto, JsonConvert.SerializeObject(saida, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }), "application/json");
+        Servidor.Responde(contexto, 200, JsonConvert.SerializeObject(saida, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore }), "application/json");
     }
 }

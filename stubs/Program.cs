@@ -75,9 +75,11 @@ public static class Servidor
     public static string LeCorpo(HttpListenerContext contexto) =>
         new StreamReader(contexto.Request.InputStream, Encoding.UTF8).ReadToEnd();
 
-    public static void Responde(HttpListenerContext contexto, int status, string texto, string tipo = "text/plain; charset=utf-8")
+    public static void Responde(HttpListenerContext contexto, int status, string texto, string tipo = "text/plain; charset=utf-8") =>
+        Responde(contexto, status, Encoding.UTF8.GetBytes(texto), tipo);
+
+    public static void Responde(HttpListenerContext contexto, int status, byte[] bytes, string tipo)
     {
-        var bytes = Encoding.UTF8.GetBytes(texto);
         contexto.Response.StatusCode = status;
         contexto.Response.ContentType = tipo;
         contexto.Response.OutputStream.Write(bytes, 0, bytes.Length);

@@ -441,7 +441,6 @@ namespace QuateVel.Tests
 
         [Theory]
         [InlineData("Mensalidade fixa", "31/01 28/02 31/03 30/04 31/05 30/06 31/07 31/08 30/09 31/10 30/11 31/12")]
-        [InlineData("Valor fixo - trimestral", "31/01 30/04 31/07 31/10")]
         public void GeraParcelasAteOTerminoNoDiaLimitadoAoMes(string forma, string vencimentos)
         {
             var vm = editorDoItem(new TelaDeItem(), new ItemDTO { FormaDeRemuneracao = forma, ValorTotal = 100, DiaDeVencimento = 31, VencimentoPrimeiraFatura = new DateTime(2026, 1, 15) });

@@ -47,6 +47,7 @@ namespace QuateVel.Tests
             nota.ValorDescontoIncondicionado = 50;
 
             Calcula(nota);
+            // Recalcular não acrescenta outra linha TOTAL
             calculator.CalculaNota(PlataformaNFSeVO.Nacional, nota);
 
             Assert.Equal(1000M, nota.ValorTotalDosServicos);

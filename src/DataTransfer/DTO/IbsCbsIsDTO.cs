@@ -1,4 +1,4 @@
-using Newtonsoft.Json;
+using DataTransfer.DTO.Util;
 
 namespace DataTransfer.DTO
 {
@@ -11,7 +11,7 @@ namespace DataTransfer.DTO
         public IbsCbsDTO IbsCbs { get; set; }
         public IsDTO Is { get; set; }
 
-        public IbsCbsIsDTO Clona() => JsonConvert.DeserializeObject<IbsCbsIsDTO>(JsonConvert.SerializeObject(this));
+        public IbsCbsIsDTO Clona() => CloneObject<IbsCbsIsDTO>.Clone(this);
 
         public static void Copia(IbsCbsIsDTO origem, IbsCbsIsDTO destino)
         {

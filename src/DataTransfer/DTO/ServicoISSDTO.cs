@@ -1,3 +1,5 @@
+using Infra.TypeExtension;
+
 namespace DataTransfer.DTO
 {
     public class ServicoISSDTO
@@ -19,8 +21,7 @@ namespace DataTransfer.DTO
         {
             get
             {
-                string texto = CodigoFormatado + " - " + Descricao;
-                return texto.Length > 80 ? texto.Substring(0, 80) : texto;
+                return (CodigoFormatado + " - " + Descricao).Truncate(80);
             }
         }
 

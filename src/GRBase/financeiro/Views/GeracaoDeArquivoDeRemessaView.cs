@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using DataTransfer.DTO;
 using Facilities.Caches;
 using GRBase.generico;
+using Infra.TypeExtension;
 
 namespace GRBase.financeiro.Views
 {
@@ -37,12 +38,12 @@ namespace GRBase.financeiro.Views
 
                 showWaitCursor();
                 var empresa = Cache.EmpresaCache.Consulta(idEmpresa);
-                var linhas = new List<string> { "0REMESSA" + campo(digitos(empresa.Cnpj), 14) + campo(empresa.RazaoSocial, 40) + DateTime.Today.ToString("ddMMyyyy") };
+                var linhas = new List<string> { "0REMESSA" + campo(empresa.Cnpj.RemoveNonNumericChars(), 14) + campo(empresa.RazaoSocial, 40) + DateTime.Today.ToString("ddMMyyyy") };
                 foreach (var conta in contas)
                 {
                     var cliente = Cache.ClienteFornecedorCache.Consulta(conta.IdCliente);
                     linhas.Add("1" + conta.Id.ToString("000000000000000") + campo(conta.NossoNumero, 20) + conta.DataVencimento.ToString("ddMMyyyy")
-                        + valor(conta.SaldoAReceber, 13) + campo(digitos(cliente?.CpfCnpj), 14) + campo(cliente?.Nome, 40));
+                        + valor(conta.SaldoAReceber, 13) + campo(cliente?.CpfCnpj.RemoveNonNumericChars(), 14) + campo(cliente?.Nome, 40));
                 }
                 linhas.Add("9" + contas.Count.ToString("000000") + valor(contas.Sum(c => c.SaldoAReceber), 15));
                 File.WriteAllLines(dialogo.FileName, linhas);
@@ -59,8 +60,6 @@ namespace GRBase.financeiro.Views
                 showDefaultCursor();
             }
         }
-
-        private static string digitos(string texto) => new string((texto ?? "").Where(char.IsDigit).ToArray());
 
         private static string campo(string texto, int tamanho) => (texto ?? "").PadRight(tamanho).Substring(0, tamanho);
 
