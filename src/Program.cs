@@ -11,8 +11,8 @@ namespace QuateVel
     static class Program
     {
         /// <summary>
-        /// Entra no servidor com o usuário e a senha das configurações (App.config) e abre a tela
-        /// principal; sem login o programa termina. Datas e valores no formato brasileiro.
+        /// Logs in to the server with the user and password from the settings (App.config) and opens the
+        /// main screen; without a login the program exits. Dates and values use the Brazilian format.
         /// </summary>
         [STAThread]
         static void Main()

@@ -1,7 +1,7 @@
-// Stand-in do servidor de aplicação chamado por WebserviceClients.Rest.RestClient e pelas classes de
-// serviço (Servicos, Servicos2, Administracao, Financeiro2, ContabilidadeGerencial e 2): sessões,
-// preferências, cadastros de stubs/dados.json em memória, numeração de RPS e lotes, notas, contratos,
-// faturas e contas a receber, lançamentos contábeis das notas e o log de transações.
+// Stand-in for the application server called by WebserviceClients.Rest.RestClient and the service
+// classes (Servicos, Servicos2, Administracao, Financeiro2, ContabilidadeGerencial and 2): sessions,
+// preferences, in-memory records from stubs/dados.json, RPS and lot numbering, notes, contracts,
+// invoices and receivables, the notes' accounting entries and the transaction log.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,7 +24,7 @@ public static class Aplicacao
     static readonly Dictionary<string, JObject> sessoes = new Dictionary<string, JObject>();
     static readonly object trava = new object();
 
-    // Nome do objeto no log de transações, como as telas o consultam
+    // Object name in the transaction log, as the screens query it
     static readonly Dictionary<string, string> nomesNoLog = new Dictionary<string, string>
     {
         [Notas] = "NOTAS FISCAIS DE SERVIÇOS",
@@ -40,8 +40,8 @@ public static class Aplicacao
         }
     }
 
-    // GET: argumentos nos segmentos depois da rota, em JSON. POST: o corpo é o último argumento nas
-    // rotas "...API/..." e o array dos argumentos nas classes de serviço.
+    // GET: arguments as JSON in the segments after the route. POST: the body is the last argument on
+    // "...API/..." routes and the argument array on the service classes.
     public static void Trata(HttpListenerContext contexto, string caminho)
     {
         var segmentos = caminho.Split('?')[0].Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToList();
@@ -95,7 +95,7 @@ public static class Aplicacao
         ["AdministracaoAPI/Login"] = a => entra((string)a[0]["Usuario"], (string)a[0]["Senha"]),
         ["AdministracaoAPI/Preferencias/Salva"] = a => salvaPreferencia((string)a[0]["Chave"], a[0]["Valor"]),
 
-        // Cadastros genéricos: lista (com filtro opcional de igualdade por propriedade), gravação e exclusão
+        // Generic records: list (with optional per-property equality filter), save and delete
         ["AdministracaoAPI/Cadastros/Lista"] = a => itens((string)a[0]).Where(o => a.Length < 2 || ((JObject)a[1]).Properties().All(p => JToken.DeepEquals(o[p.Name] ?? JValue.CreateNull(), p.Value))).ToList(),
         ["AdministracaoAPI/Cadastros/Salva"] = a => salva((string)a[0], (JObject)a[1]),
         ["AdministracaoAPI/Cadastros/Exclui"] = a => exclui((string)a[0], a[1]),
@@ -154,7 +154,7 @@ public static class Aplicacao
 
     static JObject consulta(string nome, JToken id) => itens(nome).FirstOrDefault(o => JToken.DeepEquals(o["Id"], id));
 
-    // Id novo para o objeto sem Id (ou com Id desconhecido), TimeStamp novo a cada gravação
+    // New Id for an object without one (or with an unknown Id), new TimeStamp on every save
     static JObject salva(string nome, JObject objeto, string operacao = null, string descricao = null)
     {
         var existente = consulta(nome, objeto["Id"]);
@@ -176,7 +176,7 @@ public static class Aplicacao
         return objeto;
     }
 
-    // Grava sobre o objeto que tiver os mesmos valores nas chaves
+    // Saves over the object with the same key values
     static JObject substitui(string nome, JObject objeto, params string[] chaves)
     {
         objeto["Id"] = itens(nome).FirstOrDefault(o => chaves.All(c => JToken.DeepEquals(o[c], objeto[c])))?["Id"] ?? 0;
@@ -231,7 +231,7 @@ public static class Aplicacao
 
     #region Contratos
 
-    // Valores faturado e recebido a partir da situação das parcelas
+    // Invoiced and received amounts from the instalments' status
     static JObject salvaContrato(JObject contrato)
     {
         contrato["ValorFaturado"] = parcelas(contrato, "Faturado", "Compensado").Sum(p => (decimal)p["Valor"]);
@@ -269,14 +269,13 @@ public static class Aplicacao
 
     static bool preenchido(JToken valor) => valor != null && valor.Type != JTokenType.Null;
 
-    // RPS novo recebe o número seguinte da empresa e série; os itens da fila passam a apontar para a
-    // nota e os retirados dela voltam para a fila.
+    // A new RPS gets the company and series' next number; queue items now point to the note and
+    // those removed from it return to the queue.
     static JObject salvaNota(JObject nota)
     {
         if ((int)nota["Id"] == 0)
             nota["NumeroDoRPS"] = itens(Notas).Where(n => JToken.DeepEquals(n["IdEmpresa"], nota["IdEmpresa"]) && (string)n["Serie"] == (string)nota["Serie"])
                 .Select(n => (int?)n["NumeroDoRPS"] ?? 0).DefaultIfEmpty().Max() + 1;
-        // O e-mail cadastrado do cliente, para o envio da nota
         nota["EmailParaEnvioDaNota"] = consulta("Clientes", nota["IdCliente"])?["Email"];
         nota = salva(Notas, nota);
         var faturaveis = nota["Itens"].Select(i => (int?)i["IdFaturavel"]).ToList();
@@ -285,7 +284,7 @@ public static class Aplicacao
         return nota;
     }
 
-    // Nota nova (não gravada) da empresa, com o serviço, a conta de receita e os impostos da empresa
+    // New (unsaved) note for the company, with its service, revenue account and taxes
     static NotaFiscalDeServicosDTO criaNota(ParametrosParaNotasFiscaisDeServicosDTO p, JObject cliente, JObject faturavel)
     {
         var empresa = consulta("Empresas", p.IdEmpresa)?.ToObject<EmpresaDTO>() ?? throw new Exception("Empresa não encontrada!");
@@ -316,7 +315,7 @@ public static class Aplicacao
             CodigoTomDoMunicipioDePrestacao = municipio?.CodigoTom,
             NomeDoMunicipioDePrestacao = municipio?.Nome
         };
-        // Natureza 3 não tem ISS, como no editor da nota
+        // Nature 3 has no ISS, as in the note editor
         foreach (var imposto in itens("Impostos").Where(i => (int)i["IdEmpresa"] == empresa.Id).Select(i => i.ToObject<Imposto>())
                      .Where(i => i.Ativo && !(i.Nome == "ISS" && nota.NaturezaTributacaoMunicipal == 3)))
         {
@@ -364,7 +363,7 @@ public static class Aplicacao
         return nota;
     }
 
-    // Uma nota por item da fila, ou por cliente quando as notas do mesmo sacado são consolidadas
+    // One note per queue item, or per client when the same payer's notes are consolidated
     static List<NotaFiscalDeServicosDTO> criaNotasAPartirDaFila(ParametrosParaNotasFiscaisDeServicosDTO p)
     {
         var selecionados = p.Faturaveis.Select(f => new { Valores = f, Faturavel = consulta("Faturaveis", f.Id) ?? throw new Exception($"Item a faturar {f.Id} não encontrado!") }).ToList();
@@ -454,7 +453,7 @@ public static class Aplicacao
     static List<JObject> contasAReceber(JObject nota) =>
         itens("ContasAReceber").Where(c => preenchido(nota["IdFatura"]) && JToken.DeepEquals(c["IdFatura"], nota["IdFatura"])).ToList();
 
-    // Uma fatura por nota, com uma conta a receber do valor líquido no vencimento da nota
+    // One invoice per note, with a receivable for the net amount on the note's due date
     static object fatura(List<JObject> notas)
     {
         var recusada = notas.FirstOrDefault(n => preenchido(n["IdFatura"]) || preenchido(n["DataDoCancelamento"]));
@@ -485,7 +484,7 @@ public static class Aplicacao
         return null;
     }
 
-    // Nota já cancelada, ou com conta a receber já recebida em parte, não pode ser cancelada
+    // A note already cancelled, or with a partly received receivable, can't be cancelled
     static object verificaCancelamento(JObject nota)
     {
         if (preenchido(nota["DataDoCancelamento"]))
@@ -495,7 +494,7 @@ public static class Aplicacao
         return null;
     }
 
-    // Exclui a fatura e as contas a receber da nota e devolve os seus itens à fila de faturamento
+    // Deletes the note's invoice and receivables and returns its items to the billing queue
     static object cancelaNota(JObject nota)
     {
         verificaCancelamento(nota);
@@ -547,7 +546,7 @@ public static class Aplicacao
         return envio;
     }
 
-    // Registra o envio no log de cada nota e, se pedido, grava os endereços no cadastro do cliente
+    // Logs the sending on each note and, if asked, saves the addresses to the client's record
     static object registraEnvioPorEmail(EnvioDeNotasFiscaisDeServicosPorEmailDTO envio)
     {
         foreach (var cliente in envio.Clientes)
@@ -567,8 +566,8 @@ public static class Aplicacao
         return null;
     }
 
-    // Receita: débito em clientes e crédito nas contas de receita da nota. Impostos: débito em
-    // impostos sobre serviços e crédito na conta de cada imposto. Nota cancelada não é contabilizada.
+    // Revenue: debit clients, credit the note's revenue accounts. Taxes: debit taxes on services,
+    // credit each tax's account. A cancelled note isn't posted.
     static LancamentoContabilDTO lancamento(string origem, JObject nota)
     {
         var n = nota.ToObject<NotaFiscalDeServicosDTO>();
@@ -598,7 +597,7 @@ public static class Aplicacao
 
     #region Lotes de RPS
 
-    // O lote é gravado sem as notas (com a série delas); cada nota recebe o lote e a sua situação
+    // The lot is saved without its notes (but with their series); each note gets the lot and its status
     static JObject salvaLote(JObject lote)
     {
         var notas = lote["Notas"].Cast<JObject>().ToList();

@@ -1,6 +1,6 @@
-// Stand-in da API da calculadora de tributos IBS/CBS (chamada por WebserviceClients.Rest.CalculadoraRestClient),
-// no segmento "ibscbs": "calculadora/base-calculo/cbs-ibs-mercadorias" e "calculadora/regime-geral", com as
-// alíquotas da tabela abaixo; uma recusa (ano sem IBS/CBS) sai como erro com a mensagem.
+// Stand-in for the IBS/CBS tax calculator API (called by WebserviceClients.Rest.CalculadoraRestClient),
+// under segment "ibscbs": "calculadora/base-calculo/cbs-ibs-mercadorias" and "calculadora/regime-geral", using
+// the rates below; a refusal (year without IBS/CBS) is returned as an error with the message.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +10,7 @@ using Newtonsoft.Json.Linq;
 
 public static class Calculadora
 {
-    // Alíquotas (%) a partir de cada ano: CBS, IBS estadual, IBS municipal
+    // Rates (%) from each year on: CBS, state IBS, municipal IBS
     static readonly SortedDictionary<int, decimal[]> aliquotas = new SortedDictionary<int, decimal[]>
     {
         [2026] = new[] { 0.9M, 0.1M, 0M },
@@ -39,7 +39,7 @@ public static class Calculadora
         Servidor.Responde(contexto, 200, JsonConvert.SerializeObject(resultado), "application/json");
     }
 
-    // Valor do bem com os acréscimos e tributos por dentro, sem ICMS, ISS, PIS e Cofins
+    // Value of the goods plus surcharges and embedded taxes, minus ICMS, ISS, PIS and Cofins
     static decimal baseDeCalculo(JObject p)
     {
         decimal v(string nome) => (decimal?)p[nome] ?? 0M;

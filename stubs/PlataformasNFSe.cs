@@ -1,7 +1,7 @@
-// Stand-in das seis plataformas de NFS-e chamadas pelos serviços GRNFSe: Elotech, IPM, Sonner,
-// Betha Sistemas e Gif (XML no leiaute ABRASF simplificado de GRNFSe.NFSeComum) e o emissor
-// nacional (JSON). Emite números e códigos de verificação por plataforma e CNPJ, guarda o que
-// emitiu, responde protocolo e consulta aos lotes assíncronos, cancela e serve páginas e PDFs.
+// Stand-in for the six NFS-e platforms called by the GRNFSe services: Elotech, IPM, Sonner,
+// Betha Sistemas and Gif (XML in GRNFSe.NFSeComum's simplified ABRASF layout) and the national
+// issuer (JSON). Issues numbers and verification codes per platform and CNPJ, keeps what it issued,
+// answers protocol and query for async lots, cancels, and serves pages and PDFs.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,8 +26,8 @@ public static class PlataformasNFSe
     static readonly Dictionary<string, XElement> lotes = new Dictionary<string, XElement>();
     static readonly Random aleatorio = new Random();
 
-    // Havendo erro em algum RPS, nenhum é emitido; senão cada um recebe o próximo número da
-    // plataforma para o CNPJ e um código de verificação de 16 caracteres. Chamar com emitidas travada.
+    // If any RPS has an error, none is issued; otherwise each gets the platform's next number for the
+    // CNPJ and a 16-character verification code. Call with emitidas locked.
     static List<string> emite(List<NFSeEmitida> rpss)
     {
         var erros = rpss.Where(r => r.Valor <= 0)
@@ -43,8 +43,8 @@ public static class PlataformasNFSe
         {
             r.Numero = emitidas.Where(e => e.Plataforma == r.Plataforma && e.Cnpj == r.Cnpj).Select(e => e.Numero).DefaultIfEmpty().Max() + 1;
             r.Codigo = Guid.NewGuid().ToString("N").Substring(0, 16).ToUpper();
-            // Gif: UF, CNPJ, ano, série (posições 18 a 20) e número.
-            // Nacional: município, ambiente, tipo de inscrição, CNPJ, número, ano e mês, código numérico e dígito.
+            // Gif: UF, CNPJ, year, series (positions 18 to 20) and number.
+            // National: municipality, environment, registration type, CNPJ, number, year and month, numeric code and check digit.
             if (r.Uf != null)
             {
                 r.Chave = $"{r.Uf}{r.Cnpj}{r.Data:yy}{r.Serie.PadLeft(3, '0')}{r.Numero:D9}";
@@ -74,7 +74,7 @@ public static class PlataformasNFSe
         return null;
     }
 
-    // PDF de uma página escrito à mão, com os dados da nota em Helvetica (texto ASCII).
+    // Hand-written one-page PDF with the note's data in Helvetica (ASCII text).
     static byte[] pdf(NFSeEmitida n)
     {
         var linhas = new[]
@@ -108,9 +108,9 @@ public static class PlataformasNFSe
         return Encoding.ASCII.GetBytes(saida.ToString());
     }
 
-    // GET ".../relatorioNotaFiscal.action?id=<código>" é o PDF da nota (o Link das respostas aponta para
-    // ele). Qualquer outro GET é a página de visualização da nota cujo código ou chave é o parâmetro
-    // codigoAutenticidade (Elotech) ou o último segmento do caminho, com o link do relatório (Sonner).
+    // GET ".../relatorioNotaFiscal.action?id=<code>" is the note's PDF (the responses' Link points to
+    // it). Any other GET is the view page of the note whose code or key is the codigoAutenticidade
+    // parameter (Elotech) or the path's last segment, with the report link (Sonner).
     static void trataConsultaWeb(HttpListenerContext contexto, string caminho)
     {
         var id = contexto.Request.QueryString["id"];
@@ -132,7 +132,7 @@ public static class PlataformasNFSe
         }
     }
 
-    // Plataformas ABRASF: a operação é o elemento raiz do XML recebido.
+    // ABRASF platforms: the operation is the received XML's root element.
     public static void TrataAbrasf(HttpListenerContext contexto, string caminho, string plataforma)
     {
         if (contexto.Request.HttpMethod == "GET")
@@ -166,7 +166,7 @@ public static class PlataformasNFSe
         {
             if (operacao == "EnviarLoteRpsEnvio")
             {
-                // Assíncrono: o lote é processado no recebimento e o resultado aguarda a consulta.
+                // Async: the lot is processed on receipt and the result waits for the query.
                 var protocolo = Guid.NewGuid().ToString("N");
                 var erros = emite(rpss);
                 lotes[protocolo] = resposta(erros.Count == 0 ? rpss : new List<NFSeEmitida>(), erros);
@@ -201,8 +201,8 @@ public static class PlataformasNFSe
         Servidor.Responde(contexto, 200, saida.ToString(), "text/xml; charset=utf-8");
     }
 
-    // Emissor nacional: POST nfse (a DPS em JSON), POST nfse/<chave>/eventos (cancelamento) e
-    // GET danfse/<chave> (o PDF da DANFSe). Recusas vêm em {"erro": ...}.
+    // National issuer: POST nfse (the DPS as JSON), POST nfse/<key>/eventos (cancellation) and
+    // GET danfse/<key> (the DANFSe PDF). Refusals come as {"erro": ...}.
     public static void TrataNacional(HttpListenerContext contexto, string caminho)
     {
         var partes = caminho.Trim('/').Split('/');

@@ -1,5 +1,5 @@
-// Hospedeiro dos stand-ins dos servidores que o programa chama: um HttpListener em 127.0.0.1 que
-// entrega cada pedido ao stand-in do primeiro segmento do caminho ("app" = servidor de aplicação).
+// Host for stand-ins of the servers the program calls: an HttpListener on 127.0.0.1 that hands
+// each request to the stand-in named by the path's first segment ("app" = application server).
 using System;
 using System.IO;
 using System.Linq;
@@ -12,10 +12,10 @@ public static class Servidor
     static HttpListener ouvinte;
     static Thread escuta;
 
-    // Recarrega os dados de stubs/dados.json e passa a atender na porta; o SMTP grava cada mensagem na pasta de e-mails
+    // Reloads stubs/dados.json and starts listening on the port; the SMTP stand-in saves each message to the e-mail folder
     public static void Inicia(int porta, int portaSmtp, string pastaDeEmails)
     {
-        // CodeBase: a pasta do assembly mesmo quando o executor de testes o copia para outra (shadow copy)
+        // CodeBase: the assembly's own folder even when the test runner copies it elsewhere (shadow copy)
         var pasta = Path.GetDirectoryName(new Uri(typeof(Servidor).Assembly.CodeBase).LocalPath);
         Aplicacao.Carrega(File.ReadAllText(Path.Combine(pasta, "dados.json")).Replace("{porta}", porta.ToString()).Replace("{portaSmtp}", portaSmtp.ToString()));
         SmtpSink.Inicia(portaSmtp, pastaDeEmails);
@@ -35,13 +35,13 @@ public static class Servidor
             }
             catch (Exception)
             {
-                // Para() fechou o ouvinte
+                // Para() closed the listener
             }
         }) { IsBackground = true };
         escuta.Start();
     }
 
-    // Espera a linha de escuta terminar, para que nenhuma fique presa no GetContext ao fim do processo
+    // Waits for the listening thread to end, so none is left stuck in GetContext when the process exits
     public static void Para()
     {
         SmtpSink.Para();

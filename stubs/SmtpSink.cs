@@ -1,5 +1,5 @@
-// Stand-in do servidor SMTP da conta de e-mail (usado por Infra.Email.EmailSender): aceita HELO/EHLO,
-// AUTH LOGIN, MAIL, RCPT, DATA e QUIT e grava cada mensagem recebida na pasta como um arquivo .eml.
+// Stand-in for the e-mail account's SMTP server (used by Infra.Email.EmailSender): accepts HELO/EHLO,
+// AUTH LOGIN, MAIL, RCPT, DATA and QUIT and saves each received message to the folder as an .eml file.
 using System;
 using System.IO;
 using System.Net;
@@ -28,7 +28,7 @@ public static class SmtpSink
             }
             catch (Exception)
             {
-                // Para() fechou o ouvinte
+                // Para() closed the listener
             }
         }) { IsBackground = true }.Start();
     }
@@ -56,7 +56,7 @@ public static class SmtpSink
                 }
                 else if (comando.StartsWith("AUTH LOGIN"))
                 {
-                    // O usuário pode vir já no comando; usuário e senha são aceitos como vierem
+                    // The user name may come with the command; any user name and password are accepted
                     if (comando.Split(' ').Length < 3)
                     {
                         escritor.WriteLine("334 VXNlcm5hbWU6");

@@ -18,8 +18,8 @@ using Xunit;
 namespace QuateVel.Tests
 {
     /// <summary>
-    /// Os stand-ins no próprio processo, numa porta livre, com o programa apontado para eles e o
-    /// usuário admin logado, como no início do programa.
+    /// The stand-ins in-process on a free port, with the program pointed at them and the admin user
+    /// logged in, as at program start.
     /// </summary>
     public class Ambiente : IDisposable
     {
@@ -41,7 +41,7 @@ namespace QuateVel.Tests
             Entra("admin");
         }
 
-        // Entra com outro usuário; as caches são recarregadas para a nova sessão
+        // Logs in as another user; the caches are reloaded for the new session
         public static void Entra(string usuario)
         {
             Login.Entra(usuario, usuario);
@@ -65,7 +65,7 @@ namespace QuateVel.Tests
     {
     }
 
-    /// <summary>Base das telas falsas: guarda as mensagens e o fechamento.</summary>
+    /// <summary>Base of the fake screens: records messages and closing.</summary>
     public class TelaFalsa : IView
     {
         public List<string> Mensagens { get; } = new List<string>();

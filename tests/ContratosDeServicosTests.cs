@@ -15,8 +15,8 @@ using static DataTransfer.DTO.ContratoDeServicosDTO;
 
 namespace QuateVel.Tests
 {
-    // As telas falsas dos contratos juntam os view models como as telas reais: a lista abre o editor do
-    // contrato, que abre o editor do item.
+    // The fake contract screens wire the view models like the real ones: the list opens the contract
+    // editor, which opens the item editor.
     public class TelaDeContratos : TelaFalsa, IContratosDeServicosView
     {
         public Func<ContratoDeServicosDTO, bool, bool> AoEditar = (contrato, somenteLeitura) => false;
@@ -33,7 +33,7 @@ namespace QuateVel.Tests
 
     public class TelaDeContrato : TelaFalsa, IContratoDeServicosView
     {
-        // Edita o item e devolve se o usuário pressionou OK; null cancela sem editar
+        // Edits the item and returns whether the user pressed OK; null cancels without editing
         public Func<ItemDeContratoDeServicosViewModel, bool> AoEditarItem;
 
         public bool EditaItemDeContrato(ContratoDeServicosDTO contrato, ItemDTO item, bool isModoConsulta)
@@ -70,7 +70,7 @@ namespace QuateVel.Tests
             return true;
         }
 
-        // O editor do contrato sobre o DTO recebido: altera, salva e fecha se salvou
+        // Contract editor on the given DTO: changes, saves, and closes if saved
         private static bool editaESalva(ContratoDeServicosDTO contrato, bool somenteLeitura, Action<ContratoDeServicosViewModel> altera, Func<ItemDeContratoDeServicosViewModel, bool> alteraItem = null)
         {
             var telaDoContrato = new TelaDeContrato { AoEditarItem = alteraItem ?? consultoriaMensal };
@@ -80,7 +80,7 @@ namespace QuateVel.Tests
             return telaDoContrato.Fechou == true;
         }
 
-        // K5: Incluir, com um item de consultoria mensal, para o cliente 3
+        // K5: Incluir, with a monthly consulting item, for client 3
         private ContratosDeServicosViewModel.ContratoVM incluiContrato(ContratosDeServicosViewModel vm, string numero)
         {
             tela.AoEditar = (contrato, somenteLeitura) => editaESalva(contrato, somenteLeitura, c =>
@@ -166,7 +166,7 @@ namespace QuateVel.Tests
 
             vm.FiltraContratos("NomeDaEmpresa");
 
-            // As opções são os valores da coluna, todos marcados
+            // The options are the column's values, all checked
             Assert.Contains(("Cascavel Tecnologia", true), recebidas);
             Assert.Contains(("Curitiba Engenharia", true), recebidas);
             Assert.Contains(vm.Contratos, c => c.Id == 2);
@@ -175,7 +175,7 @@ namespace QuateVel.Tests
             Assert.False(vm.FiltroAtivado("NomeDoCliente"));
             assertTotais(vm);
 
-            // Cancelado, nada muda; as opções guardadas voltam com a escolha anterior
+            // Cancelled, nothing changes; the stored options come back with the previous choice
             var antes = vm.Contratos.ToList();
             tela.AoFiltrar = opcoes =>
             {
@@ -244,7 +244,7 @@ namespace QuateVel.Tests
             Assert.Contains("não encontrado", Assert.ThrowsAny<Exception>(() => consulta(contrato.Id)).Message);
             assertTotais(vm);
 
-            // A linha de totais não é um contrato; um contrato com parcelas faturadas é recusado pelo servidor
+            // The totals row isn't a contract; the server refuses a contract with invoiced instalments
             vm.ExcluiContrato(new[] { vm.Contratos.LastIndex });
             Assert.Empty(tela.Mensagens);
             vm.ExcluiContrato(linha(vm, 1));
@@ -281,7 +281,7 @@ namespace QuateVel.Tests
             Assert.Equal("Inclusão", Assert.Single(transacoes)["Operacao"]);
         }
 
-        // Escolhe o arquivo no diálogo de abertura do Mono (caixa do nome e botão Open); fecha-o se continuar aberto
+        // Picks the file in Mono's open dialog (name box and Open button); closes it if still open
         private static Timer escolheNoDialogo(string arquivo)
         {
             var timer = new Timer { Interval = 200 };
@@ -341,7 +341,7 @@ namespace QuateVel.Tests
             Assert.Equal((new DateTime(2026, 3, 1), 4, Cache.ContaContabilCache.ContasDeReceita.First().Id, 10),
                 (item.VencimentoPrimeiraFatura, item.IdSacado, item.IdContaDeReceita, item.Parcelas.Count));
 
-            // A alteração cancelada não muda o item; a confirmada muda o mesmo objeto da lista
+            // A cancelled change leaves the item as is; a confirmed one changes the same list object
             telaDoContrato.AoEditarItem = i => { i.ValorTotal = 1; return false; };
             vm.AlteraItem(0);
             Assert.Equal(1000M, item.ValorTotal);
@@ -412,7 +412,7 @@ namespace QuateVel.Tests
             vm.SelecionaSacado();
             Assert.Equal((4, "Gama Transportes Ltda"), (vm.Item.IdSacado, vm.NomeDoSacado));
 
-            // Os códigos NBS são os do serviço ISS escolhido
+            // The NBS codes are the chosen ISS service's
             vm.IdServicoISS = 1;
             Assert.Equal(new[] { 1, 4 }, vm.ServicosNbs.Select(n => n.Id));
 
@@ -448,7 +448,7 @@ namespace QuateVel.Tests
             vm.GeraParcelas();
             Assert.Equal(vencimentos, string.Join(" ", vm.Parcelas.Select(p => p.DataDeVencimento.ToString("dd/MM"))));
 
-            // Gerar de novo só preenche os meses que faltam, qualquer que seja o dia das parcelas existentes
+            // Generating again only fills the missing months, whatever the existing instalments' day
             var meses = vm.Parcelas.Select(p => p.DataDeVencimento.Month).ToList();
             vm.ExcluiParcela(1);
             vm.Parcelas[0].DataDeVencimento = new DateTime(2026, 1, 5);
@@ -465,7 +465,7 @@ namespace QuateVel.Tests
                 item.AdicionaParcela(new ParcelaDTO { Situacao = situacao, Valor = 10 });
             var tela = new TelaDeItem();
 
-            // Em consulta nada muda
+            // Read-only: nothing changes
             var consulta = editorDoItem(tela, item, consulta: true);
             consulta.CancelaParcela(3);
             consulta.ExcluiParcela(3);
@@ -484,7 +484,7 @@ namespace QuateVel.Tests
             Assert.Equal(new[] { "Faturado", "Compensado" }, item.Parcelas.Select(p => p.Situacao));
             Assert.Equal(new[] { "Parcela já compensada. Exclusão não permitida!", "Parcela já faturada. Exclusão não permitida!" }, tela.Mensagens);
 
-            // Sem faturamento, as parcelas não faturadas saem
+            // With "Sem faturamento", uninvoiced instalments are removed
             vm.IncluiParcela();
             vm.FormaDeRemuneracao = "Sem faturamento";
             Assert.Equal(new[] { "Faturado", "Compensado" }, item.Parcelas.Select(p => p.Situacao));

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace QuateVel.Tests
 {
-    // Serviços de tela dos modelos WPF: guardam os erros em vez de abrir uma caixa de mensagem
+    // View services for the WPF view models: record errors instead of opening a message box
     public class ServicosDeTelaFalsos : IViewServices
     {
         public List<string> Erros { get; } = new List<string>();
@@ -33,7 +33,7 @@ namespace QuateVel.Tests
     {
         private readonly ServicosDeTelaFalsos servicos = new ServicosDeTelaFalsos();
 
-        // Os modelos de serviços ISS criam os próprios ViewServices (MessageBox): troca-os pelos falsos
+        // The ISS service view models create their own ViewServices (MessageBox): swap in the fakes
         private T semCaixas<T>(T vm)
         {
             typeof(T).GetField("viewServices", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(vm, servicos);
@@ -60,7 +60,7 @@ namespace QuateVel.Tests
             var descricoes = vm.Servicos.Select(s => s.Descricao).ToList();
             Assert.Equal(descricoes.OrderBy(d => d, StringComparer.CurrentCulture), descricoes);
 
-            // O editor troca NBS, CST e classe e salva; a linha mostra os novos códigos
+            // The editor changes NBS, CST and class and saves; the row shows the new codes
             tela.AoEditar = servico =>
             {
                 var editor = semCaixas(new ServicoISSViewModel(servico, false));
@@ -107,7 +107,7 @@ namespace QuateVel.Tests
             var servico = new ServicoISSDTO { IdSituacaoTributaria = 1, IdClasseTributaria = 1 };
             var vm = semCaixas(new ServicoISSViewModel(servico, true));
 
-            // O CST 410 não tem classe de NFS-e
+            // CST 410 has no NFS-e class
             Assert.Equal(new[] { "000", "200" }, vm.SituacoesTributarias.Select(s => s.Situacao.Cst));
             Assert.Equal(new[] { 1 }, vm.ClassesTributarias.Select(c => c.Id));
             Assert.Equal(("Collapsed", "FECHAR"), (vm.VisibilidadeDoBotaoSalvar, vm.RotuloDoBotaoCancelar));
@@ -182,7 +182,7 @@ namespace QuateVel.Tests
         [Fact]
         public void S5_ObservacoesDeFaturavelEmBrancoFicamNulas()
         {
-            // O modelo é interno ao programa
+            // The view model is internal to the program
             var tipo = typeof(JustificativaDeCancelamentoDeNFSeViewModel).Assembly.GetType("QuateVel.ViewModels.ObservacoesDeFaturavelViewModel");
             var observacoes = new ObservacoesDeFaturavelDTO { Texto = "Anterior" };
             var tela = new TelaFalsa();

@@ -30,7 +30,7 @@ namespace QuateVel.Tests
         private static NotaFiscalDeServicosDTO.Imposto Imposto(NotaFiscalDeServicosDTO nota, string nome) =>
             nota.Impostos.Single(i => i.NomeDoImposto == nome);
 
-        // Como o editor: total dos serviços, bases das retenções e depois a nota.
+        // As the editor does: services total, withholding bases, then the note.
         private void Calcula(NotaFiscalDeServicosDTO nota, PlataformaNFSeVO plataforma = null, decimal minimoPisCofinsCsll = 215.05M)
         {
             plataforma = plataforma ?? PlataformaNFSeVO.Nacional;
@@ -47,7 +47,7 @@ namespace QuateVel.Tests
             nota.ValorDescontoIncondicionado = 50;
 
             Calcula(nota);
-            // Recalcular não acrescenta outra linha TOTAL
+            // Recalculating adds no second TOTAL row
             calculator.CalculaNota(PlataformaNFSeVO.Nacional, nota);
 
             Assert.Equal(1000M, nota.ValorTotalDosServicos);
@@ -85,14 +85,14 @@ namespace QuateVel.Tests
         [Fact]
         public void MinimosDeRetencao()
         {
-            // Total igual ao mínimo de PIS/COFINS/CSLL: base zero.
+            // Total equal to the PIS/COFINS/CSLL minimum: zero base.
             var nota = CriaNota(215.05M);
             Calcula(nota);
             Assert.Equal(0M, Imposto(nota, "PIS").BaseDeCalculoDaRetencao);
             Assert.Equal(0M, Imposto(nota, "CSLL").ValorRetido);
             Assert.Equal(215.05M, Imposto(nota, "IR").BaseDeCalculoDaRetencao);
 
-            // IR retido de 9,99 abaixo do mínimo de 10: descartado inteiro.
+            // Withheld IR of 9.99, below the minimum of 10: dropped entirely.
             nota = CriaNota(666M);
             Calcula(nota);
             Assert.Equal(0M, Imposto(nota, "IR").ValorRetido);

@@ -13,16 +13,16 @@ using Xunit;
 namespace QuateVel.Tests
 {
     /// <summary>
-    /// O editor da nota (NotaFiscalDeServicosViewModel) sobre uma nota nova criada pelo servidor,
-    /// com a calculadora de IBS/CBS stand-in.
+    /// The note editor (NotaFiscalDeServicosViewModel) on a new note created by the server,
+    /// with the stand-in IBS/CBS calculator.
     /// </summary>
     [Collection("Servidor")]
     public class NotaFiscalDeServicosEditorTests
     {
         private readonly EditorFalso tela = new EditorFalso();
 
-        // A nota nova da empresa, como Incluir a cria, com os itens vindos da fila; emitida em 2026,
-        // cujas alíquotas de IBS/CBS (CBS 0,9% e IBS estadual 0,1%) a calculadora stand-in aplica
+        // The company's new note as Incluir creates it, with items from the queue; issued in 2026,
+        // whose IBS/CBS rates (CBS 0.9%, state IBS 0.1%) the stand-in calculator applies
         private NotaFiscalDeServicosViewModel Abre(int idEmpresa, params NotaFiscalDeServicosDTO.Item[] itens)
         {
             var nota = RestClient.Post<NotaFiscalDeServicosDTO>("ServicosAPI/NotasFiscaisDeServicos/CriaNota", new ParametrosParaNotasFiscaisDeServicosDTO { IdEmpresa = idEmpresa, IdContaDeReceita = 3 });
@@ -35,7 +35,7 @@ namespace QuateVel.Tests
         private static NotaFiscalDeServicosDTO.Imposto Iss(NotaFiscalDeServicosViewModel vm) =>
             vm.Nota.Impostos.SingleOrDefault(i => i.NomeDoImposto == "ISS");
 
-        // E1: cliente, valores, descontos, deduções, vencimento e natureza refazem retenções e totais
+        // E1: client, amounts, discounts, deductions, due date and nature recompute withholdings and totals
         [Fact]
         public void CalculaANotaACadaAlteracao()
         {
@@ -65,7 +65,7 @@ namespace QuateVel.Tests
             vm.DataDeVencimento = "10/01/2027";
             Assert.Equal(new DateTime(2027, 1, 10), vm.Nota.DataDeVencimento);
 
-            // Pessoa física: sem retenções
+            // Individual: no withholdings
             vm.IdCliente = 3;
             Assert.Equal("123.456.789-09", vm.CnpjCpfDoCliente);
             Assert.Equal(0M, vm.ValorImpostosRetidos);
@@ -74,7 +74,7 @@ namespace QuateVel.Tests
             Assert.Empty(tela.Mensagens);
         }
 
-        // E2: serviço ISS, NBS (escolhido quando único) e local da prestação; IBS/CBS pela calculadora
+        // E2: ISS service, NBS (chosen when only one) and place of service; IBS/CBS from the calculator
         [Fact]
         public void EscolheServicosELocalDaPrestacao()
         {
@@ -100,7 +100,7 @@ namespace QuateVel.Tests
             Assert.Empty(tela.Mensagens);
         }
 
-        // E3: o IBS/CBS editado no diálogo só muda a nota quando confirmado
+        // E3: IBS/CBS edited in the dialog changes the note only when confirmed
         [Fact]
         public void AlteraIbsCbs()
         {
@@ -127,7 +127,7 @@ namespace QuateVel.Tests
             Assert.Equal(4115200, parametros.municipio);
         }
 
-        // E4: reembolsos (Gif) somados pelo valor líquido ao total da nota
+        // E4: reimbursements (Gif) added to the note total at their net value
         [Fact]
         public void EditaReembolsos()
         {
@@ -148,7 +148,7 @@ namespace QuateVel.Tests
             Assert.Equal("Pedágio", vm.Nota.Reembolsos.Single().Descricao);
         }
 
-        // E5: a discriminação pelos itens e, no faturamento por empenho, pelo modelo escolhido
+        // E5: service description from the items and, with billing by commitment (empenho), from the chosen template
         [Fact]
         public void GeraDiscriminacao()
         {
@@ -173,7 +173,7 @@ namespace QuateVel.Tests
             Assert.Equal(porItens + "\r\nDocumentos faturados: Contrato de serviços 7", vm.DiscriminacaoDosServicos);
         }
 
-        // E6: o item excluído sai do total e da nota recalculada; fora da lista, mensagem
+        // E6: a deleted item leaves the total and the recalculated note; outside the list, a message
         [Fact]
         public void ExcluiItem()
         {
@@ -186,12 +186,12 @@ namespace QuateVel.Tests
 
             Assert.Equal("Suporte", vm.Nota.Itens.Single().Descricao);
             Assert.Equal(400M, vm.ValorTotalDosServicos);
-            // PIS 2,60, COFINS 12 e CSLL 4 retidos; o IR de 6 fica abaixo do mínimo de 10
+            // PIS 2.60, COFINS 12 and CSLL 4 withheld; IR of 6 is below the minimum of 10
             Assert.Equal(381.40M, vm.ValorTotalLiquido);
             Assert.Single(tela.Mensagens);
         }
 
-        // E7: a nota validada, gravada no servidor sem a linha de totais, e as preferências guardadas
+        // E7: the note validated and saved on the server without the totals row, and preferences stored
         [Fact]
         public void SalvaNota()
         {
@@ -213,7 +213,7 @@ namespace QuateVel.Tests
             Assert.Equal("2", Login.GetPreferencia("ID_SERVICO_ISS"));
             Assert.Equal("3", Login.GetPreferencia("ID_CONTA_DE_RECEITA"));
 
-            // Só para consulta nada se altera nem se grava
+            // Read-only: nothing changes or is saved
             var consulta = new EditorFalso();
             var somenteConsulta = new NotaFiscalDeServicosViewModel(consulta, gravada, Cache.EmpresaCache.Consulta(1), true);
             somenteConsulta.Apresenta();

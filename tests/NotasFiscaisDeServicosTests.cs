@@ -12,13 +12,13 @@ using Xunit;
 namespace QuateVel.Tests
 {
     /// <summary>
-    /// A lista das notas fiscais de serviços (NotasFiscaisDeServicosViewModel) acionada como pelos
-    /// botões e menus da tela, sobre o servidor stand-in.
+    /// The service notes list (NotasFiscaisDeServicosViewModel) driven as by the screen's
+    /// buttons and menus, against the stand-in server.
     /// </summary>
     [Collection("Servidor")]
     public class NotasFiscaisDeServicosTests
     {
-        // N4: a nota criada no servidor, editada e gravada entra antes da linha de totais
+        // N4: a note created on the server, edited and saved goes in before the totals row
         [Fact]
         public void IncluiNota()
         {
@@ -36,13 +36,13 @@ namespace QuateVel.Tests
             Assert.Equal(linha.Nota.Id, tela.NaArvore.Id);
             Assert.Equal(1000M, TelaDeNotas.Consulta(linha.Nota.Id).ValorTotalDosServicos);
 
-            // Fechado o editor sem gravar, nada muda
+            // Editor closed without saving: nothing changes
             tela.Edicao = null;
             Assert.False(tela.Vm.IncluiNota());
             Assert.Equal(linhas + 1, tela.Vm.Notas.Count);
         }
 
-        // N5: itens da fila faturados numa nota por cliente, calculadas e gravadas juntas (IncluiRPSs)
+        // N5: queue items billed in one note per client, calculated and saved together (IncluiRPSs)
         [Fact]
         public void GeraNotasDaFila()
         {
@@ -66,11 +66,11 @@ namespace QuateVel.Tests
             Assert.Equal(2, tela.NaArvore.IdCliente);
         }
 
-        // N6 e N7: o editor abre só para consulta na nota cancelada e na consulta (a transmitida: PlataformasNFSeTests)
+        // N6 and N7: the editor opens read-only on a cancelled note and in query mode (transmitted ones: PlataformasNFSeTests)
         [Fact]
         public void AlteraEConsultaNota()
         {
-            // No mês da nota cancelada do seed, onde a nota incluída entra sem recarregar a lista
+            // In the month of the seed's cancelled note, where the added note appears without reloading the list
             var tela = new TelaDeNotas(4, new DateTime(2026, 12, 1));
             var cancelada = tela.Vm.Notas.ToList().FindIndex(n => n.DataDoCancelamento != null);
             var i = tela.Inclui();
@@ -87,7 +87,7 @@ namespace QuateVel.Tests
             Assert.Empty(tela.Mensagens);
         }
 
-        // N13: a fatura e a conta a receber do valor líquido; nota já faturada é recusada
+        // N13: invoice and receivable for the net amount; an already invoiced note is refused
         [Fact]
         public void FaturaNota()
         {
@@ -104,7 +104,7 @@ namespace QuateVel.Tests
             Assert.Equal("Para esta operação selecione apenas notas ainda não faturadas!", tela.Avisos.Single());
         }
 
-        // N23: o mês de competência atribuído e removido como pelos menus da tela (permissão 569)
+        // N23: accrual month set and removed as via the screen's menus (permission 569)
         [Fact]
         public void AtribuiERemoveMesDeCompetencia()
         {
@@ -122,7 +122,7 @@ namespace QuateVel.Tests
             Assert.Null(tela.Linha(i).DataDeReferencia);
         }
 
-        // N24: as duas caixas gravam METODO_GERACAO_DANFSE ("1" API do governo, "2" sistema)
+        // N24: both check boxes save METODO_GERACAO_DANFSE ("1" government API, "2" system)
         [Fact]
         public void AlteraMetodoDeGeracaoDaDanfse()
         {
@@ -145,7 +145,7 @@ namespace QuateVel.Tests
             Assert.Equal(new[] { "IsGerarDanfsePelaApiDoGoverno", "IsGerarDanfsePeloSistema", "IsGerarDanfsePeloSistema", "IsGerarDanfsePelaApiDoGoverno" }, avisos);
         }
 
-        // Sem seleção ou com a linha de totais nenhuma operação prossegue
+        // With no selection or the totals row, no operation proceeds
         [Fact]
         public void RecusaSelecaoVaziaELinhaDeTotais()
         {
@@ -168,7 +168,7 @@ namespace QuateVel.Tests
             Assert.Null(tela.Apresentada);
         }
 
-        // Usuário sem as permissões de cancelamento, faturamento e competência
+        // User without cancellation, invoicing and accrual-month permissions
         [Fact]
         public void RecusaSemPermissao()
         {

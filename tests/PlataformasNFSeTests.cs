@@ -13,8 +13,8 @@ using Xunit;
 namespace QuateVel.Tests
 {
     /// <summary>
-    /// Transmissão, consulta, cancelamento, e-mail e PDFs das notas em cada plataforma, pela lista
-    /// de notas e pelos stand-ins das plataformas.
+    /// Transmission, query, cancellation, e-mail and PDFs of notes on each platform, via the note
+    /// list and the platform stand-ins.
     /// </summary>
     [Collection("Servidor")]
     public class PlataformasNFSeTests
@@ -26,7 +26,7 @@ namespace QuateVel.Tests
             this.ambiente = ambiente;
         }
 
-        // N8, N9, N10 e N12 em cada plataforma: 1 Elotech, 2 IPM, 3 Sonner, 4 Gif, 5 Betha, 6 Nacional
+        // N8, N9, N10 and N12 on each platform: 1 Elotech, 2 IPM, 3 Sonner, 4 Gif, 5 Betha, 6 Nacional
         [Theory]
         [InlineData(1)]
         [InlineData(2)]
@@ -43,7 +43,7 @@ namespace QuateVel.Tests
             vm.TransmiteNotas(new[] { i });
             if (vm.IsConsultarLotesVisivel)
             {
-                // Assíncronas: o lote fica não processado até ser consultado
+                // Async: the lot stays unprocessed until queried
                 Assert.Equal(2, tela.Linha(i).Nota.SituacaoDoLoteDeRPS);
                 Assert.Equal(0, tela.Linha(i).NumeroDaNota);
                 vm.ListaLotes();
@@ -89,7 +89,7 @@ namespace QuateVel.Tests
                 linha => Assert.Equal(0, TelaDeNotas.Consulta(linha.Nota.Id).IdLoteDeRPS));
         }
 
-        // N12: o servidor recusa a nota com recebimentos; desistindo da justificativa (IPM) nada se cancela
+        // N12: the server refuses a note with payments received; giving up on the justification (IPM) cancels nothing
         [Fact]
         public void CancelamentoRecusado()
         {
@@ -106,7 +106,7 @@ namespace QuateVel.Tests
             Assert.DoesNotContain("CANCELADA", TelaDeNotas.Documento(TelaDeNotas.Consulta(ipm.Linha(i).Nota.Id)));
         }
 
-        // N10: a nota transmitida só se altera na consulta e segue por e-mail com o modelo da empresa
+        // N10: a transmitted note can only be changed in the query view and is e-mailed with the company's template
         [Fact]
         public void VisualizaEEnviaAConsultaPorEmail()
         {
@@ -126,7 +126,7 @@ namespace QuateVel.Tests
             Assert.EndsWith("/sonner/documento/" + tela.Linha(i).CodigoDeVerificacao, consulta.Url);
             Assert.Equal("financeiro@alfa.com.br", consulta.DestinatarioDoEmail);
 
-            // Como o botão "Enviar por e-mail" da consulta, para o endereço digitado
+            // As the query view's "Enviar por e-mail" button does, to the typed address
             var para = $"consulta-{Guid.NewGuid():N}@teste.com.br";
             var conta = consulta.ContaDeEmail;
             new EmailSender().Send(new ParametrosParaEMail
@@ -138,7 +138,7 @@ namespace QuateVel.Tests
             Assert.Empty(TelaDeNotas.Email(ambiente.PastaDeEmails, para));
         }
 
-        // N11 (Gif e Nacional): uma mensagem por cliente, com a nota em PDF e os arquivos escolhidos, e o envio no log
+        // N11 (Gif and Nacional): one message per client with the note PDF and chosen files, and the sending logged
         [Theory]
         [InlineData(4)]
         [InlineData(6)]
@@ -181,7 +181,7 @@ namespace QuateVel.Tests
             Assert.Equal("Relatório de atendimento", TelaDeNotas.Email(ambiente.PastaDeEmails, para[0])[Path.GetFileName(anexo)]);
         }
 
-        // N13 e N14: faturada e transmitida, a nota é salva em PDF na pasta escolhida
+        // N13 and N14: once invoiced and transmitted, the note is saved as PDF in the chosen folder
         [Theory]
         [InlineData(3)]
         [InlineData(4)]
@@ -198,7 +198,7 @@ namespace QuateVel.Tests
             Assert.Equal(new[] { "Confirma o faturamento?" }, tela.Perguntas);
             Assert.Equal("Concluído!", tela.Avisos.Single());
             var nome = $"{tela.Linha(i).NumeroDaNota} - Alfa Indústria Ltda.pdf";
-            // A Gif monta o caminho com o separador do Windows, que fora dele fica no nome do arquivo
+            // Gif builds the path with the Windows separator, which outside Windows ends up in the file name
             var arquivo = new[] { Path.Combine(tela.Pasta, nome), tela.Pasta + "\\" + nome }.First(File.Exists);
             Assert.Contains($"NFS-e {tela.Linha(i).NumeroDaNota} ", File.ReadAllText(arquivo));
             Assert.Equal(tela.Pasta, Login.GetPreferencia("NotasFiscaisDeServicosNomeDaPasta"));

@@ -21,8 +21,8 @@ using Xunit;
 namespace QuateVel.Tests
 {
     /// <summary>
-    /// A tela das notas fiscais de serviços: o modelo sobre um mês de uma empresa (o corrente, salvo
-    /// indicação), como o nó do mês na árvore o carrega, e os diálogos respondidos como o usuário.
+    /// The service notes screen: the view model on one month of a company (the current one unless
+    /// given), loaded as by the month's tree node, with dialogs answered as the user would.
     /// </summary>
     public class TelaDeNotas : TelaFalsa, INotasFiscaisDeServicosView
     {
@@ -31,7 +31,7 @@ namespace QuateVel.Tests
         public List<string> Perguntas { get; } = new List<string>();
         public List<EditorFalso> Editores { get; } = new List<EditorFalso>();
         public EmpresaDTO Empresa;
-        // O que o usuário faz no editor antes de gravar; null fecha o editor sem gravar
+        // What the user does in the editor before saving; null closes the editor without saving
         public Action<NotaFiscalDeServicosViewModel> Edicao;
         public NotaFiscalDeServicosDTO Apresentada, NaArvore;
         public string Justificativa = "Nota emitida com o valor dos serviços incorreto";
@@ -50,7 +50,7 @@ namespace QuateVel.Tests
 
         public NotasFiscaisDeServicosViewModel.NotaVM Linha(int indice) => Vm.Notas[indice];
 
-        // Incluir: a empresa escolhida no diálogo, a nota preenchida e gravada no editor; devolve a linha
+        // Incluir: company chosen in the dialog, note filled in and saved in the editor; returns the row
         public int Inclui(int cliente = 1, string serie = null)
         {
             Empresa = Cache.EmpresaCache.Consulta(Vm.IdEmpresa);
@@ -59,7 +59,7 @@ namespace QuateVel.Tests
             return Vm.Notas.LastIndex - 1;
         }
 
-        // Incluída e transmitida; nas plataformas assíncronas o lote é consultado na lista de lotes
+        // Added and transmitted; on async platforms the lot is queried from the lot list
         public int Transmitida(int cliente = 1)
         {
             var indice = Inclui(cliente);
@@ -70,7 +70,7 @@ namespace QuateVel.Tests
             return indice;
         }
 
-        // O usuário no editor: cliente, serviço 17.01 (de um só NBS), valor, discriminação e conta de receita
+        // The user in the editor: client, service 17.01 (single NBS), amount, description and revenue account
         public static void Preenche(NotaFiscalDeServicosViewModel nota, int cliente = 1, decimal valor = 1000M, string serie = null)
         {
             nota.IdCliente = cliente;
@@ -85,7 +85,7 @@ namespace QuateVel.Tests
         public static NotaFiscalDeServicosDTO Consulta(int id) =>
             RestClient.Get<NotaFiscalDeServicosDTO>("ServicosAPI/NotasFiscaisDeServicos/ConsultaNota", id);
 
-        // O documento da nota como a consulta o abre: o PDF (Sonner, Betha, Nacional, Gif) ou a página do endereço
+        // The note's document as the query view opens it: the PDF (Sonner, Betha, Nacional, Gif) or the address's page
         public static string Documento(NotaFiscalDeServicosDTO nota)
         {
             var consulta = new ConsultaNotaFiscalDeServicosViewModel(nota);
@@ -97,7 +97,7 @@ namespace QuateVel.Tests
             return pdf != null ? File.ReadAllText(pdf) : new WebClient { Encoding = Encoding.UTF8 }.DownloadString(consulta.Url);
         }
 
-        // A mensagem gravada pelo SMTP para o endereço e os seus anexos (nome e conteúdo)
+        // The message the SMTP stand-in saved for the address, and its attachments (name and content)
         public static Dictionary<string, string> Email(string pasta, string para)
         {
             var texto = Directory.GetFiles(pasta, "*.eml").Select(File.ReadAllText).Single(t => t.Contains(para));
@@ -151,14 +151,14 @@ namespace QuateVel.Tests
 
         public SelectableItem SelecionaItem(string titulo, ExtendedSelectableList itens) => null;
 
-        // O diálogo dos parâmetros das notas não editadas: o serviço é escolhido nele
+        // Parameters dialog for unedited notes: the service is chosen here
         public bool EditaParametros(ParametrosParaNotasFiscaisDeServicosDTO parametros, EmpresaDTO empresa)
         {
             parametros.IdServicoISS = 2;
             return true;
         }
 
-        // A lista de lotes: consulta na plataforma os lotes não processados da empresa e grava o resultado
+        // The lot list: queries the platform for the company's unprocessed lots and saves the result
         public void ListaLotes()
         {
             foreach (var lote in RestClient.Get<List<LoteDeRPSDTO>>("ServicosAPI/LotesDeRps").Where(l => l.IdEmpresa == Vm.IdEmpresa && l.Situacao == 2))
@@ -175,7 +175,7 @@ namespace QuateVel.Tests
         public EmpresaDTO SelecionaEmpresa() => Empresa;
     }
 
-    /// <summary>O editor da nota: os seus diálogos respondidos como o usuário.</summary>
+    /// <summary>The note editor, with its dialogs answered as the user would.</summary>
     public class EditorFalso : TelaFalsa, INotaFiscalDeServicosView
     {
         public bool ModoConsulta;
@@ -200,7 +200,7 @@ namespace QuateVel.Tests
         public bool EditaIbsCbs(IbsCbsIsDTO.IbsCbsDTO ibsCbs, ParametrosCalculoDTO parametrosCalculo, bool isModoConsulta) => IbsCbs(ibsCbs, parametrosCalculo);
     }
 
-    /// <summary>A tela do envio por e-mail: os arquivos escolhidos para anexar.</summary>
+    /// <summary>The e-mail sending screen: the files chosen to attach.</summary>
     public class TelaDeEnvio : TelaFalsa, IEnvioDeNotasFiscaisDeServicosPorEmailView
     {
         public List<string> Arquivos;

@@ -11,7 +11,7 @@ namespace QuateVel.Tests
     {
         private static T Controle<T>(Form tela, string nome) where T : Control => (T)tela.Controls.Find(nome, true).Single();
 
-        // N1: a tela abre com a árvore de empresas, anos e meses e um mês lista as suas notas com a linha de totais
+        // N1: the screen opens with the company/year/month tree, and a month lists its notes with the totals row
         [Fact]
         public void TelaDeNotasAbreEListaUmMes()
         {
@@ -37,7 +37,7 @@ namespace QuateVel.Tests
             }
         }
 
-        // K1: a tela de contratos abre com os contratos ativos e a linha de totais
+        // K1: the contracts screen opens with the active contracts and the totals row
         [Fact]
         public void TelaDeContratosAbreComOsAtivos()
         {

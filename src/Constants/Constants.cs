@@ -12,7 +12,7 @@ namespace Constants
 
         public static class FormasDeRemuneracaoDeServicos
         {
-            // Formas em que o valor do item é o de cada parcela, gerada a cada período.
+            // Forms in which the item value is that of each instalment, one generated per period.
             public static List<string> FormasComValorFixo { get; } = new List<string>
             {
                 "Mensalidade fixa", "Valor fixo - bimestral", "Valor fixo - trimestral", "Valor fixo - semestral", "Valor fixo - anual"
@@ -25,7 +25,7 @@ namespace Constants
 
         public static class VariaveisDeNotaFiscalDeServicos
         {
-            // Variáveis dos modelos de e-mail e dos modelos de discriminação dos serviços.
+            // Variables of the e-mail templates and the service description templates.
             public static List<string> Variaveis { get; } = new List<string>
             {
                 "[LinkConsulta]", "[NomeDaEmpresa]", "[NomeDoCliente]", "[NumeroDaNota]", "[DataDeVencimento]",

@@ -1,4 +1,4 @@
-// Namespaces importados pelos view models sem que nenhum tipo deles seja usado.
+// Namespaces the view models import without using any of their types.
 namespace Constants.Enumerator { }
 namespace ControleDeAcesso.Constants { }
 namespace GRBase.facilities { }

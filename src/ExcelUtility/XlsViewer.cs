@@ -11,8 +11,8 @@ using GRBase.generico;
 namespace ExcelUtility
 {
     /// <summary>
-    /// Grava as colunas e linhas visíveis da grade numa planilha SpreadsheetML (XML do Excel 2003,
-    /// extensão .xls) na pasta temporária e abre o arquivo.
+    /// Writes the grid's visible columns and rows to a SpreadsheetML sheet (Excel 2003 XML, .xls
+    /// extension) in the temp folder and opens the file.
     /// </summary>
     public static class XlsViewer
     {
@@ -24,12 +24,12 @@ namespace ExcelUtility
             xml.Append(linha(colunas.Select(c => (object)c.HeaderText).ToArray()));
             foreach (var row in grid.Rows.Cast<DataGridViewRow>().Where(r => r.Visible))
             {
-                // Números vão com o valor, o resto como o texto exibido na grade
+                // Numbers go as values, the rest as the grid's displayed text
                 xml.Append(linha(colunas.Select(c => numero(row.Cells[c.Index].Value) ? row.Cells[c.Index].Value : row.Cells[c.Index].FormattedValue).ToArray()));
             }
             xml.Append("</Table></Worksheet></Workbook>");
 
-            // O título pode trazer "/" (mês/ano), que não cabe num nome de arquivo
+            // The title may contain "/" (month/year), which a file name cannot
             var nome = string.Concat(nomeDoArquivo.Select(ch => Path.GetInvalidFileNameChars().Contains(ch) ? '-' : ch));
             var caminho = Path.Combine(Path.GetTempPath(), nome + ".xls");
             File.WriteAllText(caminho, xml.ToString(), Encoding.UTF8);

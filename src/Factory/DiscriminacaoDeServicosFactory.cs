@@ -8,13 +8,12 @@ namespace QuateVel.Factory
 {
     public class DiscriminacaoDeServicosFactory
     {
-        // Um serviço por linha, com o seu valor.
         public string CriaDiscriminacao(BindingList<NotaFiscalDeServicosDTO.Item> itens) =>
             string.Join(Environment.NewLine, itens.Select(i => $"{i.Descricao} - R$ {i.Valor:#,##0.00}"));
 
         /// <summary>
-        /// Texto do modelo com as variáveis de Constants.VariaveisDeNotaFiscalDeServicos
-        /// substituídas pelos dados da nota, do cliente e dos documentos faturados.
+        /// Template text with the Constants.VariaveisDeNotaFiscalDeServicos variables replaced by data
+        /// from the note, the client and the invoiced documents.
         /// </summary>
         public string CriaDiscriminacao(NotaFiscalDeServicosDTO nota, ClienteFornecedorDTO cliente, List<FaturavelDTO> faturaveis, ModeloDeDocumentoDTO modelo)
         {

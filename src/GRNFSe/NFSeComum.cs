@@ -9,8 +9,8 @@ using Infra.TypeExtension;
 namespace GRNFSe
 {
     /// <summary>
-    /// Partes comuns aos serviços de NFS-e: o envio por HTTP, o lote e o RPS no leiaute ABRASF
-    /// simplificado usado pelas plataformas municipais, e a aplicação das respostas às notas.
+    /// Parts shared by the NFS-e services: HTTP sending, the lot and RPS in the simplified ABRASF
+    /// layout used by the municipal platforms, and applying responses to the notes.
     /// </summary>
     public static class NFSeComum
     {
@@ -23,7 +23,7 @@ namespace GRNFSe
             }
         }
 
-        // As mensagens de retorno da plataforma viram exceção, salvo quando aceitaErros.
+        // The platform's return messages become an exception unless aceitaErros.
         public static XElement Envia(string endereco, XElement envio, bool aceitaErros = false)
         {
             var resposta = XElement.Parse(Posta(endereco, envio.ToString()));
@@ -61,9 +61,9 @@ namespace GRNFSe
                 new XElement("RazaoSocialTomador", nota.NomeDoCliente),
                 new XElement("Discriminacao", nota.DiscriminacaoDosServicos));
 
-        // Aplica as NFS-e da resposta às notas do lote, identificadas pelo número e série do RPS, e a
-        // situação ao lote e às notas: 4 processado com sucesso, 3 processado com erro. Devolve as
-        // mensagens de erro.
+        // Applies the response's NFS-e to the lot's notes, matched by RPS number and series, and the
+        // status to the lot and notes: 4 processed successfully, 3 processed with errors. Returns the
+        // error messages.
         public static string Aplica(XElement resposta, LoteDeRPSDTO lote)
         {
             foreach (var nfse in resposta.Descendants("Nfse"))
@@ -92,8 +92,8 @@ namespace GRNFSe
         public static void EnviaLoteSincrono(string endereco, EmpresaDTO empresa, LoteDeRPSDTO lote) =>
             Aplica(Envia(endereco, Lote("EnviarLoteRpsSincronoEnvio", empresa, lote)), lote);
 
-        // Plataformas assíncronas: o lote fica "não processado" (2) com o protocolo recebido até ser
-        // consultado.
+        // Asynchronous platforms: the lot stays "not processed" (2) with the received protocol until
+        // queried.
         public static void EnviaLoteAssincrono(string endereco, EmpresaDTO empresa, LoteDeRPSDTO lote, params object[] extras)
         {
             lote.Protocolo = (string)Envia(endereco, Lote("EnviarLoteRpsEnvio", empresa, lote, extras)).Element("Protocolo");

@@ -5,7 +5,7 @@ using PdfSharp.Fonts;
 namespace PdfUtility
 {
     /// <summary>
-    /// Fontes para o texto dos PDFs: as do Windows, ou a DejaVu Sans (pacote fonts-dejavu-core) no Mono.
+    /// Fonts for PDF text: the Windows ones, or DejaVu Sans (fonts-dejavu-core package) on Mono.
     /// </summary>
     public class FontesDoSistema : IFontResolver
     {

@@ -6,7 +6,7 @@ using PdfSharp.Pdf;
 namespace PdfUtility
 {
     /// <summary>
-    /// PDF de uma página com a imagem da nota, ajustada à folha.
+    /// One-page PDF with the note's image, fitted to the page.
     /// </summary>
     public class NotaFiscalDeServicosPdfBuilder
     {

@@ -2,7 +2,7 @@ using System.Drawing;
 
 namespace QuateVel.Properties
 {
-    // Imagens em branco no lugar dos ícones
+    // Blank images in place of the icons
     internal static class Resources
     {
         private static Bitmap imagem() => new Bitmap(16, 16);

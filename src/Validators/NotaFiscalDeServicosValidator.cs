@@ -8,7 +8,7 @@ namespace QuateVel.Validators
     public class NotaFiscalDeServicosValidator
     {
         /// <summary>
-        /// Lança uma exceção com a mensagem da primeira recusa encontrada.
+        /// Throws an exception with the message of the first failed check.
         /// </summary>
         public void Valida(NotaFiscalDeServicosDTO nota, EmpresaDTO empresa)
         {
@@ -26,14 +26,14 @@ namespace QuateVel.Validators
             if (nota.IdServicoISS == null)
                 throw new Exception("É necessário informar o serviço (ISS)!");
 
-            // NBS é exigido onde é apresentado: plataformas Nacional e GIF.
+            // NBS is required where it is shown: the Nacional and GIF platforms.
             if (nota.ServicoNbs == null && (plataforma == PlataformaNFSeVO.Nacional || plataforma == PlataformaNFSeVO.Gif))
                 throw new Exception("É necessário informar o serviço NBS!");
 
             if (string.IsNullOrWhiteSpace(nota.CodigoDoIbgeDoMunicipioDePrestacao))
                 throw new Exception("É necessário informar o município de prestação do serviço!");
 
-            // Mesma regra do cadastro da empresa: GIF, Nacional e emissão manual dispensam a natureza.
+            // Same rule as the company register: GIF, Nacional and manual issuing need no nature.
             if (nota.NaturezaTributacaoMunicipal == null && plataforma != null && plataforma != PlataformaNFSeVO.Gif && plataforma != PlataformaNFSeVO.Nacional)
                 throw new Exception("É necessário informar a natureza da tributação municipal!");
 
@@ -46,7 +46,7 @@ namespace QuateVel.Validators
             if (!nota.Receitas.Any() || nota.Receitas.Any(r => r.IdContaContabil == 0))
                 throw new Exception("É necessário informar a conta de receita!");
 
-            // Sem plataforma o número e a série são digitados; na GIF os lotes são por série.
+            // With no platform the number and series are typed in; on GIF, lots are per series.
             if (plataforma == null && nota.NumeroDaNota <= 0)
                 throw new Exception("É necessário informar o número da nota!");
 

@@ -12,8 +12,8 @@ using QuateVel.ViewModels;
 namespace QuateVel.Views
 {
     /// <summary>
-    /// Consulta de uma nota emitida: o endereço da nota na plataforma ou o seu PDF, e o envio da
-    /// nota por e-mail com o modelo da empresa.
+    /// Lookup of an issued note: its address on the platform or its PDF, and sending it by e-mail
+    /// with the company's template.
     /// </summary>
     public class ConsultaNotaFiscalDeServicosView : GenericFormChild
     {
@@ -39,8 +39,8 @@ namespace QuateVel.Views
         }
 
         /// <summary>
-        /// IPM e Elotech mostram o endereço de consulta da nota; Sonner, Betha, Gif e Nacional
-        /// entregam a nota num PDF, que já se abre.
+        /// IPM and Elotech show the note's lookup address; Sonner, Betha, Gif and Nacional deliver
+        /// the note as a PDF, which is opened right away.
         /// </summary>
         private void view_Load(object sender, EventArgs e)
         {
@@ -85,7 +85,7 @@ namespace QuateVel.Views
             }
         }
 
-        // O texto vai em HTML, como no envio das notas por e-mail
+        // The body is HTML, as when e-mailing notes
         private void enviaEmail()
         {
             try

@@ -11,7 +11,7 @@ using static Constants.Constants;
 namespace QuateVel.Views
 {
     /// <summary>
-    /// Edição de um contrato de serviços e dos seus itens; em modo de consulta só o exibe.
+    /// Edits a service contract and its items; in read-only mode only shows it.
     /// </summary>
     public class ContratoDeServicosView : GenericFormChild, IContratoDeServicosView
     {
@@ -74,7 +74,7 @@ namespace QuateVel.Views
 
         public override void AtribuiDataSources()
         {
-            // Cópias das listas: combos sobre a mesma lista compartilhariam a posição
+            // Copies of the lists: combos on the same list would share its position
             cbEmpresa.Lista(Cache.EmpresaCache.EmpresasAtivas.ToList(), "Nome", "Id");
             cbUnidade.Lista(Cache.UnidadeDeNegocioCache.UnidadesFilhasAtivas.ToList(), "Nome", "Id");
             cbCliente.Lista(Cache.ClienteFornecedorCache.ClientesAtivos.ToList(), "Nome", "Id");
@@ -102,7 +102,7 @@ namespace QuateVel.Views
             txSituacaoDoProjeto.Liga(viewModel, "SituacaoDoProjeto");
             txObservacao.Liga(viewModel, "Observacao");
 
-            // Os nomes acompanham a escolha: o do cliente é o sacado padrão dos itens novos
+            // Names follow the choice; the client's is the default payer for new items
             viewModel.PropertyChanged += (s, e) =>
             {
                 if (e.PropertyName == "IdCliente")
@@ -125,7 +125,7 @@ namespace QuateVel.Views
         }
 
         /// <summary>
-        /// Textos só para leitura, os demais campos desabilitados.
+        /// Text boxes read-only, other fields disabled.
         /// </summary>
         internal static void SomenteLeitura(params Control[] paineis)
         {
@@ -144,7 +144,7 @@ namespace QuateVel.Views
 
         internal static ComboBox Escolha() => new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
 
-        // O item alterado é o mesmo objeto da lista, que não avisa a mudança
+        // The edited item is the list's own object, and the list doesn't report the change
         private void alteraItem()
         {
             viewModel.AlteraItem(gdItens.CurrentRow?.Index ?? -1);

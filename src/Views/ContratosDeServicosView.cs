@@ -14,8 +14,8 @@ using WebserviceClients.Rest;
 namespace QuateVel.Views
 {
     /// <summary>
-    /// Lista dos contratos de serviços; a última linha é a de totais. Clique no título da coluna
-    /// ordena, clique com o botão direito filtra pelos valores da coluna.
+    /// Service contract list; the last row holds the totals. Clicking a column header sorts,
+    /// right-clicking filters by the column's values.
     /// </summary>
     public class ContratosDeServicosView : GenericFormChild, IContratosDeServicosView
     {
@@ -29,7 +29,7 @@ namespace QuateVel.Views
         {
             grid.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.DisplayedCells;
             grid.Coluna("Imagem", "", null, new DataGridViewImageColumn());
-            // Propriedade | título | formato
+            // Property | header | format
             foreach (var coluna in new[]
             {
                 "Id|Id", "DataContratacao|Contratação|dd/MM/yyyy", "NumeroContrato|Número", "NomeDaEmpresa|Empresa",
@@ -45,7 +45,7 @@ namespace QuateVel.Views
                 var c = grid.Coluna(partes[0], partes[1], partes.ElementAtOrDefault(2));
                 if (c.DefaultCellStyle.Format == "N2")
                 {
-                    // Largura mínima para os totais, que saem em negrito
+                    // Minimum width for the totals, which are bold
                     c.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
                     c.MinimumWidth = 90;
                 }
@@ -71,7 +71,7 @@ namespace QuateVel.Views
                 }
             };
             grid.ColumnHeaderMouseClick += grid_ColumnHeaderMouseClick;
-            // A lista recarregada perde os filtros; os títulos acompanham
+            // A reload drops the filters; the headers are updated to match
             grid.DataBindingComplete += (s, e) => marcaFiltros();
 
             var topo = new FlowLayoutPanel { Dock = DockStyle.Top, AutoSize = true, Padding = new Padding(6) };
@@ -101,7 +101,7 @@ namespace QuateVel.Views
 
         public override void AtribuiDataBindings()
         {
-            // A pesquisa acompanha a digitação
+            // Searches as the user types
             txBusca.DataBindings.Add("Text", viewModel, "TextoBusca", true, DataSourceUpdateMode.OnPropertyChanged);
             ckAtivos.Liga(viewModel, "IncluirContratosAtivos", "Checked");
             ckInativos.Liga(viewModel, "IncluirContratosInativos", "Checked");
@@ -124,7 +124,7 @@ namespace QuateVel.Views
         }
 
         /// <summary>
-        /// Marca e desmarca os valores da coluna; só o OK grava as marcas nas opções.
+        /// Ticks and unticks the column's values; only OK writes the ticks to the options.
         /// </summary>
         public bool SelecionaOpcoesDeAutoFiltro(SelectableList opcoes)
         {
@@ -147,7 +147,7 @@ namespace QuateVel.Views
         }
 
         /// <summary>
-        /// Lista os arquivos anexados ao documento; o escolhido é gravado na pasta temporária e aberto.
+        /// Lists the document's attached files; the chosen one is saved to the temp folder and opened.
         /// </summary>
         public void ConsultaDocumentosVinculados(string descricao, string tipoDeDocumento, int idDoDocumento)
         {

@@ -10,7 +10,7 @@ using QuateVel.ViewModels;
 namespace QuateVel.Views
 {
     /// <summary>
-    /// Envio das notas por e-mail, uma mensagem por cliente, com os endereços e os anexos de cada um.
+    /// E-mails the notes, one message per client, with each client's addresses and attachments.
     /// </summary>
     public class EnvioDeNotasFiscaisDeServicosPorEmailView : GenericFormChild, IEnvioDeNotasFiscaisDeServicosPorEmailView
     {
@@ -55,7 +55,7 @@ namespace QuateVel.Views
         }
 
         /// <summary>
-        /// Null quando o usuário desiste da escolha.
+        /// Null when the user cancels.
         /// </summary>
         public List<string> SelecionaArquivos()
         {

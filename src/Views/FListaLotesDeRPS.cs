@@ -15,8 +15,8 @@ using WebserviceClients.Services;
 namespace QuateVel.Views
 {
     /// <summary>
-    /// Lotes de RPS enviados; os das plataformas assíncronas (Elotech, GIF) são consultados na
-    /// plataforma, e o resultado, aplicado ao lote e às suas notas, é gravado no servidor.
+    /// Sent RPS lots. Lots on asynchronous platforms (Elotech, GIF) are queried on the platform,
+    /// and the result is applied to the lot and its notes and saved on the server.
     /// </summary>
     public class FListaLotesDeRPS : GenericFormChild
     {

@@ -4,7 +4,7 @@ using System.Windows.Forms;
 namespace QuateVel.Views
 {
     /// <summary>
-    /// Tela principal: o menu abre as telas do módulo.
+    /// Main form: the menu opens the module's forms.
     /// </summary>
     public class FormPrincipal : Form
     {

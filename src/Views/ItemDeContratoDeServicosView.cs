@@ -13,8 +13,8 @@ using QuateVel.ViewModels;
 namespace QuateVel.Views
 {
     /// <summary>
-    /// Edição de um item do contrato: serviço, remuneração, instruções para faturamento e o
-    /// cronograma de parcelas. Os campos aparecem conforme a forma de remuneração.
+    /// Edits a contract item: service, remuneration, billing instructions and installment
+    /// schedule. Fields shown depend on the remuneration type.
     /// </summary>
     public class ItemDeContratoDeServicosView : GenericFormChild, IItemDeContratoDeServicosView
     {
@@ -115,7 +115,7 @@ namespace QuateVel.Views
                 {
                     aplicaVisibilidades();
                 }
-                // A lista de NBS é refeita com o serviço ISS e o NBS volta a não escolhido
+                // The NBS list is rebuilt for the ISS service and the NBS reverts to unselected
                 else if (e.PropertyName == "IdServicoISS")
                 {
                     cbServicoNbs.DataBindings[0].ReadValue();
@@ -125,7 +125,7 @@ namespace QuateVel.Views
         }
 
         /// <summary>
-        /// Sem serviço escolhido não há o que aplicar ao item; a mensagem volta pelo modelo.
+        /// Without a chosen service there is nothing to apply; the view model reports the message.
         /// </summary>
         public Servico SelecionaServico()
         {
@@ -138,7 +138,7 @@ namespace QuateVel.Views
             return escolhe("Selecione o sacado", clientes, c => c.Id, c => c.Nome, viewModel.Item.IdSacado);
         }
 
-        // Escolha numa lista com o atual marcado; null quando cancelada
+        // Pick from a list with the current item selected; null when cancelled
         private T escolhe<T>(string titulo, List<T> itens, Func<T, int> id, Func<T, string> descricao, int atual) where T : class
         {
             var lista = new ExtendedSelectableList();

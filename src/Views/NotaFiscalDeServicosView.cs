@@ -14,7 +14,7 @@ using QuateVel.ViewModels;
 namespace QuateVel.Views
 {
     /// <summary>
-    /// Edição de uma nota fiscal de serviços; em modo de consulta só a exibe.
+    /// Edits a service note; in read-only mode only shows it.
     /// </summary>
     public class NotaFiscalDeServicosView : GenericFormChild, INotaFiscalDeServicosView
     {
@@ -68,21 +68,21 @@ namespace QuateVel.Views
             gdItens.Coluna("NomeDoDepartamento", "Departamento");
             gdReceitas.Coluna("IdContaContabil", "Conta contábil", null, colConta);
             gdReceitas.Coluna("IdUnidadeDeNegocio", "Unidade de negócio", null, colUnidade);
-            // O valor vem do cálculo da nota
+            // The amount comes from the note's calculation
             gdReceitas.Coluna("Valor", "Valor", "N2").ReadOnly = true;
             gdReceitas.ReadOnly = false;
-            // Conta ainda não escolhida (id 0) não está na lista; a célula fica em branco em vez de avisar
+            // An account not yet chosen (id 0) isn't in the list; the cell stays blank instead of warning
             gdReceitas.DataError += (s, e) => { };
-            // A escolha da conta ou da unidade vai logo para a receita (o combo da célula no Mono não
-            // a passa à célula). A célula sai da edição na escolha e quando a grade perde o foco: no
-            // Mono, recarregar a grade com um combo em edição derruba o programa
+            // The chosen account or unit goes straight to the revenue line (on Mono the cell's combo
+            // doesn't pass it to the cell). The cell leaves edit mode on a choice and when the grid
+            // loses focus: on Mono, reloading the grid while a combo is editing crashes the program
             void escolhe(object s, EventArgs e)
             {
                 gdReceitas.CurrentCell.Value = ((ComboBox)s).SelectedValue;
                 gdReceitas.CancelEdit();
             }
             gdReceitas.Leave += (s, e) => gdReceitas.CancelEdit();
-            // O Mono mostra o id na célula do combo; a célula mostra o texto do item
+            // Mono shows the id in a combo cell; show the item's text instead
             gdReceitas.CellFormatting += (s, e) =>
             {
                 if (gdReceitas.Columns[e.ColumnIndex] is DataGridViewComboBoxColumn coluna)
@@ -177,8 +177,8 @@ namespace QuateVel.Views
             txRetidos.Liga(viewModel, "ValorImpostosRetidos");
             txLiquido.Liga(viewModel, "ValorTotalLiquido");
 
-            // A lista de NBS é recarregada quando o serviço ISS muda; o combo volta a mostrar o
-            // serviço que o modelo escolheu, e não o primeiro da lista nova
+            // The NBS list reloads when the ISS service changes; the combo goes back to showing the
+            // service the view model chose, not the first one in the new list
             viewModel.PropertyChanged += (s, e) =>
             {
                 if (e.PropertyName == "CodigoENomeDoServicoNbs")
@@ -187,7 +187,7 @@ namespace QuateVel.Views
                 }
             };
 
-            // Os indicadores abaixo dependem da plataforma e das permissões, que não mudam durante a edição
+            // The flags below depend on the platform and permissions, which don't change while editing
             cbServicoNbs.Visivel(viewModel.IsServicoNbsVisivel);
             cbNatureza.Visivel(viewModel.IsNaturezaTributacaoMunicipalVisivel);
             txBeneficio.Visivel(viewModel.IsNumeroDoBeneficioMunicipalVisivel);
@@ -208,7 +208,7 @@ namespace QuateVel.Views
 
         public void AplicaModoConsulta()
         {
-            // Em consulta as listas de escolha não são carregadas: os combos mostram o texto da nota
+            // In read-only mode the choice lists aren't loaded: the combos show the note's text
             void mostra(ComboBox combo, string texto)
             {
                 combo.DataBindings.Clear();
@@ -239,8 +239,8 @@ namespace QuateVel.Views
         }
 
         /// <summary>
-        /// Grade sobre as linhas do modelo de reembolsos; a última é a de totais. Os valores
-        /// digitados vão direto para o reembolso da linha.
+        /// Grid over the reimbursements view model's rows; the last is the totals row. Typed
+        /// values go straight to the row's reimbursement.
         /// </summary>
         public bool EditaReeembolsos(List<NotaFiscalDeServicosDTO.Reembolso> reembolsos, bool isModoConsulta)
         {
@@ -309,13 +309,13 @@ namespace QuateVel.Views
         }
 
         /// <summary>
-        /// Edita o IBS/CBS numa PropertyGrid; "Calcular" refaz o regime geral pela calculadora.
-        /// Em consulta não há OK, e o que se mexer é descartado.
+        /// Edits the IBS/CBS in a PropertyGrid; "Calcular" recomputes the general regime with the
+        /// calculator. In read-only mode there is no OK, and any changes are discarded.
         /// </summary>
         public bool EditaIbsCbs(IbsCbsIsDTO.IbsCbsDTO ibsCbs, ParametrosCalculoDTO parametrosCalculo, bool isModoConsulta)
         {
-            // Os grupos do IBS/CBS abrem-se na grade como objetos expansíveis só enquanto o diálogo
-            // está aberto: com o conversor, o Json.NET gravaria cada grupo como texto
+            // The IBS/CBS groups are expandable objects in the grid only while the dialog is open:
+            // with the converter attached, Json.NET would save each group as text
             var provedores = typeof(IbsCbsIsDTO).GetNestedTypes()
                 .ToDictionary(t => t, t => TypeDescriptor.AddAttributes(t, new TypeConverterAttribute(typeof(ExpandableObjectConverter))));
 

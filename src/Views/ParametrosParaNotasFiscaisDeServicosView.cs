@@ -9,8 +9,8 @@ using GRBase.generico;
 namespace QuateVel.Views
 {
     /// <summary>
-    /// Parâmetros das notas geradas a partir da fila de faturamento sem edição; edita o DTO
-    /// recebido.
+    /// Parameters for notes generated from the billing queue without editing; edits the given
+    /// DTO.
     /// </summary>
     public class ParametrosParaNotasFiscaisDeServicosView : GenericFormChild
     {
@@ -46,7 +46,7 @@ namespace QuateVel.Views
             cbConta.Lista(Cache.ContaContabilCache.ContasDeReceita, "Nome", "Id");
             cbUnidade.Lista(Cache.UnidadeDeNegocioCache.UnidadesFilhasAtivas, "Nome", "Id");
             cbModo.DataSource = new[] { "Texto", "Itens" };
-            // Sem plataforma, vale a lista da plataforma nacional, como no editor da nota
+            // With no platform, use the national platform's list, as in the note editor
             cbNatureza.Lista((MunicipioNFSeVO.Municipio(empresa.MunicipioNFSe)?.Plataforma ?? PlataformaNFSeVO.Nacional).NaturezasDeTributacaoMunicipal, "Descricao", "Codigo");
             cbMunicipio.Lista(Cache.MunicipioCache.Municipios, "NomeESiglaDoEstado", "Id");
         }
@@ -61,8 +61,8 @@ namespace QuateVel.Views
             cbModo.Liga(parametros, "ModoDeDescricaoDosServicos", "SelectedValue");
             cbNatureza.Liga(parametros, "NaturezaTributacaoMunicipal", "SelectedValue");
             cbMunicipio.Liga(parametros, "IdMunicipioDePrestacao", "SelectedValue");
-            // Ligado depois da ligação do serviço ISS, que assim já está no DTO; o serviço NBS
-            // passa a ser o que a lista nova mostra
+            // Hooked after the ISS service binding, so the DTO already holds it; the NBS service
+            // becomes the one the new list shows
             cbServicoISS.SelectionChangeCommitted += (s, e) =>
             {
                 carregaServicosNbs();
@@ -70,7 +70,7 @@ namespace QuateVel.Views
             };
         }
 
-        // Só os serviços NBS do serviço ISS escolhido
+        // Only the NBS services of the chosen ISS service
         private void carregaServicosNbs()
         {
             cbServicoNbs.Lista(CacheLocal.ServicosNbs.Where(n => n.IdServicoISS == parametros.IdServicoISS).ToList(), "Nome", "Id");

@@ -7,8 +7,8 @@ using System.Windows.Forms;
 namespace QuateVel.Views
 {
     /// <summary>
-    /// Montagem das telas feitas em código: pares de rótulo e campo numa TableLayoutPanel, grades
-    /// com colunas declaradas, a barra de botões e as ligações com o modelo.
+    /// Builds forms in code: label and field pairs in a TableLayoutPanel, grids with declared
+    /// columns, the button bar and bindings to the model.
     /// </summary>
     internal static class Tela
     {
@@ -26,8 +26,8 @@ namespace QuateVel.Views
         }
 
         /// <summary>
-        /// Acrescenta o rótulo e o campo, que ocupa a largura de "pares" pares. O rótulo fica no Tag
-        /// do campo para que Visivel esconda os dois.
+        /// Adds the label and the field, which spans "pares" pairs. The label goes in the field's
+        /// Tag so that Visivel hides both.
         /// </summary>
         public static T Campo<T>(this TableLayoutPanel painel, string rotulo, T campo, int pares = 1) where T : Control
         {
@@ -54,10 +54,10 @@ namespace QuateVel.Views
         }
 
         /// <summary>
-        /// Liga a propriedade do controle ao membro do modelo. Membro sem setter fica só para
-        /// leitura; texto vai ao modelo ao sair do campo, marcações na hora e, nos combos, só a
-        /// escolha do usuário, e não a seleção que a lista faz ao ser recarregada. Valores saem com
-        /// duas casas e datas como dd/MM/yyyy.
+        /// Binds the control's property to the model member. A member without a setter is
+        /// read-only. Text reaches the model when the field is left, check marks at once, and for
+        /// combos only the user's choice, not the selection a reloaded list makes. Amounts show two
+        /// decimals and dates dd/MM/yyyy.
         /// </summary>
         public static void Liga(this Control controle, object modelo, string membro, string propriedade = "Text")
         {
@@ -70,7 +70,7 @@ namespace QuateVel.Views
 
             var ligacao = controle.DataBindings.Add(propriedade, modelo, membro, true, modo, controle is TextBox ? string.Empty : null, formato);
 
-            // O Windows Forms do Mono não relê a ligação quando o modelo avisa a mudança
+            // Mono's Windows Forms doesn't reread the binding when the model reports a change
             if (modelo is INotifyPropertyChanged notificador)
             {
                 notificador.PropertyChanged += (s, e) =>
@@ -131,8 +131,8 @@ namespace QuateVel.Views
         }
 
         /// <summary>
-        /// Dá título e tamanho ao formulário e põe os botões numa barra no pé, alinhados à direita.
-        /// O conteúdo vem na ordem de encaixe: primeiro o que preenche o espaço que sobra.
+        /// Sets the form's title and size and puts the buttons in a right-aligned bar at the bottom.
+        /// Content comes in docking order: first whatever fills the remaining space.
         /// </summary>
         public static void Monta(this Form form, string titulo, int largura, int altura, Control[] botoes, params Control[] conteudo)
         {

@@ -4,9 +4,8 @@ using System.Linq;
 namespace Constants.VO
 {
     /// <summary>
-    /// Município de emissão da NFS-e, gravado pelo nome em EmpresaDTO.MunicipioNFSe, e a plataforma
-    /// que o atende. As plataformas são as instâncias estáticas de PlataformaNFSeVO, comparadas por
-    /// referência.
+    /// NFS-e issuing municipality, stored by name in EmpresaDTO.MunicipioNFSe, and the platform serving
+    /// it. Platforms are the static PlataformaNFSeVO instances, compared by reference.
     /// </summary>
     public class MunicipioNFSeVO
     {
@@ -33,7 +32,7 @@ namespace Constants.VO
             Plataforma = plataforma;
         }
 
-        // Um nome nulo ou desconhecido não tem plataforma.
+        // A null or unknown name has no platform.
         public static MunicipioNFSeVO Municipio(string nome) => municipios.FirstOrDefault(m => m.Nome == nome) ?? NaoSeAplica;
     }
 }

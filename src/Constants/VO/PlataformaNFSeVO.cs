@@ -4,7 +4,7 @@ namespace Constants.VO
 {
     public class PlataformaNFSeVO
     {
-        // Natureza da operação (ABRASF 1.0).
+        // Operation nature (ABRASF 1.0).
         private static readonly List<NaturezaTributacaoMunicipalVO> naturezasDaOperacao = new List<NaturezaTributacaoMunicipalVO>
         {
             new NaturezaTributacaoMunicipalVO(1, true, "Tributação no município"),
@@ -15,7 +15,7 @@ namespace Constants.VO
             new NaturezaTributacaoMunicipalVO(6, false, "Exigibilidade suspensa por procedimento administrativo")
         };
 
-        // Exigibilidade do ISS (ABRASF 2).
+        // ISS enforceability (ABRASF 2).
         private static readonly List<NaturezaTributacaoMunicipalVO> exigibilidadesDoIss = new List<NaturezaTributacaoMunicipalVO>
         {
             new NaturezaTributacaoMunicipalVO(1, true, "Exigível"),
@@ -33,7 +33,7 @@ namespace Constants.VO
         public static PlataformaNFSeVO Gif { get; } = new PlataformaNFSeVO("GIF", exigibilidadesDoIss);
         public static PlataformaNFSeVO BethaSistemas { get; } = new PlataformaNFSeVO("Betha Sistemas", exigibilidadesDoIss);
 
-        // Tributação do ISSQN da DPS nacional.
+        // ISSQN taxation of the national DPS.
         public static PlataformaNFSeVO Nacional { get; } = new PlataformaNFSeVO("Nacional", new List<NaturezaTributacaoMunicipalVO>
         {
             NaturezaTributacaoMunicipalVO.NacionalOperacaoTributavel,

@@ -33,10 +33,8 @@ namespace DataTransfer.DTO
         public decimal ValorRecebido { get; set; }
         public BindingList<ItemDTO> Itens { get; set; } = new BindingList<ItemDTO>();
 
-        // As formas de remuneração distintas dos itens, separadas por vírgula.
         public string FormaDeRemuneracao => Itens.Any() ? string.Join(", ", Itens.Select(i => i.FormaDeRemuneracao).Distinct()) : null;
 
-        // Soma das parcelas dos itens ativos.
         public decimal? Valor => Itens.Where(i => i.Ativo).Sum(i => i.ValorTotalDasParcelas);
 
         public void AdicionaItem(ItemDTO item)
@@ -47,7 +45,7 @@ namespace DataTransfer.DTO
 
         public void ExcluiItem(ItemDTO item) => Itens.Remove(item);
 
-        // A referência ao contrato não vai no JSON; é refeita depois de recebido do servidor.
+        // The contract reference is not in the JSON; it is restored after receipt from the server.
         public void VinculaItens()
         {
             foreach (ItemDTO item in Itens)
@@ -86,8 +84,8 @@ namespace DataTransfer.DTO
                 return item;
             }
 
-            // Copia também as parcelas, uma a uma, para que a edição de uma cópia não altere as
-            // parcelas da origem. A lista do destino é mantida, pois pode estar vinculada à tela.
+            // Instalments are copied one by one too, so editing a copy leaves the source's unchanged.
+            // The target list is kept, since it may be bound to the screen.
             public static void Copia(ItemDTO origem, ItemDTO destino)
             {
                 destino.Contrato = origem.Contrato;
@@ -118,7 +116,6 @@ namespace DataTransfer.DTO
 
             public void ExcluiParcela(ParcelaDTO parcela) => Parcelas.Remove(parcela);
 
-            // Faturadas e compensadas permanecem.
             public void ExcluiParcelasNaoFaturadas()
             {
                 foreach (ParcelaDTO parcela in Parcelas.Where(p => p.Situacao != "Faturado" && p.Situacao != "Compensado").ToList())
@@ -129,8 +126,8 @@ namespace DataTransfer.DTO
         }
 
         /// <summary>
-        /// Avisa as alterações de vencimento, valor e situação, para que a lista de parcelas
-        /// informe a mudança (total das parcelas e grade).
+        /// Notifies due date, value and status changes, so the instalment list reports them
+        /// (instalment total and grid).
         /// </summary>
         public class ParcelaDTO : INotifyPropertyChanged
         {

@@ -3,7 +3,7 @@ using System;
 namespace DataTransfer.DTO
 {
     /// <summary>
-    /// Arquivo anexado a um documento do sistema (contrato, nota...); o conteúdo segue em Base64 no JSON.
+    /// File attached to a system document (contract, note...); the content travels as Base64 in the JSON.
     /// </summary>
     public class DocumentoDTO
     {

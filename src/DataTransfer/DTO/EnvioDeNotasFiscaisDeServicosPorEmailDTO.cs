@@ -20,11 +20,11 @@ namespace DataTransfer.DTO
             public bool AtualizarCadastro { get; set; }
             public List<string> Arquivos { get; set; }
             public List<Nota> Notas { get; set; } = new List<Nota>();
-            // Vencimentos das notas, já formatados (dd/MM/yyyy).
+            // The notes' due dates, already formatted (dd/MM/yyyy).
             public List<string> Vencimentos { get; set; } = new List<string>();
             public decimal ValorTotalLiquido { get; set; }
 
-            // Montados a partir das notas depois que as URLs foram preenchidas.
+            // Built from the notes once their URLs are filled in.
             public List<string> Links => Notas.Select(n => $"<a href={n.Url}>Nota Fiscal {n.NumeroDaNota}</a>").ToList();
             public List<string> NumerosDasNotas => Notas.Select(n => n.NumeroDaNota.ToString()).ToList();
         }

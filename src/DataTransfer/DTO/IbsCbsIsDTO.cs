@@ -3,8 +3,8 @@ using DataTransfer.DTO.Util;
 namespace DataTransfer.DTO
 {
     /// <summary>
-    /// IBS, CBS e imposto seletivo de uma nota, como a calculadora da reforma tributária os
-    /// devolve; as alíquotas permitem refazer o fechamento quando muda a base de cálculo.
+    /// A note's IBS, CBS and selective tax as the tax-reform calculator returns them; the rates let
+    /// the totals be recomputed when the calculation base changes.
     /// </summary>
     public class IbsCbsIsDTO
     {
@@ -36,7 +36,7 @@ namespace DataTransfer.DTO
         public class RegimeGeralDTO
         {
             public decimal ValorBcIbsCbs { get; set; }
-            // IBS estadual e municipal; ValorIbs é a soma dos dois.
+            // State and municipal IBS; ValorIbs is their sum.
             public TributoDTO IbsUf { get; set; }
             public TributoDTO IbsMun { get; set; }
             public decimal? ValorIbs { get; set; }

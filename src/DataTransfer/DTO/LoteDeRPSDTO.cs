@@ -9,7 +9,7 @@ namespace DataTransfer.DTO
         public string NomeDaEmpresa { get; set; }
         public List<NotaFiscalDeServicosDTO> Notas { get; set; }
         public int Situacao { get; set; }
-        // Protocolo de recebimento das plataformas assíncronas (Elotech, GIF).
+        // Receipt protocol from the asynchronous platforms (Elotech, GIF).
         public string Protocolo { get; set; }
     }
 }

@@ -5,7 +5,7 @@ namespace DataTransfer.DTO
         public int Id { get; set; }
         public string Descricao { get; set; }
         public string TipoDeDocumento { get; set; }
-        // Texto com as variáveis de Constants.VariaveisDeNotaFiscalDeServicos.
+        // Text using the variables of Constants.VariaveisDeNotaFiscalDeServicos.
         public string Texto { get; set; }
     }
 }

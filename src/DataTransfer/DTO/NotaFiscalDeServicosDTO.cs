@@ -33,7 +33,7 @@ namespace DataTransfer.DTO
         public string CnpjDoCliente { get; set; }
         public string CpfDoCliente { get; set; }
         public string EmailDoCliente { get; set; }
-        // E-mail cadastrado do cliente, preenchido pelo servidor para o envio da nota.
+        // The client's registered e-mail, filled in by the server for sending the note.
         public string EmailParaEnvioDaNota { get; set; }
 
         public int? IdServicoISS { get; set; }
@@ -85,7 +85,7 @@ namespace DataTransfer.DTO
         public List<Reembolso> Reembolsos { get; set; } = new List<Reembolso>();
         public IbsCbsIsDTO IbsCbsIs { get; set; }
 
-        // Logradouro e número, complemento, bairro e CEP, omitindo as partes em branco.
+        // Street and number, complement, district and postcode, skipping blank parts.
         public string EnderecoCompletoDoCliente => string.Join(" - ", new[]
         {
             string.IsNullOrWhiteSpace(NumeroDoEnderecoDoCliente) ? EnderecoDoCliente : $"{EnderecoDoCliente}, {NumeroDoEnderecoDoCliente}",
@@ -96,7 +96,7 @@ namespace DataTransfer.DTO
 
         public string CnpjCpfDoCliente => ClientePessoaJuridica ? CnpjDoCliente : CpfDoCliente;
 
-        // Só o valor dos serviços e o imposto seletivo entram na base; os demais tributos vão zerados.
+        // Only the services value and the selective tax enter the base; the other taxes are sent as zero.
         [JsonIgnore]
         public ParametrosBaseDeCalculoIbsCbsDTO ParametrosBaseDeCalculoIbsCbs => new ParametrosBaseDeCalculoIbsCbsDTO
         {
@@ -127,7 +127,7 @@ namespace DataTransfer.DTO
             public string TipoDeNota { get; set; }
             public int IdImposto { get; set; }
             public string NomeDoImposto { get; set; }
-            // Linha de totais acrescentada pelo calculador; não é gravada.
+            // Totals row added by the calculator; not saved.
             public bool IsTotal { get; set; }
             public decimal Aliquota { get; set; }
             public decimal AliquotaFormacaoDePreco { get; set; }

@@ -5,8 +5,8 @@ using System.Linq;
 namespace DataTransfer.DTO
 {
     /// <summary>
-    /// Notas de um mês. O servidor manda cada cliente, conta de crédito e unidade de negócio uma só
-    /// vez, nas listas abaixo, e as notas só com os ids; Denormaliza liga cada nota aos seus.
+    /// One month's notes. The server sends each client, credit account and business unit once, in the
+    /// lists below, and the notes with ids only; Denormaliza links each note to its own.
     /// </summary>
     public class NotasFiscaisDeServicosDTO
     {
@@ -49,7 +49,7 @@ namespace DataTransfer.DTO
             public List<string> Unidades { get; set; }
             public List<string> CentrosDeCustos { get; set; }
 
-            // Preenchidos por Denormaliza.
+            // Filled in by Denormaliza.
             public Cliente Cliente { get; set; }
             public ContaContabilDTO ContaDeCredito { get; set; }
             public UnidadeDeNegocioDTO UnidadeDeNegocio { get; set; }

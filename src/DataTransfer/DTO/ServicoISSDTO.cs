@@ -14,7 +14,7 @@ namespace DataTransfer.DTO
         public int? IdSituacaoTributaria { get; set; }
         public int? IdClasseTributaria { get; set; }
 
-        // Item da lista de serviços com dois dígitos antes do ponto ("1.01" -> "01.01"), para ordenar.
+        // Service list item with two digits before the dot ("1.01" -> "01.01"), for sorting.
         public string CodigoFormatado => Codigo?.PadLeft(5, '0');
 
         public string Descricao80

@@ -7,7 +7,7 @@ using Infra.Type;
 namespace Domain.service
 {
     /// <summary>
-    /// Filtro automático por coluna: cada coluna filtrada guarda as suas opções, uma por valor.
+    /// Automatic per-column filter: each filtered column keeps its options, one per value.
     /// </summary>
     public class FilterManager<T>
     {
@@ -18,7 +18,7 @@ namespace Domain.service
 
         public void ReplaceOriginalData(IEnumerable<T> dados)
         {
-            // A última linha é a de totais e não entra no filtro
+            // The last row is the totals row and is left out of the filter
             dadosOriginais = dados.Take(dados.Count() - 1).ToList();
             opcoes.Clear();
             FilteredData = dadosOriginais;

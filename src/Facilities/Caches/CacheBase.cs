@@ -4,7 +4,7 @@ using WebserviceClients.Rest;
 namespace Facilities.Caches
 {
     /// <summary>
-    /// Cache de um cadastro do servidor: carregado no primeiro uso e de novo depois de Atualiza.
+    /// Cache of a server register: loaded on first use and again after Atualiza.
     /// </summary>
     public abstract class CacheBase
     {

@@ -6,7 +6,7 @@ using WebserviceClients.Rest;
 namespace Facilities.Caches
 {
     /// <summary>
-    /// Listas carregadas do servidor no primeiro uso; atribuir null faz a próxima leitura recarregar.
+    /// Lists loaded from the server on first use; assigning null makes the next read reload.
     /// </summary>
     public static class CacheLocal
     {

@@ -10,7 +10,7 @@ namespace Facilities.Caches
         {
         }
 
-        // Contas analíticas (do último grau) do grupo de receita bruta
+        // Detail accounts (lowest level) of the gross revenue group
         public List<ContaContabilDTO> ContasDeReceita => Itens
             .Where(c => c.GrupoDoDRE == "RECEITA BRUTA" && c.Grau == MaiorGrau)
             .OrderBy(c => c.Classificacao)
@@ -20,7 +20,7 @@ namespace Facilities.Caches
 
         public int MaiorGrau => Itens.Max(c => c.Grau);
 
-        // O parâmetro de sistema guarda o id da conta
+        // The system parameter holds the account id
         public ContaContabilDTO ConsultaContaParametrizada(string nomeDoParametro) =>
             int.TryParse(Cache.ParametroDeSistemaCache.ValorDeParametro(nomeDoParametro), out var id) ? ConsultaContaPorId(id) : null;
 

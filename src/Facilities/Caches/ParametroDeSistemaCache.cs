@@ -12,7 +12,7 @@ namespace Facilities.Caches
 
         public string ValorDeParametro(string nome) => Consulta(nome)?.Valor;
 
-        // Parâmetros lógicos valem "S" ou "N"
+        // Boolean parameters are "S" or "N"
         public bool ValorDeParametroAsBool(string nome) => ValorDeParametro(nome) == "S";
 
         public decimal ValorDeParametroAsDecimal(string nome) =>

@@ -1,6 +1,6 @@
 namespace Facilities.Caches
 {
-    // Nenhum dado deste cadastro é lido por estas telas; só participa de Cache.Atualiza
+    // These screens read none of this register's data; it only takes part in Cache.Atualiza
     public class UnidadeDeMedidaCache : CacheBase
     {
         public override void Atualiza()

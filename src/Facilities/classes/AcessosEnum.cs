@@ -1,7 +1,7 @@
 namespace Facilities.classes
 {
     /// <summary>
-    /// Códigos de acesso passados a Login.PodeAcessar.
+    /// Access codes passed to Login.PodeAcessar.
     /// </summary>
     public enum AcessosEnum
     {

@@ -5,7 +5,7 @@ namespace Facilities.classes
     public static class FileWriter
     {
         /// <summary>
-        /// Grava o PDF na pasta temporária com um nome tirado da data e hora; devolve o caminho.
+        /// Saves the PDF to the temp folder under a date-and-time name; returns the path.
         /// </summary>
         public static string Write(MemoryStream conteudo)
         {
@@ -15,7 +15,7 @@ namespace Facilities.classes
         }
 
         /// <summary>
-        /// A pasta chega terminada pelo separador; os chamadores usam "\", trocado pelo separador do sistema.
+        /// The folder ends with a separator; callers use "\", replaced by the system's separator.
         /// </summary>
         public static void Write(MemoryStream conteudo, string pasta, string nomeDoArquivo)
         {

@@ -7,8 +7,8 @@ using WebserviceClients.Rest;
 namespace Facilities.classes
 {
     /// <summary>
-    /// Sessão do usuário: identificação no servidor, acessos permitidos e preferências, que são
-    /// gravadas no servidor a cada alteração.
+    /// User session: server identification, allowed accesses and preferences, which are saved to the
+    /// server on every change.
     /// </summary>
     public static class Login
     {
@@ -43,7 +43,7 @@ namespace Facilities.classes
         public static DateTime GetPreferenciaAsDateTime(string chave, DateTime valorPadrao) =>
             DateTime.TryParse(GetPreferencia(chave), CultureInfo.InvariantCulture, DateTimeStyles.None, out var valor) ? valor : valorPadrao;
 
-        // Valor nulo apaga a preferência
+        // A null value deletes the preference
         public static void SetPreferencia(string chave, object valor)
         {
             var texto = valor == null ? null : Convert.ToString(valor, CultureInfo.InvariantCulture);

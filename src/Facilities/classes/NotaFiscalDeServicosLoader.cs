@@ -5,7 +5,7 @@ namespace Facilities.classes
     public class NotaFiscalDeServicosLoader
     {
         /// <summary>
-        /// Imagem da nota servida pela plataforma no endereço de visualização.
+        /// The note's image, served by the platform at the viewing address.
         /// </summary>
         public byte[] LoadImage(string url)
         {

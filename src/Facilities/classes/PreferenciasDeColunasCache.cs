@@ -5,8 +5,8 @@ using System.Windows.Forms;
 namespace Facilities.classes
 {
     /// <summary>
-    /// Visibilidade, ordem e largura das colunas de cada tela, guardadas como preferência do usuário
-    /// no formato "nome:visível:largura;..." na ordem de exibição.
+    /// Visibility, order and width of each screen's columns, stored as a user preference in the format
+    /// "nome:visível:largura;..." in display order.
     /// </summary>
     public static class PreferenciasDeColunasCache
     {
@@ -23,7 +23,7 @@ namespace Facilities.classes
             var ordem = 0;
             foreach (var partes in preferencia.Split(';').Select(p => p.Split(':')))
             {
-                // Colunas que a tela removeu são ignoradas
+                // Columns the screen has removed are ignored
                 var coluna = colunas[partes[0]];
                 if (coluna == null)
                 {

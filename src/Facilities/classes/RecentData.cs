@@ -3,7 +3,7 @@ using DataTransfer.DTO;
 namespace Facilities.classes
 {
     /// <summary>
-    /// Últimos dados gravados pelo usuário, usados como sugestão no próximo lançamento.
+    /// The user's last saved data, suggested for the next entry.
     /// </summary>
     public static class RecentData
     {

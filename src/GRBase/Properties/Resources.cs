@@ -2,7 +2,7 @@ using System.Drawing;
 
 namespace GRBase.Properties
 {
-    // Imagens em branco no lugar dos ícones
+    // Blank images stand in for the icons
     public static class Resources
     {
         public static Bitmap attach => new Bitmap(16, 16);

@@ -6,7 +6,6 @@ namespace GRBase.generico
 {
     public static class DataGridViewExtensions
     {
-        // Índices das linhas selecionadas, em ordem crescente
         public static List<int> SelectedIndexes(this DataGridView grid)
         {
             return grid.SelectedRows.Cast<DataGridViewRow>().Select(r => r.Index).OrderBy(i => i).ToList();
@@ -17,7 +16,7 @@ namespace GRBase.generico
             grid.SelectRows(new[] { indice });
         }
 
-        // A célula corrente vai para a primeira linha antes da seleção, pois mudá-la limpa a seleção
+        // The current cell moves to the first row before selecting, since moving it clears the selection
         public static void SelectRows(this DataGridView grid, IEnumerable<int> indices)
         {
             var validos = indices.Where(i => i >= 0 && i < grid.RowCount).ToList();
@@ -33,7 +32,7 @@ namespace GRBase.generico
             }
         }
 
-        // Colunas visíveis na ordem de exibição (exportações para Excel e PDF)
+        // Visible columns in display order, for the Excel and PDF exports
         public static List<DataGridViewColumn> ColunasVisiveis(this DataGridView grid)
         {
             return grid.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).OrderBy(c => c.DisplayIndex).ToList();

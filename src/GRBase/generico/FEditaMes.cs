@@ -4,7 +4,7 @@ using System.Windows.Forms;
 namespace GRBase.generico
 {
     /// <summary>
-    /// Escolha de um mês; Data devolve o primeiro dia do mês escolhido.
+    /// Month picker; Data returns the first day of the chosen month.
     /// </summary>
     public class FEditaMes : GenericFormChild
     {

@@ -7,7 +7,7 @@ using WebserviceClients.Rest;
 namespace GRBase.generico
 {
     /// <summary>
-    /// Log de transações de um objeto no servidor: data, usuário, operação e descrição.
+    /// An object's transaction log on the server: date, user, operation and description.
     /// </summary>
     public class FHistoricoDeTransacoesPorObjeto : GenericFormChild
     {

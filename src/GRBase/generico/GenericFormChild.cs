@@ -16,9 +16,9 @@ using PdfSharp.Pdf;
 namespace GRBase.generico
 {
     /// <summary>
-    /// Base das telas: cursor, mensagens, confirmação, fechamento, diálogos de escolha e exportação
-    /// da grade para PDF. A tela derivada chama AtribuiDataSources, AtribuiDataBindings e
-    /// AtribuiPermissoes no seu Load.
+    /// Base for forms: cursor, messages, confirmation, closing, choice dialogs and grid export to
+    /// PDF. A derived form calls AtribuiDataSources, AtribuiDataBindings and AtribuiPermissoes in
+    /// its Load.
     /// </summary>
     public class GenericFormChild : Form
     {
@@ -28,7 +28,7 @@ namespace GRBase.generico
 
         public virtual void AtribuiPermissoes() { }
 
-        // Load das telas que só atribuem as fontes de dados e as ligações
+        // Load handler for forms that only assign data sources and bindings
         protected void CarregaTela(object sender, EventArgs e)
         {
             try
@@ -86,7 +86,7 @@ namespace GRBase.generico
             return escolhe(titulo, itens, "Descricao", itens.FirstOrDefault(i => i.Selecionado));
         }
 
-        // Com uma só empresa não há o que perguntar
+        // With a single company there is nothing to ask
         public EmpresaDTO SelecionaEmpresa()
         {
             var empresas = Cache.EmpresaCache.EmpresasAtivas;
@@ -98,7 +98,7 @@ namespace GRBase.generico
         }
 
         /// <summary>
-        /// Barra inferior com OK e Cancelar dos diálogos. Sem ação própria, o OK fecha confirmando.
+        /// OK and Cancel bar at the bottom of dialogs. With no action given, OK closes as confirmed.
         /// </summary>
         protected void AdicionaBotoes(Action aoConfirmar = null)
         {
@@ -108,7 +108,7 @@ namespace GRBase.generico
             var barra = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 34, FlowDirection = FlowDirection.RightToLeft };
             barra.Controls.AddRange(new Control[] { cancelar, ok });
             Controls.Add(barra);
-            // Ancorada antes dos demais controles, que ocupam o resto
+            // Docked before the other controls, which fill the rest
             barra.SendToBack();
             AcceptButton = ok;
             CancelButton = cancelar;
@@ -118,7 +118,7 @@ namespace GRBase.generico
             ShowInTaskbar = false;
         }
 
-        // Diálogo de escolha numa lista; null quando cancelado
+        // Pick-from-list dialog; null when cancelled
         private T escolhe<T>(string titulo, List<T> itens, string campo, T atual) where T : class
         {
             using (var dialogo = new GenericFormChild { Text = titulo, Width = 420, Height = 320 })
@@ -134,8 +134,8 @@ namespace GRBase.generico
         }
 
         /// <summary>
-        /// Colunas e linhas visíveis da grade numa tabela em PDF, repetindo o cabeçalho a cada
-        /// página; o arquivo vai para a pasta temporária e é aberto.
+        /// The grid's visible columns and rows as a PDF table, repeating the header on each page;
+        /// the file goes to the temp folder and is opened.
         /// </summary>
         protected void exportToPdf(DataGridView grid, string titulo, string subtitulo, string nomeDoAplicativo, bool paisagem)
         {

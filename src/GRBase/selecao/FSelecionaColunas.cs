@@ -7,7 +7,7 @@ using GRBase.generico;
 namespace GRBase.selecao
 {
     /// <summary>
-    /// Marca as colunas visíveis da grade e guarda a escolha nas preferências da tela.
+    /// Picks the grid's visible columns and saves the choice in the form's preferences.
     /// </summary>
     public class FSelecionaColunas : GenericFormChild
     {

@@ -8,8 +8,8 @@ using WebserviceClients.Rest;
 namespace GRBase.servicos
 {
     /// <summary>
-    /// Anexa arquivos a um documento: cada arquivo escolhido é gravado no servidor, vinculado ao
-    /// tipo e ao id do documento.
+    /// Attaches files to a document: each chosen file is saved on the server, linked to the
+    /// document's type and id.
     /// </summary>
     public class ImportadorDeDocumentosCompartilhados
     {
@@ -21,7 +21,7 @@ namespace GRBase.servicos
         }
 
         /// <summary>
-        /// Devolve false quando nenhum arquivo é escolhido. O cursor volta ao normal no chamador.
+        /// Returns false when no file is chosen. The caller restores the cursor.
         /// </summary>
         public bool Importa(string descricao, string tipoDeDocumento, int idDoDocumento)
         {

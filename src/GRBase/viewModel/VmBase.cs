@@ -30,7 +30,7 @@ namespace GRBase.viewModel
 
         protected void Notify(string propertyName) => OnPropertyChanged(propertyName);
 
-        // Um nome vazio avisa a tela de que todas as propriedades mudaram.
+        // An empty name tells the view that every property changed.
         public void NotifyAll() => OnPropertyChanged(string.Empty);
     }
 }

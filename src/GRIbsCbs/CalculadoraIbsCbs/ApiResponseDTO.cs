@@ -1,7 +1,7 @@
 namespace GRIbsCbs.CalculadoraIbsCbs
 {
     /// <summary>
-    /// Resposta da calculadora: Dados leva o corpo da resposta (o JSON do resultado ou a mensagem de erro).
+    /// Calculator response: Dados holds the response body (the result JSON or the error message).
     /// </summary>
     public class ApiResponseDTO
     {

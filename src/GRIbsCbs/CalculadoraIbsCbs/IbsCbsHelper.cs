@@ -9,7 +9,7 @@ using WebserviceClients.Rest;
 namespace GRIbsCbs.CalculadoraIbsCbs
 {
     /// <summary>
-    /// IBS e CBS do regime geral pela API da calculadora de tributos.
+    /// General-regime IBS and CBS through the tax calculator API.
     /// </summary>
     public static class IbsCbsHelper
     {
@@ -20,8 +20,8 @@ namespace GRIbsCbs.CalculadoraIbsCbs
         }
 
         /// <summary>
-        /// Recalcula o valor de cada tributo pela base e pela alíquota; o IBS é a soma das parcelas
-        /// estadual e municipal.
+        /// Recomputes each tax amount from the base and rate; IBS is the sum of the state and municipal
+        /// parts.
         /// </summary>
         public static void CalculaFechamento(IbsCbsIsDTO.RegimeGeralDTO regimeGeral)
         {
@@ -60,7 +60,7 @@ namespace GRIbsCbs.CalculadoraIbsCbs
         }
 
         /// <summary>
-        /// Regime geral do primeiro item da operação, como a calculadora o devolve (grupo gIBSCBS).
+        /// General regime of the operation's first item, as the calculator returns it (gIBSCBS group).
         /// </summary>
         public static IbsCbsIsDTO.RegimeGeralDTO CalculaRegimeGeral(ParametrosCalculoDTO parametros)
         {
@@ -83,7 +83,7 @@ namespace GRIbsCbs.CalculadoraIbsCbs
             };
         }
 
-        // Uma recusa da calculadora vira exceção com a mensagem dela
+        // A calculator rejection becomes an exception with its message
         private static string posta(string caminho, object parametros)
         {
             var resposta = CalculadoraRestClient.Post(caminho, JsonConvert.SerializeObject(parametros));

@@ -1,7 +1,7 @@
 namespace GRIbsCbs.CalculadoraIbsCbs
 {
     /// <summary>
-    /// Corpo de "calculadora/base-calculo/cbs-ibs-mercadorias".
+    /// Body of "calculadora/base-calculo/cbs-ibs-mercadorias".
     /// </summary>
     public class ParametrosBaseDeCalculoIbsCbsDTO
     {

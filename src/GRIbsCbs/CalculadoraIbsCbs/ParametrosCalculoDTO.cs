@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace GRIbsCbs.CalculadoraIbsCbs
 {
     /// <summary>
-    /// Corpo de "calculadora/regime-geral": a operação e os seus itens.
+    /// Body of "calculadora/regime-geral": the operation and its items.
     /// </summary>
     public class ParametrosCalculoDTO
     {

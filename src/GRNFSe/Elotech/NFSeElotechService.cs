@@ -4,8 +4,8 @@ using DataTransfer.DTO;
 namespace GRNFSe.Elotech
 {
     /// <summary>
-    /// Elotech recebe o lote de forma assíncrona: o envio devolve um protocolo e a consulta do lote
-    /// traz as notas emitidas ou os erros.
+    /// Elotech receives the lot asynchronously: sending returns a protocol, and querying the lot
+    /// returns the issued notes or the errors.
     /// </summary>
     public static class NFSeElotechService
     {

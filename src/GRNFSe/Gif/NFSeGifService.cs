@@ -5,8 +5,8 @@ using DataTransfer.DTO;
 namespace GRNFSe.Gif
 {
     /// <summary>
-    /// Gif recebe o lote de forma assíncrona (protocolo e consulta) e devolve a nota em PDF como
-    /// Base64. A chave de acesso leva a série, com zeros à esquerda, nas posições 18 a 20.
+    /// Gif receives the lot asynchronously (protocol and query) and returns the note as a Base64 PDF.
+    /// The access key holds the series, zero-padded, at positions 18 to 20.
     /// </summary>
     public static class NFSeGifService
     {

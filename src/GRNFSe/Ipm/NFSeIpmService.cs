@@ -7,8 +7,8 @@ using WebserviceClients.Services;
 namespace GRNFSe.Ipm
 {
     /// <summary>
-    /// IPM emite uma nota por chamada. O próprio serviço grava o lote no servidor, também quando
-    /// uma das notas é recusada, para não perder as que já foram emitidas.
+    /// IPM issues one note per call. The service itself saves the lot on the server, even when a note
+    /// is rejected, so the ones already issued are not lost.
     /// </summary>
     public static class NFSeIpmService
     {

@@ -5,7 +5,7 @@ using System.Net.Mail;
 namespace Infra.Email
 {
     /// <summary>
-    /// Envia uma mensagem HTML pelo servidor SMTP da conta; o usuário da conta é o endereço do remetente.
+    /// Sends an HTML message through the account's SMTP server; the account user is the sender address.
     /// </summary>
     public class EmailSender
     {

@@ -8,7 +8,7 @@ namespace Infra.Email
         public int Porta { get; set; }
         public string NomeDoUsuario { get; set; }
         public string Senha { get; set; }
-        // Token OAuth da conta: o System.Net.Mail não o usa, a autenticação é por usuário e senha
+        // The account's OAuth token: System.Net.Mail does not use it; authentication is by user and password
         public string Token { get; set; }
         public bool IsSolicitarConfirmacaoDeLeitura { get; set; }
         public bool IsSslHabilitado { get; set; }
@@ -16,7 +16,7 @@ namespace Infra.Email
         public string Texto { get; set; }
         public string Assunto { get; set; }
         public List<string> Destinatarios { get; set; }
-        // Um ou mais endereços separados por vírgula ou ponto e vírgula
+        // One or more addresses separated by commas or semicolons
         public string EmailsParaResposta { get; set; }
     }
 }

@@ -7,7 +7,7 @@ namespace Infra.Email
     public static class ValidadorDeEmail
     {
         /// <summary>
-        /// Um ou mais endereços separados por ";" ou ","; todos devem ser válidos.
+        /// One or more addresses separated by ";" or ","; all must be valid.
         /// </summary>
         public static bool Valida(string enderecos)
         {

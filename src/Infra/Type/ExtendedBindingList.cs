@@ -4,11 +4,11 @@ using System.ComponentModel;
 namespace Infra.Type
 {
     /// <summary>
-    /// Lista das grades com pesquisa e ordenação. A última linha é a de totais e fica sempre no fim.
+    /// Grid list with search and sorting. The last row is the totals row and always stays at the end.
     /// </summary>
     public class ExtendedBindingList<T> : BindingList<T>
     {
-        // Todos os itens, inclusive os que a pesquisa esconde
+        // All items, including those the search hides
         private readonly List<T> todos = new List<T>();
         private string busca;
 

@@ -5,7 +5,7 @@ namespace Infra.Type
     public static class MyDate
     {
         /// <summary>
-        /// O vencimento de tantos meses depois, no dia de vencimento limitado ao último dia do mês.
+        /// The due date that many months later, on the due day capped at the month's last day.
         /// </summary>
         public static DateTime ProximoVencimento(int diaDeVencimento, DateTime vencimentoAtual, int numeroDeMeses)
         {

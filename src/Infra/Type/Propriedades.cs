@@ -5,18 +5,18 @@ using System.Linq;
 namespace Infra.Type
 {
     /// <summary>
-    /// Leitura de propriedades pelo nome, para pesquisar, ordenar e filtrar listas de view models.
+    /// Reads properties by name, to search, sort and filter view model lists.
     /// </summary>
     internal static class Propriedades
     {
         internal static object Valor(object item, string nomeDaPropriedade) => item.GetType().GetProperty(nomeDaPropriedade).GetValue(item);
 
-        // Texto vazio aceita todos os itens; senão, alguma propriedade simples deve conter o texto
+        // Empty text accepts every item; otherwise some simple property must contain the text
         internal static bool Contem(object item, string texto) => string.IsNullOrEmpty(texto) || item.GetType().GetProperties()
             .Where(p => p.PropertyType.IsValueType || p.PropertyType == typeof(string))
             .Any(p => (p.GetValue(item)?.ToString() ?? string.Empty).IndexOf(texto, System.StringComparison.OrdinalIgnoreCase) >= 0);
 
-        // Os últimos "fixos" itens (a linha de totais) ficam no fim
+        // The last "fixos" items (the totals row) stay at the end
         internal static void Ordena<T>(List<T> todos, string nomeDaPropriedade, ListSortDirection direcao, int fixos)
         {
             var itens = todos.Take(todos.Count - fixos);

@@ -7,7 +7,7 @@ namespace Infra.Type
     public static class ValidadorDeIndices
     {
         /// <summary>
-        /// Recusa uma seleção vazia, fora de 0..indiceMaximo ou, quando pedido, com mais de um item.
+        /// Rejects a selection that is empty, outside 0..indiceMaximo or, when asked, has more than one item.
         /// </summary>
         public static void Valida(IEnumerable<int> indices, int indiceMaximo, bool apenasUmIndice = false)
         {

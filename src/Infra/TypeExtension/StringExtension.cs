@@ -9,7 +9,7 @@ namespace Infra.TypeExtension
         private static readonly string[] formatosDeData = { "d/M/yyyy", "d/M/yy", "ddMMyyyy", "ddMMyy" };
 
         /// <summary>
-        /// Data digitada com ou sem barras; texto vazio é DateTime.MinValue (data não informada).
+        /// Date typed with or without slashes; empty text is DateTime.MinValue (no date given).
         /// </summary>
         public static DateTime FormatAndParse(this string texto) => string.IsNullOrWhiteSpace(texto)
             ? DateTime.MinValue

@@ -7,7 +7,7 @@ using GRIbsCbs.CalculadoraIbsCbs;
 namespace WebserviceClients.Rest
 {
     /// <summary>
-    /// Cliente da API da calculadora de IBS/CBS.
+    /// IBS/CBS calculator API client.
     /// </summary>
     public static class CalculadoraRestClient
     {

@@ -10,14 +10,14 @@ using Newtonsoft.Json;
 namespace WebserviceClients.Rest
 {
     /// <summary>
-    /// Acesso HTTP ao servidor de aplicação: JSON no corpo, sessão no cabeçalho "SessionId" e a
-    /// mensagem do servidor como exceção quando a chamada é recusada.
+    /// HTTP access to the application server: JSON body, session in the "SessionId" header, and the
+    /// server's message as an exception when a call is rejected.
     /// </summary>
     public static class RestClient
     {
         public static string EnderecoDoServidor { get; set; } = ConfigurationManager.AppSettings["EnderecoDoServidor"];
 
-        // Cada parâmetro vai como um segmento do caminho, em JSON
+        // Each parameter goes as a JSON path segment
         public static T Get<T>(string caminho, params object[] parametros) =>
             JsonConvert.DeserializeObject<T>(envia(caminho + string.Concat(parametros.Select(p => "/" + Uri.EscapeDataString(JsonConvert.SerializeObject(p)))), null, Login.SessionId));
 
@@ -25,7 +25,7 @@ namespace WebserviceClients.Rest
 
         public static void Post(string caminho, object corpo) => envia(caminho, corpo, Login.SessionId, true);
 
-        // Chamada dos serviços: os argumentos seguem num array JSON
+        // Service call: the arguments go in a JSON array
         public static T Chama<T>(string sessionId, string metodo, params object[] argumentos) =>
             JsonConvert.DeserializeObject<T>(envia(metodo, argumentos, sessionId, true));
 

@@ -4,13 +4,13 @@ using Newtonsoft.Json;
 namespace DataTransfer.DTO.Util
 {
     /// <summary>
-    /// Cópia profunda por JSON.
+    /// Deep copy through JSON.
     /// </summary>
     public static class CloneObject<T>
     {
         public static T Clone(T origem) => JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(origem));
 
-        // Copia o conteúdo da origem para o próprio objeto de destino, que outros podem referenciar
+        // Copies the source's content into the target object itself, which others may reference
         public static void Clone(T origem, ref T destino)
         {
             (destino as IList)?.Clear();

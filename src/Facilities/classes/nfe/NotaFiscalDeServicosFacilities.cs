@@ -7,10 +7,10 @@ namespace Facilities.classes.nfe
     public class NotaFiscalDeServicosFacilities
     {
         /// <summary>
-        /// Modelo do link de validação (string.Format) a partir do parâmetro ENDERECO_VISUALIZACAO_NFSE:
-        /// Elotech recebe CNPJ, número, código de verificação e data de emissão; Sonner e Betha o
-        /// código de verificação e Gif a chave de acesso; a Nacional usa o endereço como está. A Ipm
-        /// usa o link gravado em cada nota.
+        /// Validation link template (string.Format) built from the ENDERECO_VISUALIZACAO_NFSE parameter:
+        /// Elotech takes CNPJ, number, verification code and issue date; Sonner and Betha the
+        /// verification code, and Gif the access key; Nacional uses the address as is. Ipm uses the
+        /// link saved in each note.
         /// </summary>
         public string MontaUrlDeValidacao(PlataformaNFSeVO plataforma)
         {

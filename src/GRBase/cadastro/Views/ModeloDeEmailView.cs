@@ -9,8 +9,8 @@ using WebserviceClients.Rest;
 namespace GRBase.cadastro.Views
 {
     /// <summary>
-    /// Modelo de e-mail da empresa: conta de envio, assunto e texto, com as variáveis inseridas no
-    /// cursor do campo em edição por duplo clique; gravado no servidor.
+    /// Company e-mail template: sending account, subject and body. Double-clicking a variable
+    /// inserts it at the cursor of the field being edited. Saved on the server.
     /// </summary>
     public class ModeloDeEmailView : GenericFormChild
     {
@@ -41,7 +41,7 @@ namespace GRBase.cadastro.Views
 
             this.Monta("Modelo de e-mail - " + modelo.Tipo, 680, 420,
                 new Control[] { Tela.Botao("Salvar", salva), Tela.Botao("Cancelar", DialogResult.Cancel) }, txTexto, grupo, campos);
-            // Sem o texto todo selecionado, que a variável inserida substituiria
+            // Avoids the whole body being selected, which an inserted variable would replace
             ActiveControl = cbConta;
             Load += CarregaTela;
         }

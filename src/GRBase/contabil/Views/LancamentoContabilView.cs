@@ -5,8 +5,8 @@ using GRBase.generico;
 namespace GRBase.contabil.Views
 {
     /// <summary>
-    /// Consulta das partidas de um lançamento contábil. A alteração do lançamento não faz parte
-    /// deste programa, por isso somenteConsulta não muda a tela.
+    /// Shows the lines of a ledger entry. Editing the entry is not part of this program, so
+    /// somenteConsulta doesn't change the form.
     /// </summary>
     public class LancamentoContabilView : GenericFormChild
     {

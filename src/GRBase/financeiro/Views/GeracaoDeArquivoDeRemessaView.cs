@@ -12,8 +12,8 @@ using Infra.TypeExtension;
 namespace GRBase.financeiro.Views
 {
     /// <summary>
-    /// Arquivo de remessa das contas a receber: registro 0 com a empresa, um registro 1 de largura
-    /// fixa por conta e o registro 9 com a quantidade e o total.
+    /// Remittance file for receivables: record 0 with the company, one fixed-width record 1 per
+    /// receivable, and record 9 with the count and total.
     /// </summary>
     public class GeracaoDeArquivoDeRemessaView : GenericFormChild
     {
@@ -63,7 +63,7 @@ namespace GRBase.financeiro.Views
 
         private static string campo(string texto, int tamanho) => (texto ?? "").PadRight(tamanho).Substring(0, tamanho);
 
-        // Valor em centavos, com zeros à esquerda
+        // Amount in cents, left-padded with zeros
         private static string valor(decimal valor, int tamanho) => decimal.Round(valor * 100).ToString("0", CultureInfo.InvariantCulture).PadLeft(tamanho, '0');
     }
 }

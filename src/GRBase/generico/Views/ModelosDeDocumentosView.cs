@@ -9,8 +9,8 @@ using WebserviceClients.Rest;
 namespace GRBase.generico.Views
 {
     /// <summary>
-    /// Modelos de documento de um tipo: inclusão, alteração e exclusão no servidor; o cache dos
-    /// modelos é recarregado a cada mudança.
+    /// Document templates of one type: add, edit and delete on the server; the template cache is
+    /// reloaded after each change.
     /// </summary>
     public class ModelosDeDocumentosView : GenericFormChild
     {
@@ -36,7 +36,7 @@ namespace GRBase.generico.Views
 
         private ModeloDeDocumentoDTO modeloSelecionado => lbModelos.SelectedItem as ModeloDeDocumentoDTO;
 
-        // Sem modelo, os campos ficam para um novo
+        // With no template, the fields are left for a new one
         private void mostra(ModeloDeDocumentoDTO modelo)
         {
             if (modelo == null)

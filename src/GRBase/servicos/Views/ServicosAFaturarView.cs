@@ -10,8 +10,8 @@ using WebserviceClients.Rest;
 namespace GRBase.servicos.Views
 {
     /// <summary>
-    /// Itens a faturar da empresa que ainda não estão em nota, marcados para gerar as notas, e as
-    /// preferências do faturamento, gravadas no objeto recebido ao confirmar.
+    /// The company's billable items not yet on a note, ticked to generate the notes, and the
+    /// billing preferences, written to the given object on confirm.
     /// </summary>
     public class ServicosAFaturarView : GenericFormChild
     {
@@ -50,8 +50,8 @@ namespace GRBase.servicos.Views
             Load += view_Load;
         }
 
-        // Os itens até o fim do último mês do prazo, contado a partir do mês corrente; os marcados
-        // que continuam na lista seguem marcados
+        // Items up to the end of the period's last month, counted from the current month; ticked
+        // items still in the list stay ticked
         public override void AtribuiDataSources()
         {
             var limite = DateTime.Today.AddDays(1 - DateTime.Today.Day).AddMonths((int)nuMeses.Value);

@@ -6,7 +6,7 @@ namespace GRNFSe.Nacional.Service
 {
     public static class DanfsePdfBuilder
     {
-        // Baixa a DANFSe do emissor nacional para a pasta indicada (a temporária por padrão) e devolve o caminho do arquivo.
+        // Downloads the DANFSe from the national issuer to the given folder (temp by default) and returns the file path.
         public static string GeraDanfse(int idEmpresa, string chaveDeAcesso, string pasta = null)
         {
             var arquivo = Path.Combine(pasta ?? Path.GetTempPath(), chaveDeAcesso + ".pdf");

@@ -8,7 +8,7 @@ using Newtonsoft.Json.Linq;
 namespace GRNFSe.Nacional.Service
 {
     /// <summary>
-    /// Emissor nacional: uma DPS por chamada, em JSON; a resposta traz a chave de acesso da NFS-e.
+    /// National issuer: one DPS per call, in JSON; the response carries the NFS-e's access key.
     /// </summary>
     public static class NFSeNacionalService
     {
@@ -38,7 +38,7 @@ namespace GRNFSe.Nacional.Service
         public static void CancelaNFSe(EmpresaDTO empresa, NotaFiscalDeServicosDTO nota, string justificativa) =>
             envia(Endereco + "/nfse/" + nota.ChaveDeAcesso + "/eventos", new { cnpjAutor = empresa.Cnpj.DesformataCnpjCpf(), codigoMotivo = 1, justificativa });
 
-        // Endereço de visualização da DANFSe da nota.
+        // Viewing address of the note's DANFSe.
         public static string ConsultaDanfe(EmpresaDTO empresa, string chaveDeAcesso) => Endereco + "/danfse/" + chaveDeAcesso;
 
         static JObject envia(string endereco, object corpo)

@@ -6,11 +6,11 @@ using Infra.Type;
 namespace Presentation.Infra.Collections
 {
     /// <summary>
-    /// Coleção das telas WPF com pesquisa e ordenação.
+    /// Collection for WPF screens, with search and sorting.
     /// </summary>
     public class ExtendedObservableCollection<T> : ObservableCollection<T>
     {
-        // Todos os itens, inclusive os que a pesquisa esconde
+        // All items, including those the search hides
         private readonly List<T> todos = new List<T>();
         private string busca;
 

@@ -4,7 +4,7 @@ namespace Presentation.Infra.Images
 {
     public static class TransparentBitmap
     {
-        // Imagem vazia (transparente) para células sem ícone
+        // Empty (transparent) image for cells without an icon
         public static Bitmap Bitmap { get; } = new Bitmap(16, 16);
     }
 }

@@ -1,7 +1,7 @@
 namespace Presentation.Infra.Lookup
 {
     /// <summary>
-    /// Item das listas de escolha: o id, o texto exibido e o objeto escolhido.
+    /// Choice list item: the id, the displayed text and the chosen object.
     /// </summary>
     public class LookupItem
     {
