@@ -176,10 +176,13 @@ public static class Aplicacao
         return objeto;
     }
 
+    // The stored object with the same key values
+    static JObject procura(string nome, JObject objeto, params string[] chaves) => itens(nome).FirstOrDefault(o => chaves.All(c => JToken.DeepEquals(o[c], objeto[c])));
+
     // Saves over the object with the same key values
     static JObject substitui(string nome, JObject objeto, params string[] chaves)
     {
-        objeto["Id"] = itens(nome).FirstOrDefault(o => chaves.All(c => JToken.DeepEquals(o[c], objeto[c])))?["Id"] ?? 0;
+        objeto["Id"] = procura(nome, objeto, chaves)?["Id"] ?? 0;
         return salva(nome, objeto);
     }
 
@@ -597,13 +600,14 @@ public static class Aplicacao
 
     #region Lotes de RPS
 
-    // The lot is saved without its notes (but with their series); each note gets the lot and its status
+    // The lot is saved without its notes (but with their series, or the one it was stored with when
+    // it has none left); each note gets the lot and its status
     static JObject salvaLote(JObject lote)
     {
         var notas = lote["Notas"].Cast<JObject>().ToList();
         lote = (JObject)lote.DeepClone();
         lote.Remove("Notas");
-        lote["Serie"] = notas.FirstOrDefault()?["Serie"];
+        lote["Serie"] = notas.FirstOrDefault()?["Serie"] ?? procura("LotesDeRPS", lote, "IdEmpresa", "NumeroDoLote", "Protocolo")?["Serie"];
         lote = substitui("LotesDeRPS", lote, "IdEmpresa", "Serie", "NumeroDoLote");
         foreach (var nota in notas)
         {

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Windows.Forms;
 using Facilities.Caches;
 using Facilities.classes;
 using GRBase.generico;
@@ -63,6 +66,47 @@ namespace QuateVel.Tests
     [CollectionDefinition("Servidor")]
     public class ColecaoDoServidor : ICollectionFixture<Ambiente>
     {
+    }
+
+    /// <summary>
+    /// Answers, from a timer that runs inside their modal loops, the dialogs a real screen opens:
+    /// message boxes are recorded and confirmed, any other dialog gets the given answer, and a
+    /// dialog still open on the next tick is closed.
+    /// </summary>
+    public class Respostas : IDisposable
+    {
+        private readonly Timer timer = new Timer { Interval = 200 };
+        private readonly HashSet<Form> atendidos = new HashSet<Form>();
+        public List<string> Mensagens { get; } = new List<string>();
+
+        public Respostas(Action<Form> resposta = null)
+        {
+            timer.Tick += (s, e) =>
+            {
+                var dialogo = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Modal);
+                if (dialogo == null)
+                    return;
+                if (!atendidos.Add(dialogo))
+                {
+                    dialogo.Close();
+                    return;
+                }
+                // Mono's message box keeps its text in this field
+                var texto = dialogo.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                if (texto == null)
+                {
+                    resposta(dialogo);
+                    return;
+                }
+                Mensagens.Add((string)texto.GetValue(dialogo));
+                dialogo.DialogResult = DialogResult.Yes;
+            };
+            timer.Start();
+        }
+
+        public static IEnumerable<Control> Controles(Control controle) => controle.Controls.Cast<Control>().SelectMany(c => Controles(c).Prepend(c));
+
+        public void Dispose() => timer.Dispose();
     }
 
     /// <summary>Base of the fake screens: records messages and closing.</summary>

@@ -281,28 +281,6 @@ namespace QuateVel.Tests
             Assert.Equal("Inclusão", Assert.Single(transacoes)["Operacao"]);
         }
 
-        // Picks the file in Mono's open dialog (name box and Open button); closes it if still open
-        private static Timer escolheNoDialogo(string arquivo)
-        {
-            var timer = new Timer { Interval = 200 };
-            Form dialogo = null;
-            timer.Tick += (s, e) =>
-            {
-                if (dialogo != null)
-                {
-                    dialogo.Close();
-                    return;
-                }
-                dialogo = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Text == "Anexar documentos");
-                if (dialogo == null) return;
-                IEnumerable<Control> controles(Control c) => c.Controls.Cast<Control>().SelectMany(f => controles(f).Prepend(f));
-                controles(dialogo).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = arquivo;
-                controles(dialogo).OfType<Button>().First(b => b.Text == "Open").PerformClick();
-            };
-            timer.Start();
-            return timer;
-        }
-
         [Fact]
         public void K10_K11_AnexaEConsultaDocumentos()
         {
@@ -311,7 +289,12 @@ namespace QuateVel.Tests
             var arquivo = Path.Combine(Path.GetTempPath(), $"anexo-{Guid.NewGuid():N}.txt");
             File.WriteAllText(arquivo, "contrato assinado");
 
-            using (escolheNoDialogo(arquivo))
+            // Mono's open dialog: the name box and the Open button
+            using (new Respostas(dialogo =>
+            {
+                Respostas.Controles(dialogo).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = arquivo;
+                Respostas.Controles(dialogo).OfType<Button>().First(b => b.Text == "Open").PerformClick();
+            }))
                 vm.AnexaDocumentos(linha(vm, contrato.Id.Value));
 
             Assert.True(contrato.IsPossuiAnexos);
@@ -439,14 +422,13 @@ namespace QuateVel.Tests
             Assert.True(tela.Fechou);
         }
 
-        [Theory]
-        [InlineData("Mensalidade fixa", "31/01 28/02 31/03 30/04 31/05 30/06 31/07 31/08 30/09 31/10 30/11 31/12")]
-        public void GeraParcelasAteOTerminoNoDiaLimitadoAoMes(string forma, string vencimentos)
+        [Fact]
+        public void GeraParcelasAteOTerminoNoDiaLimitadoAoMes()
         {
-            var vm = editorDoItem(new TelaDeItem(), new ItemDTO { FormaDeRemuneracao = forma, ValorTotal = 100, DiaDeVencimento = 31, VencimentoPrimeiraFatura = new DateTime(2026, 1, 15) });
+            var vm = editorDoItem(new TelaDeItem(), new ItemDTO { FormaDeRemuneracao = "Mensalidade fixa", ValorTotal = 100, DiaDeVencimento = 31, VencimentoPrimeiraFatura = new DateTime(2026, 1, 15) });
 
             vm.GeraParcelas();
-            Assert.Equal(vencimentos, string.Join(" ", vm.Parcelas.Select(p => p.DataDeVencimento.ToString("dd/MM"))));
+            Assert.Equal("31/01 28/02 31/03 30/04 31/05 30/06 31/07 31/08 30/09 31/10 30/11 31/12", string.Join(" ", vm.Parcelas.Select(p => p.DataDeVencimento.ToString("dd/MM"))));
 
             // Generating again only fills the missing months, whatever the existing instalments' day
             var meses = vm.Parcelas.Select(p => p.DataDeVencimento.Month).ToList();

@@ -131,6 +131,7 @@ namespace QuateVel.Tests
             Assert.Same(reembolsos[1], vm.Reembolsos[1].Reembolso);
             Assert.Same(vm.Sumario, vm.Reembolsos[2]);
             Assert.False(vm.Finaliza());
+            Assert.Equal("Informe a descrição de todos os reembolsos!", vm.GetErrors(null).Cast<string>().Single());
 
             reembolsos[1].Descricao = "Estacionamento";
             reembolsos[1].ValorDoReembolso = 50;

@@ -21,8 +21,8 @@ namespace QuateVel.Tests
     {
         private readonly EditorFalso tela = new EditorFalso();
 
-        // The company's new note as Incluir creates it, with items from the queue; issued in 2026,
-        // whose IBS/CBS rates (CBS 0.9%, state IBS 0.1%) the stand-in calculator applies
+        // The company's new note as Incluir creates it, with items from the queue; the IBS/CBS rates
+        // the stand-in calculator applies are those of the year the editor asks with (today's)
         private NotaFiscalDeServicosViewModel Abre(int idEmpresa, params NotaFiscalDeServicosDTO.Item[] itens)
         {
             var nota = RestClient.Post<NotaFiscalDeServicosDTO>("ServicosAPI/NotasFiscaisDeServicos/CriaNota", new ParametrosParaNotasFiscaisDeServicosDTO { IdEmpresa = idEmpresa, IdContaDeReceita = 3 });
@@ -86,13 +86,15 @@ namespace QuateVel.Tests
             Assert.Equal(2, vm.ServicosNbs.Count);
             vm.IdServicoNbs = 4;
             Assert.Equal("1.1502.20.00", vm.Nota.ServicoNbs.Codigo);
-            Assert.Equal(10M, vm.ValorIbsCbs);
+            var ibsCbs = vm.ValorIbsCbs;
+            Assert.True(ibsCbs > 0M);
 
             vm.IdServicoISS = 2;
             Assert.Equal(2, vm.IdServicoNbs);
             Assert.Equal("17.01", vm.Nota.CodigoDoServicoISS);
+            // The IBS/CBS follows the base, whatever the year's rates
             vm.ValorTotalDosServicos = 2000M;
-            Assert.Equal(20M, vm.ValorIbsCbs);
+            Assert.Equal(2 * ibsCbs, vm.ValorIbsCbs);
 
             vm.IdMunicipioDePrestacao = 4;
             Assert.Equal("Curitiba - PR", vm.NomeDoMunicipioDePrestacao);
@@ -107,21 +109,25 @@ namespace QuateVel.Tests
             var vm = Abre(6);
             vm.IdServicoISS = 2;
             vm.ValorTotalDosServicos = 1000M;
+            var calculado = vm.ValorIbsCbs;
             ParametrosCalculoDTO parametros = null;
+            decimal? ibs = null;
             var confirma = false;
             tela.IbsCbs = (ibsCbs, p) =>
             {
                 parametros = p;
                 ibsCbs.IbsCbsRegimeGeral.Cbs.ValorTributo = 50M;
+                ibs = ibsCbs.IbsCbsRegimeGeral.ValorIbs;
                 return confirma;
             };
 
             vm.AlteraIbsCbs();
-            Assert.Equal(10M, vm.ValorIbsCbs);
+            Assert.Equal(calculado, vm.ValorIbsCbs);
             confirma = true;
             vm.AlteraIbsCbs();
 
-            Assert.Equal(51M, vm.ValorIbsCbs);
+            // The edited CBS, with the IBS as calculated
+            Assert.Equal(50M + ibs, vm.ValorIbsCbs);
             Assert.Equal(1000M, parametros.itens.Single().baseCalculo);
             Assert.Equal("113021900", parametros.itens.Single().nbs);
             Assert.Equal(4115200, parametros.municipio);

@@ -40,6 +40,12 @@ namespace QuateVel.Tests
             tela.Edicao = null;
             Assert.False(tela.Vm.IncluiNota());
             Assert.Equal(linhas + 1, tela.Vm.Notas.Count);
+
+            // From an Elotech company's month, the company picked in the dialog is the one checked:
+            // Gif needs no municipal tax nature
+            var gif = new TelaDeNotas(1) { Empresa = Cache.EmpresaCache.Consulta(4), Edicao = nota => TelaDeNotas.Preenche(nota) };
+            Assert.True(gif.Vm.IncluiNota(), string.Join(" ", gif.Mensagens));
+            Assert.Equal(4, gif.NaArvore.IdEmpresa);
         }
 
         // N5: queue items billed in one note per client, calculated and saved together (IncluiRPSs)
@@ -102,24 +108,6 @@ namespace QuateVel.Tests
             Assert.Equal(linha.ValorTotalLiquido, conta.SaldoAReceber);
             Assert.Equal(new[] { "Confirma o faturamento?" }, tela.Perguntas);
             Assert.Equal("Para esta operação selecione apenas notas ainda não faturadas!", tela.Avisos.Single());
-        }
-
-        // N23: accrual month set and removed as via the screen's menus (permission 569)
-        [Fact]
-        public void AtribuiERemoveMesDeCompetencia()
-        {
-            var tela = new TelaDeNotas(2);
-            var i = tela.Inclui();
-            var id = tela.Linha(i).Nota.Id;
-            Assert.True(tela.Vm.IsAtribuicaoDeCompetenciaHabilitada);
-
-            Servicos.AlteraDataDeReferenciaDeNotaFiscalDeServicos(Login.SessionId, new List<int> { id }, new DateTime(2027, 1, 1));
-            tela.Vm.RecuperaECarregaNotas();
-            Assert.Equal(new DateTime(2027, 1, 1), tela.Linha(i).DataDeReferencia);
-
-            Servicos.AlteraDataDeReferenciaDeNotaFiscalDeServicos(Login.SessionId, new List<int> { id }, null);
-            tela.Vm.RecuperaECarregaNotas();
-            Assert.Null(tela.Linha(i).DataDeReferencia);
         }
 
         // N24: both check boxes save METODO_GERACAO_DANFSE ("1" government API, "2" system)

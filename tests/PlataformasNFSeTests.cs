@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Mail;
+using System.Windows.Forms;
 using Facilities.classes;
-using Infra.Email;
 using Newtonsoft.Json.Linq;
 using QuateVel.ViewModels;
+using QuateVel.Views;
 using WebserviceClients.Rest;
 using Xunit;
 
@@ -126,16 +126,18 @@ namespace QuateVel.Tests
             Assert.EndsWith("/sonner/documento/" + tela.Linha(i).CodigoDeVerificacao, consulta.Url);
             Assert.Equal("financeiro@alfa.com.br", consulta.DestinatarioDoEmail);
 
-            // As the query view's "Enviar por e-mail" button does, to the typed address
+            // The query view's "Enviar por e-mail" button, to the typed address, attaches the note's PDF
             var para = $"consulta-{Guid.NewGuid():N}@teste.com.br";
-            var conta = consulta.ContaDeEmail;
-            new EmailSender().Send(new ParametrosParaEMail
+            using (var respostas = new Respostas())
+            using (var view = new ConsultaNotaFiscalDeServicosView(tela.Apresentada))
             {
-                Host = conta.ServidorSMTP, Porta = conta.Porta, NomeDoUsuario = conta.Usuario, Senha = conta.Senha,
-                EmailsParaResposta = conta.EmailParaResposta, Remetente = consulta.RemetenteDoEmail,
-                Destinatarios = new List<string> { para }, Assunto = consulta.AssuntoDoEmail, Texto = consulta.CorpoDoEmail
-            }, new List<Attachment>());
-            Assert.Empty(TelaDeNotas.Email(ambiente.PastaDeEmails, para));
+                view.Show();
+                Application.DoEvents();
+                Respostas.Controles(view).OfType<TextBox>().Single(t => ((Label)t.Tag).Text == "Para").Text = para;
+                Respostas.Controles(view).OfType<Button>().Single(b => b.Text == "Enviar por e-mail").PerformClick();
+                Assert.Equal("E-mail enviado para " + para, respostas.Mensagens.Last());
+            }
+            Assert.StartsWith("%PDF", TelaDeNotas.Email(ambiente.PastaDeEmails, para).Values.Single());
         }
 
         // N11 (Gif and Nacional): one message per client with the note PDF and chosen files, and the sending logged

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Windows.Forms;
 using QuateVel.ViewModels;
@@ -11,6 +12,17 @@ namespace QuateVel.Tests
     {
         private static T Controle<T>(Form tela, string nome) where T : Control => (T)tela.Controls.Find(nome, true).Single();
 
+        // Selects the company's month in the tree, as the user does, and returns the grid that lists it
+        private static DataGridView Mes(Form tela, string empresa, DateTime mes)
+        {
+            var arvore = Controle<TreeView>(tela, "treeView");
+            arvore.SelectedNode = arvore.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == empresa)
+                .Nodes.Cast<TreeNode>().Single(n => n.Text == mes.ToString("yyyy"))
+                .Nodes.Cast<TreeNode>().Single(n => n.Text == mes.ToString("MM"));
+            Application.DoEvents();
+            return Controle<DataGridView>(tela, "grid");
+        }
+
         // N1: the screen opens with the company/year/month tree, and a month lists its notes with the totals row
         [Fact]
         public void TelaDeNotasAbreEListaUmMes()
@@ -19,21 +31,79 @@ namespace QuateVel.Tests
             {
                 tela.Show();
                 Application.DoEvents();
-                var arvore = Controle<TreeView>(tela, "treeView");
-                var grade = Controle<DataGridView>(tela, "grid");
-                var empresa = arvore.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Cascavel Tecnologia");
-                var mes = empresa.Nodes.Cast<TreeNode>().Single(n => n.Text == "2026").Nodes.Cast<TreeNode>().Single(n => n.Text == "11");
-
-                arvore.SelectedNode = mes;
-                Application.DoEvents();
+                var grade = Mes(tela, "Cascavel Tecnologia", new DateTime(2026, 11, 1));
 
                 var linhas = grade.Rows.Cast<DataGridViewRow>().Select(r => (NotasFiscaisDeServicosViewModel.NotaVM)r.DataBoundItem).ToList();
                 Assert.True(linhas.Count >= 3);
                 Assert.IsType<NotasFiscaisDeServicosViewModel.SumarioVM>(linhas.Last());
                 Assert.Equal(linhas.Take(linhas.Count - 1).Where(n => n.DataDoCancelamento == null).Sum(n => n.ValorTotalBruto),
                     (decimal)grade.Rows[linhas.Count - 1].Cells["ValorTotalBruto"].Value);
+                var arvore = Controle<TreeView>(tela, "treeView");
                 Assert.Equal(2, arvore.ImageList.Images.Count);
-                Assert.Equal(1, mes.ImageIndex);
+                Assert.Equal(1, arvore.SelectedNode.ImageIndex);
+            }
+        }
+
+        // N23: the accrual month assigned and removed through the screen's menus (permission 569),
+        // answering the month dialog and the confirmation; the totals row is refused
+        [Fact]
+        public void AtribuiERemoveMesDeCompetencia()
+        {
+            var notas = new TelaDeNotas(2);
+            var id = notas.Linha(notas.Inclui()).Nota.Id;
+            using (var tela = new NotasFiscaisDeServicosView())
+            {
+                tela.Show();
+                Application.DoEvents();
+                var grade = Mes(tela, "Rio do Sul Serviços", TelaDeNotas.Consulta(id).DataDeEmissao);
+                var nota = grade.Rows.Cast<DataGridViewRow>().Single(r => ((NotasFiscaisDeServicosViewModel.NotaVM)r.DataBoundItem).Nota?.Id == id).Index;
+                void clica(string menu, int linha)
+                {
+                    grade.ClearSelection();
+                    grade.Rows[linha].Selected = true;
+                    Respostas.Controles(tela).OfType<ToolStrip>().SelectMany(t => t.Items.OfType<ToolStripDropDownItem>())
+                        .SelectMany(b => b.DropDownItems.Find(menu, false)).Single().PerformClick();
+                }
+
+                var respostas = new Respostas(dialogo =>
+                {
+                    Respostas.Controles(dialogo).OfType<DateTimePicker>().Single().Value = new DateTime(2030, 5, 1);
+                    Respostas.Controles(dialogo).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                });
+                using (respostas)
+                {
+                    clica("mnAtribuirMesDeCompetencia", grade.Rows.Count - 1);
+                    clica("mnAtribuirMesDeCompetencia", nota);
+                    Assert.Equal(new DateTime(2030, 5, 1), TelaDeNotas.Consulta(id).DataDeReferencia);
+                    clica("mnRemoverMesDeCompetencia", nota);
+                }
+
+                Assert.Null(TelaDeNotas.Consulta(id).DataDeReferencia);
+                Assert.Equal(new[] { "Para esta operação, não selecione a linha de total!", "Confirma remoção do mês de competência?" }, respostas.Mensagens);
+            }
+        }
+
+        // N9: the lot list consults the chosen lot at its platform; seed lot 1, left without notes when
+        // its note is sent again in another lot, keeps its series and is not listed twice
+        [Fact]
+        public void ConsultaLoteQueFicouSemNotas()
+        {
+            var notas = new TelaDeNotas(1, new DateTime(2026, 11, 1));
+            notas.Vm.TransmiteNotas(new[] { notas.Vm.Notas.ToList().FindIndex(n => n.Nota?.Id == 2) });
+            using (var respostas = new Respostas())
+            using (var lotes = new FListaLotesDeRPS())
+            {
+                lotes.Show();
+                Application.DoEvents();
+                var grade = Respostas.Controles(lotes).OfType<DataGridView>().Single();
+                var linhas = grade.Rows.Count;
+                grade.CurrentCell = grade.Rows.Cast<DataGridViewRow>()
+                    .Single(r => (int)r.Cells["NumeroDoLote"].Value == 1 && (string)r.Cells["NomeDaEmpresa"].Value == "Cascavel Tecnologia").Cells[0];
+
+                Respostas.Controles(lotes).OfType<Button>().Single(b => b.Text == "Consultar").PerformClick();
+
+                Assert.Equal(linhas, grade.Rows.Count);
+                Assert.StartsWith("Lote 1: Processado com erro", respostas.Mensagens.Single());
             }
         }
 

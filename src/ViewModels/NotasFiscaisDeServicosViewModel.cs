@@ -1323,7 +1323,8 @@ public class NotasFiscaisDeServicosViewModel : VmBase
 
         // Gif, national, and companies with no platform do not need a municipal tax nature. Every
         // other platform does.
-        if (!IsPlataformaNFSeGif && !IsPlataformaNFSeNula && !IsPlataformaNFSeNacional)
+        var plataforma = MunicipioNFSeVO.Municipio(empresa.MunicipioNFSe).Plataforma;
+        if (plataforma != null && plataforma != PlataformaNFSeVO.Gif && plataforma != PlataformaNFSeVO.Nacional)
         {
             if (empresa.NaturezaTributacaoMunicipal == null)
                 throw new Exception("É necessário definir o código de natureza da operação no cadastro da empresa " + empresa.Nome + "!");

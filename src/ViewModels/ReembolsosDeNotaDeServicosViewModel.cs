@@ -112,6 +112,7 @@ namespace QuateVel.ViewModels
             // pass.
             errors.Clear();
             validaDescricao();
+            OnErrorsChanged(nameof(ReembolsoVM.Descricao));
         }
 
         private void validaDescricao()

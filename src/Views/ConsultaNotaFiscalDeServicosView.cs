@@ -20,6 +20,7 @@ namespace QuateVel.Views
         private readonly ConsultaNotaFiscalDeServicosViewModel viewModel;
         private readonly LinkLabel lkNota;
         private readonly TextBox txDe, txPara, txAssunto, txTexto;
+        private string pdf;
 
         public ConsultaNotaFiscalDeServicosView(NotaFiscalDeServicosDTO nota)
         {
@@ -47,7 +48,7 @@ namespace QuateVel.Views
             try
             {
                 showWaitCursor();
-                string pdf = viewModel.IsPlataformaNFSeSonner ? viewModel.PdfFileNameSonner
+                pdf = viewModel.IsPlataformaNFSeSonner ? viewModel.PdfFileNameSonner
                     : viewModel.IsPlataformaNFSeBethaSistemas ? viewModel.PdfFileNameBethaSistemas
                     : viewModel.IsPlataformaNFSeNacional ? viewModel.PdfFileNameNacional
                     : viewModel.IsPlataformaNFSeGif ? viewModel.Url
@@ -105,7 +106,7 @@ namespace QuateVel.Views
                     Destinatarios = txPara.Text.Split(';').ToList(),
                     Assunto = txAssunto.Text,
                     Texto = string.Join("<br/>", txTexto.Lines)
-                }, new List<Attachment>());
+                }, pdf != null ? new List<Attachment> { new Attachment(pdf) } : new List<Attachment>());
                 showDefaultCursor();
                 showInfo("E-mail enviado para " + txPara.Text);
             }

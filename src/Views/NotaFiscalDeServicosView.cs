@@ -300,6 +300,10 @@ namespace QuateVel.Views
                     {
                         form.DialogResult = DialogResult.OK;
                     }
+                    else if (vm.HasErrors)
+                    {
+                        showMessage(string.Join(Environment.NewLine, vm.GetErrors(null).Cast<string>()));
+                    }
                 });
                 incluir.Enabled = excluir.Enabled = !isModoConsulta;
                 form.Monta("Reembolsos", 600, 300, new Control[] { incluir, excluir, ok, Tela.Botao("Cancelar", DialogResult.Cancel) }, grade);

@@ -797,7 +797,7 @@ namespace QuateVel.Views
         }
 
         /// <summary>
-        /// Permission 569 is required. The totals row is recognised by a note Id of 0, and
+        /// Permission 569 is required. The totals row, which has no note, is refused, and
         /// cancelled notes are rejected.
         /// </summary>
         private void mnAtribuirMesDeCompetencia_Click(object sender, EventArgs e)
@@ -818,7 +818,7 @@ namespace QuateVel.Views
                     .Select(row => (row.DataBoundItem as NotasFiscaisDeServicosViewModel.NotaVM).Nota)
                     .ToList();
 
-                if (notas.FirstOrDefault(n => n.Id == 0) != null)
+                if (notas.Any(n => n == null || n.Id == 0))
                 {
                     showInfo("Para esta operação, não selecione a linha de total!");
                     return;
@@ -886,7 +886,7 @@ namespace QuateVel.Views
                     .Select(row => (row.DataBoundItem as NotasFiscaisDeServicosViewModel.NotaVM).Nota)
                     .ToList();
 
-                if (notas.FirstOrDefault(n => n.Id == 0) != null)
+                if (notas.Any(n => n == null || n.Id == 0))
                 {
                     showInfo("Para esta operação, não selecione a linha de total!");
                     return;

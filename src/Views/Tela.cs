@@ -1,8 +1,10 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
+using GRBase.Utils;
 
 namespace QuateVel.Views
 {
@@ -70,6 +72,22 @@ namespace QuateVel.Views
 
             var ligacao = controle.DataBindings.Add(propriedade, modelo, membro, true, modo, controle is TextBox ? string.Empty : null, formato);
 
+            // Mono's binding parses amounts in the invariant culture; they are shown in the current one
+            if (tipo == typeof(decimal))
+            {
+                ligacao.Parse += (s, e) => e.Value = e.Value is string valor && valor.Length > 0 ? decimal.Parse(valor, NumberStyles.Number) : e.Value;
+            }
+
+            // The binding swallows what the model refuses, keeping the focus in the field: the user
+            // sees why, unless the dialog is being cancelled
+            ligacao.BindingComplete += (s, e) =>
+            {
+                if (e.Exception != null && controle.FindForm()?.DialogResult != DialogResult.Cancel)
+                {
+                    new ViewServices().ShowError(e.Exception.GetBaseException());
+                }
+            };
+
             // Mono's Windows Forms doesn't reread the binding when the model reports a change
             if (modelo is INotifyPropertyChanged notificador)
             {
@@ -127,7 +145,7 @@ namespace QuateVel.Views
 
         public static Button Botao(string texto, DialogResult resultado)
         {
-            return new Button { Text = texto, AutoSize = true, DialogResult = resultado };
+            return new Button { Text = texto, AutoSize = true, DialogResult = resultado, CausesValidation = resultado != DialogResult.Cancel };
         }
 
         /// <summary>
@@ -136,7 +154,8 @@ namespace QuateVel.Views
         /// </summary>
         public static void Monta(this Form form, string titulo, int largura, int altura, Control[] botoes, params Control[] conteudo)
         {
-            var barra = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true, FlowDirection = FlowDirection.RightToLeft, Padding = new Padding(6) };
+            // Each button decides whether the field being left is validated: Mono also asks the bar
+            var barra = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true, FlowDirection = FlowDirection.RightToLeft, Padding = new Padding(6), CausesValidation = false };
             barra.Controls.AddRange(Enumerable.Reverse(botoes).ToArray());
 
             form.Text = titulo;
@@ -144,6 +163,8 @@ namespace QuateVel.Views
             form.StartPosition = FormStartPosition.CenterParent;
             form.Controls.AddRange(conteudo);
             form.Controls.Add(barra);
+            // Mono validates every field before closing: a cancelled dialog closes whatever they hold
+            form.FormClosing += (s, e) => e.Cancel &= form.DialogResult != DialogResult.Cancel;
         }
     }
 }
