@@ -115,7 +115,7 @@ namespace QuateVel.Tests
             {
                 tela.Show();
                 Application.DoEvents();
-                var grade = tela.Controls.OfType<Control>().SelectMany(c => new[] { c }.Concat(c.Controls.Cast<Control>())).OfType<DataGridView>().First();
+                var grade = Respostas.Controles(tela).OfType<DataGridView>().Single();
 
                 Assert.True(grade.Rows.Count >= 2);
                 Assert.IsType<ContratosDeServicosViewModel.SumarioVM>(grade.Rows[grade.Rows.Count - 1].DataBoundItem);
