@@ -16,6 +16,7 @@ using GRNFSe.Ipm;
 using GRNFSe.Nacional.Service;
 using GRNFSe.Sonner;
 using WebserviceClients.Rest;
+using WebserviceClients.Services;
 using Xunit;
 
 namespace QuateVel.Tests
@@ -49,6 +50,43 @@ namespace QuateVel.Tests
         {
             Login.Entra(usuario, usuario);
             Cache.Atualiza(new List<CacheBase> { Cache.EmpresaCache, Cache.ParametroDeSistemaCache, Cache.ClienteFornecedorCache, Cache.ModeloDeDocumentoCache });
+        }
+
+        // Runs the action with the application server out of reach
+        public static T SemServidor<T>(Func<T> acao)
+        {
+            var endereco = RestClient.EnderecoDoServidor;
+            RestClient.EnderecoDoServidor = $"http://127.0.0.1:{PortaLivre()}/";
+            try
+            {
+                return acao();
+            }
+            finally
+            {
+                RestClient.EnderecoDoServidor = endereco;
+            }
+        }
+
+        // Runs the action with a system parameter set on the server, then restores its value
+        public static void ComParametro(string nome, string valor, Action acao)
+        {
+            var parametro = Cache.ParametroDeSistemaCache.Consulta(nome);
+            var anterior = parametro.Valor;
+            void salva(string novo)
+            {
+                parametro.Valor = novo;
+                Administracao.SalvaParametroDeSistema(Login.SessionId, parametro);
+                Cache.ParametroDeSistemaCache.Atualiza();
+            }
+            salva(valor);
+            try
+            {
+                acao();
+            }
+            finally
+            {
+                salva(anterior);
+            }
         }
 
         private static int PortaLivre()

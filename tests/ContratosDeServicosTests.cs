@@ -126,6 +126,11 @@ namespace QuateVel.Tests
             Assert.All(linhas(vm), c => Assert.Equal("Inativo", c.Situacao));
             assertTotais(vm);
             Assert.Empty(tela.Mensagens);
+
+            // A list that could not be fetched shows the error and still tells the grid of its changes
+            var falha = Ambiente.SemServidor(() => new ContratosDeServicosViewModel(tela));
+            Assert.NotEmpty(tela.Mensagens);
+            Assert.True(falha.Contratos.RaiseListChangedEvents);
         }
 
         [Fact]
@@ -318,6 +323,11 @@ namespace QuateVel.Tests
             Assert.False(vm.IncluiItem());
             Assert.Empty(vm.Itens);
 
+            // A cleared last readjustment date is no date
+            vm.DataDoUltimoReajuste = "15/03/2026";
+            vm.DataDoUltimoReajuste = "";
+            Assert.Null(contrato.DataDoUltimoReajuste);
+
             telaDoContrato.AoEditarItem = consultoriaMensal;
             Assert.True(vm.IncluiItem());
             var item = Assert.Single(vm.Itens);
@@ -439,7 +449,7 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void SituacoesDasParcelasQuePodemSerCanceladasOuExcluidas()
+        public void SituacoesDasParcelasQuePodemSerAutorizadasCanceladasOuExcluidas()
         {
             var situacoes = new[] { "Faturado", "Compensado", "Cancelado", "Faturamento autorizado", "Aguardando autorização" };
             var item = new ItemDTO { FormaDeRemuneracao = "Mensalidade fixa" };
@@ -452,9 +462,22 @@ namespace QuateVel.Tests
             consulta.CancelaParcela(3);
             consulta.ExcluiParcela(3);
             consulta.IncluiParcela();
+            consulta.AutorizaFaturamento(4);
+            consulta.DesautorizaFaturamento(3);
             Assert.Equal(situacoes, item.Parcelas.Select(p => p.Situacao));
 
+            // Invoiced, settled and cancelled instalments keep their state
             var vm = new ItemDeContratoDeServicosViewModel(tela, item.Contrato, item, false);
+            for (var i = 0; i < situacoes.Length; i++)
+                vm.DesautorizaFaturamento(i);
+            Assert.Equal(new[] { "Faturado", "Compensado", "Cancelado", "Aguardando autorização", "Aguardando autorização" }, item.Parcelas.Select(p => p.Situacao));
+            for (var i = 0; i < situacoes.Length; i++)
+                vm.AutorizaFaturamento(i);
+            Assert.Equal(new[] { "Faturado", "Compensado", "Cancelado", "Faturamento autorizado", "Faturamento autorizado" }, item.Parcelas.Select(p => p.Situacao));
+            Assert.Equal(new[] { "Parcela já faturada. Desautorização não permitida!", "Parcela já compensada. Desautorização não permitida!", "Parcela cancelada. Desautorização não permitida!",
+                "Parcela já faturada. Autorização não permitida!", "Parcela já compensada. Autorização não permitida!", "Parcela cancelada. Autorização não permitida!" }, tela.Mensagens);
+
+            tela.Mensagens.Clear();
             for (var i = 0; i < situacoes.Length; i++)
                 vm.CancelaParcela(i);
             Assert.Equal(new[] { "Faturado", "Compensado", "Cancelado", "Cancelado", "Cancelado" }, item.Parcelas.Select(p => p.Situacao));

@@ -72,6 +72,14 @@ namespace QuateVel.Tests
             Assert.Equal(900M, vm.ValorTotalLiquido);
             Assert.Contains("ValorTotalLiquido", avisos);
             Assert.Empty(tela.Mensagens);
+
+            // Fleet customisation: the amount adds the fleet revenue line, also before a client is chosen
+            Ambiente.ComParametro("DORNEVO_CUSTOMIZACAO_COMPRAS", "S", () =>
+            {
+                var frota = Abre(1);
+                frota.ValorTotalDosServicos = 500M;
+                Assert.Contains(frota.Nota.Receitas, r => r.IdContaContabil == 5 && r.Valor == 500M);
+            });
         }
 
         // E2: ISS service, NBS (chosen when only one) and place of service; IBS/CBS from the calculator

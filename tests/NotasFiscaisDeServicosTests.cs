@@ -114,7 +114,8 @@ namespace QuateVel.Tests
         [Fact]
         public void AlteraMetodoDeGeracaoDaDanfse()
         {
-            var vm = new TelaDeNotas(6).Vm;
+            var tela = new TelaDeNotas(6);
+            var vm = tela.Vm;
             var avisos = new List<string>();
             vm.PropertyChanged += (s, e) => avisos.Add(e.PropertyName);
             string gravado()
@@ -131,6 +132,12 @@ namespace QuateVel.Tests
             Assert.False(vm.IsGerarDanfsePeloSistema);
             Assert.Equal("1", gravado());
             Assert.Equal(new[] { "IsGerarDanfsePelaApiDoGoverno", "IsGerarDanfsePeloSistema", "IsGerarDanfsePeloSistema", "IsGerarDanfsePelaApiDoGoverno" }, avisos);
+
+            // A save that fails leaves the choice as the server has it
+            Ambiente.SemServidor(() => vm.IsGerarDanfsePeloSistema = true);
+            Assert.Single(tela.Mensagens);
+            Assert.True(vm.IsGerarDanfsePelaApiDoGoverno);
+            Assert.False(vm.IsGerarDanfsePeloSistema);
         }
 
         // With no selection or the totals row, no operation proceeds

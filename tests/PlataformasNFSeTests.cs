@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using DataTransfer.DTO;
 using Facilities.classes;
 using Newtonsoft.Json.Linq;
 using QuateVel.ViewModels;
@@ -191,7 +192,8 @@ namespace QuateVel.Tests
         public void FaturaESalvaNotasEmPdf(int idEmpresa)
         {
             var tela = new TelaDeNotas(idEmpresa);
-            var i = tela.Transmitida();
+            var consultoria = new NotaFiscalDeServicosDTO.Item { Descricao = "Consultoria", Valor = 500M };
+            var i = tela.Transmitida(1, consultoria, consultoria);
             tela.Vm.Fatura(new[] { i });
             tela.Pasta = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "pdfs-" + Guid.NewGuid().ToString("N"))).FullName;
 
@@ -204,6 +206,13 @@ namespace QuateVel.Tests
             var arquivo = new[] { Path.Combine(tela.Pasta, nome), tela.Pasta + "\\" + nome }.First(File.Exists);
             Assert.Contains($"NFS-e {tela.Linha(i).NumeroDaNota} ", File.ReadAllText(arquivo));
             Assert.Equal(tela.Pasta, Login.GetPreferencia("NotasFiscaisDeServicosNomeDaPasta"));
+
+            // Saved again into the same folder, also one file per item (fleet customisation, two items
+            // of the same description): files of the same name are replaced
+            tela.Vm.SalvaNotasEmPdf(new[] { i });
+            Ambiente.ComParametro("DORNEVO_CUSTOMIZACAO_COMPRAS", "S", () => tela.Vm.SalvaNotasEmPdf(new[] { i }));
+            Assert.Equal(new[] { "Concluído!", "Concluído!", "Concluído!" }, tela.Avisos);
+            Assert.Empty(tela.Mensagens);
         }
 
         [Fact]

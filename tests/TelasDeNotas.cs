@@ -51,18 +51,22 @@ namespace QuateVel.Tests
         public NotasFiscaisDeServicosViewModel.NotaVM Linha(int indice) => Vm.Notas[indice];
 
         // Incluir: company chosen in the dialog, note filled in and saved in the editor; returns the row
-        public int Inclui(int cliente = 1, string serie = null)
+        public int Inclui(int cliente = 1, string serie = null, params NotaFiscalDeServicosDTO.Item[] itens)
         {
             Empresa = Cache.EmpresaCache.Consulta(Vm.IdEmpresa);
-            Edicao = nota => Preenche(nota, cliente, serie: serie);
+            Edicao = nota =>
+            {
+                Preenche(nota, cliente, serie: serie);
+                itens.ToList().ForEach(nota.Nota.Itens.Add);
+            };
             Assert.True(Vm.IncluiNota(), string.Join(" ", Mensagens.Concat(Editores.SelectMany(e => e.Mensagens))));
             return Vm.Notas.LastIndex - 1;
         }
 
         // Added and transmitted; on async platforms the lot is queried from the lot list
-        public int Transmitida(int cliente = 1)
+        public int Transmitida(int cliente = 1, params NotaFiscalDeServicosDTO.Item[] itens)
         {
-            var indice = Inclui(cliente);
+            var indice = Inclui(cliente, null, itens);
             Vm.TransmiteNotas(new[] { indice });
             if (Vm.IsConsultarLotesVisivel)
                 Vm.ListaLotes();

@@ -42,6 +42,11 @@ namespace QuateVel.Tests
                 Assert.Equal(2, arvore.ImageList.Images.Count);
                 Assert.Equal(1, arvore.SelectedNode.ImageIndex);
             }
+
+            // A month whose notes could not be fetched shows the error and still tells the grid of its changes
+            var falha = Ambiente.SemServidor(() => new TelaDeNotas(1));
+            Assert.NotEmpty(falha.Mensagens);
+            Assert.True(falha.Vm.Notas.RaiseListChangedEvents);
         }
 
         // N23: the accrual month assigned and removed through the screen's menus (permission 569),

@@ -213,7 +213,7 @@ namespace QuateVel.ViewModels {
             }
             set {
                 if (string.Equals(this.DataDoUltimoReajuste, value, StringComparison.Ordinal)) { return; }
-                contrato.DataDoUltimoReajuste = value.FormatAndParse();
+                contrato.DataDoUltimoReajuste = value.ParseNull();
                 OnPropertyChanged(nameof(DataDoUltimoReajuste));
             }
         }

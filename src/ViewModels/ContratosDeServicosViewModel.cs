@@ -345,9 +345,8 @@ namespace QuateVel.ViewModels
                 if (!new ImportadorDeDocumentosCompartilhados(view)
                       .Importa(descricao, "Contrato de Serviços", contrato.Contrato.Id))
                     return;
-                // Sets a count only when none is known, so the attachment icon appears. An
-                // existing count is kept as is.
-                contrato.Contrato.NumeroDeArquivos = contrato.Contrato.NumeroDeArquivos ?? 1;
+                // Counts the attachment, so the attachment icon appears.
+                contrato.Contrato.NumeroDeArquivos = (contrato.Contrato.NumeroDeArquivos ?? 0) + 1;
                 ((BindingList<ContratoVM>)Contratos).ResetBindings();
             }
             catch (ArgumentOutOfRangeException)
@@ -434,8 +433,6 @@ namespace QuateVel.ViewModels
                 // Re-applies any active search to the freshly loaded rows.
                 if (!string.IsNullOrEmpty(textoBusca))
                     Contratos.Search(textoBusca);
-                Contratos.RaiseListChangedEvents = true;
-                Contratos.ResetBindings();
             }
             catch (Exception ex)
             {
@@ -446,6 +443,8 @@ namespace QuateVel.ViewModels
             }
             finally
             {
+                Contratos.RaiseListChangedEvents = true;
+                Contratos.ResetBindings();
                 view.showDefaultCursor();
             }
         }

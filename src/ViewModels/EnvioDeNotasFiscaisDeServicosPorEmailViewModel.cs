@@ -205,10 +205,11 @@ namespace QuateVel.ViewModels {
                 foreach (var cliente in envio.Clientes) {
                     Clientes.AddItem(new ClienteVM(cliente));
                 }
-                Clientes.RaiseListChangedEvents = true;
-                Clientes.ResetBindings();
             } catch (Exception exc) {
                 view.showMessage(exc);
+            } finally {
+                Clientes.RaiseListChangedEvents = true;
+                Clientes.ResetBindings();
             }
         }
 
@@ -330,8 +331,9 @@ namespace QuateVel.ViewModels {
         private void enviaEmails() {
             foreach (var cliente in envio.Clientes) {
                 // Line breaks in the template become <br/> because the body is sent as HTML;
-                // "\r\n" becomes two breaks, since each character is replaced separately.
+                // "\r\n" becomes one break, like a lone "\n" or "\r".
                 var texto = substituiVariaveis(envio.ModeloDeEmail.Texto, cliente);
+                texto = texto.Replace("\r\n", "\n");
                 texto = texto.Replace(Convert.ToString('\n'), "<br/>");
                 texto = texto.Replace(Convert.ToString('\r'), "<br/>");
                 texto = "<p style='font-family: Calibri,Tahoma, Arial; font-size: 11pt'>" + texto + "</p>";

@@ -411,7 +411,25 @@ namespace QuateVel.ViewModels
             {
                 if (ModoConsulta) return;
 
-                Item.Parcelas[indice].Situacao = "Faturamento autorizado";
+                var parcela = Item.Parcelas[indice];
+                switch (parcela.Situacao)
+                {
+                    case "Faturado":
+                        view.showInfo("Parcela já faturada. Autorização não permitida!");
+                        break;
+
+                    case "Compensado":
+                        view.showInfo("Parcela já compensada. Autorização não permitida!");
+                        break;
+
+                    case "Cancelado":
+                        view.showInfo("Parcela cancelada. Autorização não permitida!");
+                        break;
+
+                    default:
+                        parcela.Situacao = "Faturamento autorizado";
+                        break;
+                }
             }
             catch (ArgumentOutOfRangeException)
             {
@@ -423,14 +441,31 @@ namespace QuateVel.ViewModels
             }
         }
 
-        /// <summary>
-        /// Unlike the other instalment actions, this one does not check ModoConsulta.
-        /// </summary>
         public void DesautorizaFaturamento(int indice)
         {
             try
             {
-                Item.Parcelas[indice].Situacao = "Aguardando autorização";
+                if (ModoConsulta) return;
+
+                var parcela = Item.Parcelas[indice];
+                switch (parcela.Situacao)
+                {
+                    case "Faturado":
+                        view.showInfo("Parcela já faturada. Desautorização não permitida!");
+                        break;
+
+                    case "Compensado":
+                        view.showInfo("Parcela já compensada. Desautorização não permitida!");
+                        break;
+
+                    case "Cancelado":
+                        view.showInfo("Parcela cancelada. Desautorização não permitida!");
+                        break;
+
+                    default:
+                        parcela.Situacao = "Aguardando autorização";
+                        break;
+                }
             }
             catch (ArgumentOutOfRangeException)
             {
@@ -594,9 +629,6 @@ namespace QuateVel.ViewModels
                 ServicosISS.ClearAll();
                 foreach (var servicoISS in CacheLocal.ServicosISS.OrderBy(s => s.CodigoFormatado))
                     ServicosISS.AddItem(new LookupItem(servicoISS.Id, servicoISS.Descricao80, servicoISS));
-
-                ServicosISS.RaiseListChangedEvents = true;
-                ServicosISS.ResetBindings();
             }
             catch (Exception ex)
             {
@@ -604,6 +636,8 @@ namespace QuateVel.ViewModels
             }
             finally
             {
+                ServicosISS.RaiseListChangedEvents = true;
+                ServicosISS.ResetBindings();
                 view.showDefaultCursor();
             }
         }
@@ -630,9 +664,6 @@ namespace QuateVel.ViewModels
                     var lookupItem = new LookupItem { Id = servicoNbs.Id, Data = servicoNbs, Text = servicoNbs.Codigo + " - " + servicoNbs.Nome };
                     ServicosNbs.AddItem(lookupItem);
                 }
-
-                ServicosNbs.RaiseListChangedEvents = true;
-                ServicosNbs.ResetBindings();
             }
             catch (Exception ex)
             {
@@ -640,6 +671,8 @@ namespace QuateVel.ViewModels
             }
             finally
             {
+                ServicosNbs.RaiseListChangedEvents = true;
+                ServicosNbs.ResetBindings();
                 view.showDefaultCursor();
             }
         }

@@ -459,7 +459,7 @@ namespace QuateVel.ViewModels
 
                 Nota.DataDeVencimento = value.ParseNull();
 
-                if (!(Nota.DataDeVencimento == null && Nota.DataDeVencimento <= DateTime.MinValue && Nota.DataDeVencimento >= DateTime.MaxValue ))
+                if (!(Nota.DataDeVencimento == null || Nota.DataDeVencimento <= DateTime.MinValue || Nota.DataDeVencimento >= DateTime.MaxValue ))
                 {
                     Calculator.CalculaBaseDasRetencoes(Plataforma, Nota, ValorMinimoRetencaoPisCofinsCsll);
                     CalculaNota();
@@ -581,7 +581,7 @@ namespace QuateVel.ViewModels
                               ibsCbsDto?.IbsCbsMonofasico?.TotalIbsMonofasico ??
                               -ibsCbsDto?.CreditoPresumidoOperacao?.CreditoPresumidoIbs?.ValorCredito ??
                               -ibsCbsDto?.CreditoPresumidoIbsZfm?.Valor ??
-                              ibsCbsDto?.TransferenciaDeCredito?.ValorIbs ??
+                              -ibsCbsDto?.TransferenciaDeCredito?.ValorIbs ??
                               0M;
                 decimal cbs = ibsCbsDto?.IbsCbsRegimeGeral?.Cbs?.ValorTributo ??
                               ibsCbsDto?.IbsCbsMonofasico?.TotalCbsMonofasico ??
@@ -1071,9 +1071,6 @@ namespace QuateVel.ViewModels
                 {
                     Clientes.AddItem(new LookupItem(c.Id, c.Nome + " - " + c.NomeFantasia, c));
                 }
-
-                Clientes.RaiseListChangedEvents = true;
-                Clientes.ResetBindings();
             }
             catch (Exception e)
             {
@@ -1081,6 +1078,8 @@ namespace QuateVel.ViewModels
             }
             finally
             {
+                Clientes.RaiseListChangedEvents = true;
+                Clientes.ResetBindings();
                 view.showDefaultCursor();
             }
         }
@@ -1122,9 +1121,6 @@ namespace QuateVel.ViewModels
                 {
                     ServicosISS.AddItem(new LookupItem(c.Id, c.Descricao80, c));
                 }
-
-                ServicosISS.RaiseListChangedEvents = true;
-                ServicosISS.ResetBindings();
             }
             catch (Exception e)
             {
@@ -1133,6 +1129,8 @@ namespace QuateVel.ViewModels
             }
             finally
             {
+                ServicosISS.RaiseListChangedEvents = true;
+                ServicosISS.ResetBindings();
                 view.showDefaultCursor();
             }
         }
@@ -1168,9 +1166,6 @@ namespace QuateVel.ViewModels
 
                     ServicosNbs.AddItem(l);
                 }
-
-                ServicosNbs.RaiseListChangedEvents = true;
-                ServicosNbs.ResetBindings();
             }
             catch (Exception e)
             {
@@ -1178,6 +1173,8 @@ namespace QuateVel.ViewModels
             }
             finally
             {
+                ServicosNbs.RaiseListChangedEvents = true;
+                ServicosNbs.ResetBindings();
                 view.showDefaultCursor();
             }
         }
@@ -1194,9 +1191,6 @@ namespace QuateVel.ViewModels
                 {
                     Municipios.AddItem(new LookupItem(c.Id, c.NomeESiglaDoEstado, c));
                 }
-
-                Municipios.RaiseListChangedEvents = true;
-                Municipios.ResetBindings();
             }
             catch (Exception e)
             {
@@ -1204,6 +1198,8 @@ namespace QuateVel.ViewModels
             }
             finally
             {
+                Municipios.RaiseListChangedEvents = true;
+                Municipios.ResetBindings();
                 view.showDefaultCursor();
             }
         }
@@ -1278,7 +1274,7 @@ namespace QuateVel.ViewModels
                 CodigoReduzidoDaContaContabil = conta?.CodigoReduzido ?? 0,
                 IdContaContabil = conta?.Id ?? 0,
                 IdNota = Nota.Id,
-                IdUnidadeDeNegocio = Cliente.IdUnidadeDeNegocio,
+                IdUnidadeDeNegocio = Cliente?.IdUnidadeDeNegocio,
                 NomeDaContaContabil = conta == null ? null : $"{conta.CodigoReduzido} - {conta.Nome}",
                 NomeDaUnidadeDeNegocio = unidade == null ? null : $"{unidade.Id} - {unidade.Nome}",
                 Valor = Nota.ValorTotalDosServicos

@@ -111,6 +111,7 @@ public class NotasFiscaisDeServicosViewModel : VmBase
             }
             catch (Exception e)
             {
+                ParametroMetodoGeracaoDanfse.Valor = value ? "2" : "1";
                 view.showMessage(e);
             }
             finally
@@ -142,6 +143,7 @@ public class NotasFiscaisDeServicosViewModel : VmBase
             }
             catch (Exception e)
             {
+                ParametroMetodoGeracaoDanfse.Valor = value ? "1" : "2";
                 view.showMessage(e);
             }
             finally
@@ -710,8 +712,9 @@ public class NotasFiscaisDeServicosViewModel : VmBase
                         nomeDoArquivo = regex.Replace(nomeDoArquivo, "") + ".pdf";
 
                         // The temporary DANFSe is copied once per item and then left in place. The
-                        // other branch moves it, so it no longer exists at the temporary path.
-                        File.Copy(pdfTemporario, Path.Combine(path, nomeDoArquivo));
+                        // other branch moves it, so it no longer exists at the temporary path. A
+                        // file of the same name in the folder is replaced.
+                        File.Copy(pdfTemporario, Path.Combine(path, nomeDoArquivo), true);
                     }
                 }
                 else
@@ -722,6 +725,7 @@ public class NotasFiscaisDeServicosViewModel : VmBase
                 
                     nomeDoArquivo = regex.Replace(nomeDoArquivo, "") + ".pdf";
 
+                    File.Delete(Path.Combine(path, nomeDoArquivo));
                     File.Move(pdfTemporario, Path.Combine(path, nomeDoArquivo));
                 }
             }
@@ -1211,8 +1215,8 @@ public class NotasFiscaisDeServicosViewModel : VmBase
 
             view.showDefaultCursor();
 
-            var modeloDeEmailView = new ModeloDeEmailView(contas, modeloDeEmail, global::Constants.Constants.VariaveisDeNotaFiscalDeServicos.Variaveis);
-            modeloDeEmailView.ShowDialog();
+            using (var modeloDeEmailView = new ModeloDeEmailView(contas, modeloDeEmail, global::Constants.Constants.VariaveisDeNotaFiscalDeServicos.Variaveis))
+                modeloDeEmailView.ShowDialog();
         }
         catch (Exception e)
         {
@@ -1265,9 +1269,6 @@ public class NotasFiscaisDeServicosViewModel : VmBase
             // LastIndex - 1 and every row before it is a real invoice. Code that adds rows has to
             // insert before this row, never append after it.
             Notas.AddItem(new SumarioVM(Notas));
-
-            Notas.RaiseListChangedEvents = true;
-            Notas.ResetBindings();
         }
         catch (Exception e)
         {
@@ -1275,6 +1276,8 @@ public class NotasFiscaisDeServicosViewModel : VmBase
         }
         finally
         {
+            Notas.RaiseListChangedEvents = true;
+            Notas.ResetBindings();
             view.showDefaultCursor();
         }
     }

@@ -144,8 +144,8 @@ namespace QuateVel.Views
         public bool EditaParametros(ParametrosParaNotasFiscaisDeServicosDTO parametros, EmpresaDTO empresa)
         {
             Form view = new ParametrosParaNotasFiscaisDeServicosView(parametros, empresa);
-            view.ShowDialog();
             view.Owner = this;
+            view.ShowDialog();
             return view.DialogResult == DialogResult.OK;
         }
 
@@ -927,9 +927,9 @@ namespace QuateVel.Views
             try
             {
                 MesEAnoDTO mesEAno = null;
-                if (treeView.SelectedNode != null && treeView.SelectedNode.Level == 2)
+                if (treeView.SelectedNode != null && treeView.SelectedNode.Level == 3)
                 {
-                    mesEAno = treeView.SelectedNode.Tag as MesEAnoDTO;
+                    mesEAno = new MesEAnoDTO { MesAsString = treeView.SelectedNode.Text, AnoAsString = treeView.SelectedNode.Parent.Text };
                 }
 
                 var fileName = Text;
@@ -956,9 +956,9 @@ namespace QuateVel.Views
             try
             {
                 MesEAnoDTO mesEAno = null;
-                if (treeView.SelectedNode != null && treeView.SelectedNode.Level == 2)
+                if (treeView.SelectedNode != null && treeView.SelectedNode.Level == 3)
                 {
-                    mesEAno = treeView.SelectedNode.Tag as MesEAnoDTO;
+                    mesEAno = new MesEAnoDTO { MesAsString = treeView.SelectedNode.Text, AnoAsString = treeView.SelectedNode.Parent.Text };
                 }
 
                 var fileName = Text;
