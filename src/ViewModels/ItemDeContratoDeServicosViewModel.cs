@@ -412,24 +412,8 @@ namespace QuateVel.ViewModels
                 if (ModoConsulta) return;
 
                 var parcela = Item.Parcelas[indice];
-                switch (parcela.Situacao)
-                {
-                    case "Faturado":
-                        view.showInfo("Parcela já faturada. Autorização não permitida!");
-                        break;
-
-                    case "Compensado":
-                        view.showInfo("Parcela já compensada. Autorização não permitida!");
-                        break;
-
-                    case "Cancelado":
-                        view.showInfo("Parcela cancelada. Autorização não permitida!");
-                        break;
-
-                    default:
-                        parcela.Situacao = "Faturamento autorizado";
-                        break;
-                }
+                if (isAutorizacaoAlteravel(parcela, "Autorização"))
+                    parcela.Situacao = "Faturamento autorizado";
             }
             catch (ArgumentOutOfRangeException)
             {
@@ -448,24 +432,8 @@ namespace QuateVel.ViewModels
                 if (ModoConsulta) return;
 
                 var parcela = Item.Parcelas[indice];
-                switch (parcela.Situacao)
-                {
-                    case "Faturado":
-                        view.showInfo("Parcela já faturada. Desautorização não permitida!");
-                        break;
-
-                    case "Compensado":
-                        view.showInfo("Parcela já compensada. Desautorização não permitida!");
-                        break;
-
-                    case "Cancelado":
-                        view.showInfo("Parcela cancelada. Desautorização não permitida!");
-                        break;
-
-                    default:
-                        parcela.Situacao = "Aguardando autorização";
-                        break;
-                }
+                if (isAutorizacaoAlteravel(parcela, "Desautorização"))
+                    parcela.Situacao = "Aguardando autorização";
             }
             catch (ArgumentOutOfRangeException)
             {
@@ -496,6 +464,31 @@ namespace QuateVel.ViewModels
         /// </summary>
         public ServicoISSDTO ServicoISS => servicoISS ??=
             CacheLocal.ServicosISS.FirstOrDefault(s => s.Id == Item.IdServicoISS);
+
+        /// <summary>
+        /// Invoiced, settled and cancelled instalments keep their state: the user is told why and
+        /// false is returned.
+        /// </summary>
+        private bool isAutorizacaoAlteravel(ContratoDeServicosDTO.ParcelaDTO parcela, string operacao)
+        {
+            switch (parcela.Situacao)
+            {
+                case "Faturado":
+                    view.showInfo("Parcela já faturada. " + operacao + " não permitida!");
+                    return false;
+
+                case "Compensado":
+                    view.showInfo("Parcela já compensada. " + operacao + " não permitida!");
+                    return false;
+
+                case "Cancelado":
+                    view.showInfo("Parcela cancelada. " + operacao + " não permitida!");
+                    return false;
+
+                default:
+                    return true;
+            }
+        }
 
         /// <summary>
         /// Collects every problem into one message and throws it at the end, so the user sees all
@@ -650,12 +643,10 @@ namespace QuateVel.ViewModels
                 ServicosNbs.RaiseListChangedEvents = false;
 
                 ServicosNbs.ClearAll();
-                // With no ISS service, or id 0, the NBS list is left empty, but bindings are still
-                // re-enabled before returning so the combo refreshes.
+                // With no ISS service, or id 0, the NBS list is left empty; finally still re-enables
+                // bindings so the combo refreshes.
                 if (Item.IdServicoISS == null || Item.IdServicoISS == 0)
                 {
-                    ServicosNbs.RaiseListChangedEvents = true;
-                    ServicosNbs.ResetBindings();
                     return;
                 }
 
