@@ -191,7 +191,7 @@ namespace QuateVel.Tests
         public void AtribuiDataBindings() { }
         public void AplicaModoConsulta() => ModoConsulta = true;
 
-        public bool EditaReeembolsos(List<NotaFiscalDeServicosDTO.Reembolso> reembolsos, bool isModoConsulta)
+        public bool EditaReembolsos(List<NotaFiscalDeServicosDTO.Reembolso> reembolsos, bool isModoConsulta)
         {
             if (Reembolsos == null)
                 return false;

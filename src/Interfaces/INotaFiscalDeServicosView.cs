@@ -11,7 +11,7 @@ namespace QuateVel.Interfaces
         void AtribuiDataSources();
         void AtribuiDataBindings();
         void AplicaModoConsulta();
-        bool EditaReeembolsos(List<NotaFiscalDeServicosDTO.Reembolso> reembolsos, bool isModoConsulta);
+        bool EditaReembolsos(List<NotaFiscalDeServicosDTO.Reembolso> reembolsos, bool isModoConsulta);
         SelectableItem SelecionaItem(string titulo, ExtendedSelectableList itens);
         bool EditaIbsCbs(IbsCbsIsDTO.IbsCbsDTO ibsCbs, ParametrosCalculoDTO parametrosCalculo, bool isModoConsulta);
     }

@@ -127,7 +127,7 @@ namespace QuateVel.ViewModels
                 // throws if there are no active companies.
                 int idEmpresa = Login.GetPreferenciaAsInt("ID_EMPRESA", Cache.EmpresaCache.EmpresasAtivas.FirstOrDefault().Id);
 
-                var item = new ContratoDeServicosDTO
+                var contratoDTO = new ContratoDeServicosDTO
                 {
                     Ativo = true,
                     DataContratacao = DateTime.Today,
@@ -137,12 +137,12 @@ namespace QuateVel.ViewModels
                     IdEmpresa = idEmpresa,
                     NomeDaEmpresa = Cache.EmpresaCache.Consulta(idEmpresa).Nome
                 };
-                if (!view.EditaContrato(item)) return;
+                if (!view.EditaContrato(contratoDTO)) return;
 
-                var empresa = Cache.EmpresaCache.Consulta(item.IdEmpresa);
-                var unidadeDeNegocio = Cache.UnidadeDeNegocioCache.Consulta(item.IdUnidadeDeNegocio);
-                var cliente = Cache.ClienteFornecedorCache.Consulta(item.IdCliente);
-                var representante = Cache.ClienteFornecedorCache.Consulta(item.IdRepresentante);
+                var empresa = Cache.EmpresaCache.Consulta(contratoDTO.IdEmpresa);
+                var unidadeDeNegocio = Cache.UnidadeDeNegocioCache.Consulta(contratoDTO.IdUnidadeDeNegocio);
+                var cliente = Cache.ClienteFornecedorCache.Consulta(contratoDTO.IdCliente);
+                var representante = Cache.ClienteFornecedorCache.Consulta(contratoDTO.IdRepresentante);
 
                 // Starts from an empty item and fills it with Atualiza, so the grid row and the
                 // saved DTO share one copy routine.
@@ -152,7 +152,7 @@ namespace QuateVel.ViewModels
                 Contratos.InsertNewItem(Contratos.LastIndex, contrato);
                 // Called after insertion so the property notifications reach a row that is already
                 // bound.
-                contrato.Atualiza(item);
+                contrato.Atualiza(contratoDTO);
 
                 // Clears the cached active-contract list so its next use reloads it with this
                 // change.
@@ -298,15 +298,15 @@ namespace QuateVel.ViewModels
                 var selecionados = filterManager.GetOptions(nomeDaPropriedade);
                 // The user edits a copy, so cancelling the dialog leaves the stored filter options
                 // unchanged.
-                var calculadas = CloneObject<SelectableList>.Clone(selecionados);
-                if (!view.SelecionaOpcoesDeAutoFiltro(calculadas)) return;
+                var copiaDasOpcoes = CloneObject<SelectableList>.Clone(selecionados);
+                if (!view.SelecionaOpcoesDeAutoFiltro(copiaDasOpcoes)) return;
                 // The totals row is taken out before filtering so it is never filtered as a
                 // contract. A new one, built over the filtered rows, is added at the end.
                 Contratos.RemoveItem(Sumario);
 
                 // Copies the confirmed choices back into the options object the filter manager
                 // holds.
-                CloneObject<SelectableList>.Clone(calculadas, ref selecionados);
+                CloneObject<SelectableList>.Clone(copiaDasOpcoes, ref selecionados);
 
                 filterManager.ApplyFilters();
 

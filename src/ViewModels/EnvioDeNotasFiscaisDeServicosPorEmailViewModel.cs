@@ -36,12 +36,12 @@ namespace QuateVel.ViewModels {
         private readonly IEnvioDeNotasFiscaisDeServicosPorEmailView view;
         public bool IsAlteracaoDeEmailsVisivel => Facilities.classes.Login.PodeAcessar(410);
 
-        private bool ol;
+        private bool isBotoesHabilitados;
         public bool IsBotoesHabilitados {
-            get => ol;
+            get => isBotoesHabilitados;
             private set {
-                if (ol == value) return;
-                ol = value;
+                if (isBotoesHabilitados == value) return;
+                isBotoesHabilitados = value;
                 OnPropertyChanged(nameof(IsBotoesHabilitados));
             }
         }

@@ -652,8 +652,7 @@ namespace QuateVel.ViewModels
 
                 foreach (var servicoNbs in CacheLocal.ServicosNbs.Where(servicoNbs => servicoNbs.IdServicoISS == Item.IdServicoISS).OrderBy(servicoNbs => servicoNbs.Codigo).ToList())
                 {
-                    var lookupItem = new LookupItem { Id = servicoNbs.Id, Data = servicoNbs, Text = servicoNbs.Codigo + " - " + servicoNbs.Nome };
-                    ServicosNbs.AddItem(lookupItem);
+                    ServicosNbs.AddItem(new LookupItem { Id = servicoNbs.Id, Data = servicoNbs, Text = servicoNbs.Codigo + " - " + servicoNbs.Nome });
                 }
             }
             catch (Exception ex)

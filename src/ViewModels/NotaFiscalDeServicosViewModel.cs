@@ -36,7 +36,7 @@ namespace QuateVel.ViewModels
         private ServicoISSDTO servicoISS;
         private MunicipioDTO municipioDePrestacao;
         private int idMunicipioDePrestacao;
-        private string sq;
+        private string nomeDoMunicipioDePrestacaoDoServico;
 
         public bool ModoConsulta { get; }
         /// <summary>
@@ -191,15 +191,15 @@ namespace QuateVel.ViewModels
 
         public string NomeDoMunicipioDePrestacaoDoServico
         {
-            get => sq;
+            get => nomeDoMunicipioDePrestacaoDoServico;
             set
             {
-                if (string.Equals(sq, value, StringComparison.Ordinal))
+                if (string.Equals(nomeDoMunicipioDePrestacaoDoServico, value, StringComparison.Ordinal))
                 {
                     return;
                 }
 
-                sq = value;
+                nomeDoMunicipioDePrestacaoDoServico = value;
                 Notify(nameof(NomeDoMunicipioDePrestacaoDoServico));
             }
         }
@@ -703,7 +703,7 @@ namespace QuateVel.ViewModels
             // reimbursements untouched.
             List<NotaFiscalDeServicosDTO.Reembolso> reembolsos = Nota.ClonaReembolsos();
 
-            if (!view.EditaReeembolsos(reembolsos, false))
+            if (!view.EditaReembolsos(reembolsos, false))
             {
                 return;
             }
@@ -1157,14 +1157,12 @@ namespace QuateVel.ViewModels
 
                 foreach (ServicoNbsDTO s in servicosNbs)
                 {
-                    var l = new LookupItem
+                    ServicosNbs.AddItem(new LookupItem
                     {
                         Id = s.Id,
                         Data = s,
                         Text = s.Codigo + " - " + s.Nome
-                    };
-
-                    ServicosNbs.AddItem(l);
+                    });
                 }
             }
             catch (Exception e)

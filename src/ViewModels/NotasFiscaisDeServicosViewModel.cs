@@ -737,21 +737,19 @@ public class NotasFiscaisDeServicosViewModel : VmBase
             {
                 var url = UrlBase + "/" + nota.CodigoDeVerificacao;
 
-                var wc0 = new WebClient();
+                var webClient = new WebClient();
 
-                var aux = wc0.DownloadString(url);
+                var pagina = webClient.DownloadString(url);
 
                 // The report link is cut as a fixed 46 characters starting where the marker text
                 // is found. If the page lacks the marker, IndexOf returns -1 and the Substring
                 // throws.
-                var position = aux.IndexOf("relatorioNotaFiscal.action?id=", StringComparison.Ordinal);
+                var posicao = pagina.IndexOf("relatorioNotaFiscal.action?id=", StringComparison.Ordinal);
 
                 var urlRelatorio =
-                    (UrlBase + "/" + aux.Substring(position, 46)).Replace("/documento", string.Empty);
+                    (UrlBase + "/" + pagina.Substring(posicao, 46)).Replace("/documento", string.Empty);
 
-                var wc = wc0;
-
-                return new MemoryStream(wc.DownloadData(urlRelatorio));
+                return new MemoryStream(webClient.DownloadData(urlRelatorio));
             }
 
             return null;
@@ -917,13 +915,13 @@ public class NotasFiscaisDeServicosViewModel : VmBase
     public void IncluiNotasAPartirDaFilaDeFaturamento()
     {
         List<ParametrosParaNotasFiscaisDeServicosDTO.Faturavel> extraiFaturaveis(IEnumerable<FaturavelDTO> faturaveisSelecionados) => 
-            faturaveisSelecionados.Select(by => new ParametrosParaNotasFiscaisDeServicosDTO.Faturavel
+            faturaveisSelecionados.Select(faturavel => new ParametrosParaNotasFiscaisDeServicosDTO.Faturavel
                 {
-                    Id = by.Id,
-                    ValorAFaturar = by.Origem == "Ordem de serviço" ? by.ValorNFsFornecedores - by.ValorRetencoes : by.ValorTotalAjustado,
-                    ValorPecas = by.ValorMateriais ?? 0,
-                    ValorServicos = by.ValorServicos ?? 0,
-                    ValorRetencoes = by.ValorRetencoes
+                    Id = faturavel.Id,
+                    ValorAFaturar = faturavel.Origem == "Ordem de serviço" ? faturavel.ValorNFsFornecedores - faturavel.ValorRetencoes : faturavel.ValorTotalAjustado,
+                    ValorPecas = faturavel.ValorMateriais ?? 0,
+                    ValorServicos = faturavel.ValorServicos ?? 0,
+                    ValorRetencoes = faturavel.ValorRetencoes
                 })
                 .ToList();
 

@@ -242,7 +242,7 @@ namespace QuateVel.Views
         /// Grid over the reimbursements view model's rows; the last is the totals row. Typed
         /// values go straight to the row's reimbursement.
         /// </summary>
-        public bool EditaReeembolsos(List<NotaFiscalDeServicosDTO.Reembolso> reembolsos, bool isModoConsulta)
+        public bool EditaReembolsos(List<NotaFiscalDeServicosDTO.Reembolso> reembolsos, bool isModoConsulta)
         {
             var vm = new ReembolsosDeNotaDeServicosViewModel(new ViewServices(), reembolsos, isModoConsulta);
             var grade = Tela.Grade();
