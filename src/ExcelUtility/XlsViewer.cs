@@ -21,7 +21,7 @@ namespace ExcelUtility
             var colunas = grid.ColunasVisiveis();
             var xml = new StringBuilder("<?xml version=\"1.0\"?><Workbook xmlns=\"urn:schemas-microsoft-com:office:spreadsheet\" xmlns:ss=\"urn:schemas-microsoft-com:office:spreadsheet\"><Worksheet ss:Name=\"Planilha\"><Table>");
             xml.Append(linha(new object[] { nomeDoAplicativo })).Append(linha(new object[] { nomeDoArquivo }));
-            xml.Append(linha(colunas.Select(c => (object)c.HeaderText).ToArray()));
+            xml.Append(linha(colunas.Select(c => c.HeaderText).ToArray()));
             foreach (var row in grid.Rows.Cast<DataGridViewRow>().Where(r => r.Visible))
             {
                 // Numbers go as values, the rest as the grid's displayed text

@@ -347,7 +347,7 @@ namespace QuateVel.ViewModels
                     return;
                 // Counts the attachment, so the attachment icon appears.
                 contrato.Contrato.NumeroDeArquivos = (contrato.Contrato.NumeroDeArquivos ?? 0) + 1;
-                ((BindingList<ContratoVM>)Contratos).ResetBindings();
+                Contratos.ResetBindings();
             }
             catch (ArgumentOutOfRangeException)
             {

@@ -382,7 +382,7 @@ public class NotasFiscaisDeServicosViewModel : VmBase
                     RestClient.Get<int>("ServicosAPI/NumeroDoUltimoLote", empresa.Id, ObterSerieDaNota()) + 1,
                 IdEmpresa = empresa.Id,
                 NomeDaEmpresa = empresa.Nome,
-                Notas = notas.Select(n => n).ToList()
+                Notas = notas.ToList()
             };
 
             var plataforma = MunicipioNFSeVO.Municipio(empresa.MunicipioNFSe)?.Plataforma;
@@ -1398,9 +1398,9 @@ public class NotasFiscaisDeServicosViewModel : VmBase
         
         public NotasFiscaisDeServicosDTO.Nota Nota { get; }
             
-        public virtual DateTime? DataDeEmissao => new DateTime?(Nota.DataDeEmissao);
+        public virtual DateTime? DataDeEmissao => Nota.DataDeEmissao;
         public virtual DateTime? DataDeReferencia => Nota.DataDeReferencia;
-        public virtual int? NumeroDaNota => new int?(Nota.NumeroDaNota);
+        public virtual int? NumeroDaNota => Nota.NumeroDaNota;
         public virtual string Serie => Nota.Serie;
         public virtual string NomeDoCliente => Nota.Cliente.Nome;
         public virtual string NomeDoMunicipioDoCliente => Nota.Cliente.NomeMunicipio + " - " + Nota.Cliente.SiglaEstado;
@@ -1409,7 +1409,7 @@ public class NotasFiscaisDeServicosViewModel : VmBase
         public virtual int? IdFatura => Nota.IdFatura;
             
         public virtual int? NumeroDoRPS => Nota.NumeroDoRPS;
-        public virtual int? NumeroDoLoteDeRPS => new int?(Nota.NumeroDoLoteDeRPS);
+        public virtual int? NumeroDoLoteDeRPS => Nota.NumeroDoLoteDeRPS;
         public virtual string CodigoDeVerificacao => Nota.CodigoDeVerificacao;
         public virtual string FormaDeCobranca => Nota.FormaDeCobranca;
         public virtual DateTime? DataDoCancelamento => Nota.DataDoCancelamento;
@@ -1446,8 +1446,7 @@ public class NotasFiscaisDeServicosViewModel : VmBase
         /// </summary>
         private IEnumerable<NotaVM> BaseDeCalculo => notas
             .Take(notas.Count - 1)
-            .Where(n => n.DataDoCancelamento == null)
-            .AsEnumerable();
+            .Where(n => n.DataDoCancelamento == null);
 
         public SumarioVM(ExtendedBindingList<NotaVM> notas)
         {

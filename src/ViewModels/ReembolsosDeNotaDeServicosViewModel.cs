@@ -35,7 +35,7 @@ namespace QuateVel.ViewModels
         /// Relies on the totals row being last. It casts the last item, so it is null if that item
         /// is not a SumarioVM.
         /// </summary>
-        public ReembolsosDeNotaDeServicosViewModel.SumarioVM Sumario => Reembolsos.Last() as SumarioVM;
+        public SumarioVM Sumario => Reembolsos.Last() as SumarioVM;
         public ExtendedObservableCollection<ReembolsoVM> Reembolsos { get; } = new ExtendedObservableCollection<ReembolsoVM>();
 
         public ReembolsosDeNotaDeServicosViewModel(IViewServices viewServices, List<NotaFiscalDeServicosDTO.Reembolso> reembolsos, bool isModoConsulta)
