@@ -797,14 +797,14 @@ namespace QuateVel.Views
         }
 
         /// <summary>
-        /// Permission 569 is required. The totals row, which has no note, is refused, and
-        /// cancelled notes are rejected.
+        /// The accrual month assignment permission is required. The totals row, which has no note,
+        /// is refused, and cancelled notes are rejected.
         /// </summary>
         private void mnAtribuirMesDeCompetencia_Click(object sender, EventArgs e)
         {
             try
             {
-                if (!Login.PodeAcessar(569))
+                if (!Login.PodeAcessar((int)AcessosEnum.AtribuicaoDeCompetenciaNotasFiscaisRecebidas))
                 {
                     return;
                 }
@@ -872,7 +872,7 @@ namespace QuateVel.Views
         {
             try
             {
-                if (!Login.PodeAcessar(569))
+                if (!Login.PodeAcessar((int)AcessosEnum.AtribuicaoDeCompetenciaNotasFiscaisRecebidas))
                 {
                     return;
                 }
