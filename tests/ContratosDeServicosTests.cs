@@ -80,7 +80,7 @@ namespace QuateVel.Tests
             return telaDoContrato.Fechou == true;
         }
 
-        // K5: Incluir, with a monthly consulting item, for client 3
+        // Incluir, with a monthly consulting item, for client 3
         private ContratosDeServicosViewModel.ContratoVM incluiContrato(ContratosDeServicosViewModel vm, string numero)
         {
             tela.AoEditar = (contrato, somenteLeitura) => editaESalva(contrato, somenteLeitura, c =>
@@ -110,7 +110,7 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void K1_ListaAtivosOuInativosComALinhaDeTotais()
+        public void ListaAtivosOuInativosComALinhaDeTotais()
         {
             var vm = new ContratosDeServicosViewModel(tela);
 
@@ -134,7 +134,7 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void K2_Pesquisa()
+        public void Pesquisa()
         {
             var vm = new ContratosDeServicosViewModel(tela) { TextoBusca = "Gama Transportes" };
 
@@ -146,7 +146,7 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void K3_OrdenaPelaColunaComOsTotaisNoFim()
+        public void OrdenaPelaColunaComOsTotaisNoFim()
         {
             var vm = new ContratosDeServicosViewModel(tela) { IncluirContratosInativos = true };
 
@@ -158,7 +158,7 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void K4_AutoFiltroPorColuna()
+        public void AutoFiltroPorColuna()
         {
             var vm = new ContratosDeServicosViewModel(tela);
             List<(string, bool)> recebidas = null;
@@ -196,11 +196,11 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void K5_IncluiContratoPeloEditor()
+        public void IncluiContratoPeloEditor()
         {
             var vm = new ContratosDeServicosViewModel(tela);
 
-            var contrato = incluiContrato(vm, "K5");
+            var contrato = incluiContrato(vm, "101/2026");
 
             Assert.Equal(vm.Contratos.LastIndex - 1, vm.Contratos.IndexOf(contrato));
             Assert.Equal("João da Silva", contrato.NomeDoCliente);
@@ -215,29 +215,29 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void K6_AlteraContratoEItem()
+        public void AlteraContratoEItem()
         {
             var vm = new ContratosDeServicosViewModel(tela);
-            var contrato = incluiContrato(vm, "K6");
+            var contrato = incluiContrato(vm, "102/2026");
             tela.AoEditar = (dto, somenteLeitura) => editaESalva(dto, somenteLeitura, c =>
             {
-                c.NomeDoProjeto = "Projeto K6";
+                c.NomeDoProjeto = "Projeto alterado";
                 c.AlteraItem(0);
-            }, i => { i.DescricaoParaNF = "Consultoria K6"; return true; });
+            }, i => { i.DescricaoParaNF = "Consultoria alterada"; return true; });
 
             vm.AlteraContrato(linha(vm, contrato.Id.Value));
 
-            Assert.Equal("Projeto K6", contrato.NomeDoProjeto);
+            Assert.Equal("Projeto alterado", contrato.NomeDoProjeto);
             var salvo = consulta(contrato.Id);
-            Assert.Equal(("Projeto K6", "Consultoria K6"), (salvo.NomeDoProjeto, salvo.Itens.Single().DescricaoParaNF));
+            Assert.Equal(("Projeto alterado", "Consultoria alterada"), (salvo.NomeDoProjeto, salvo.Itens.Single().DescricaoParaNF));
             Assert.Empty(tela.Mensagens);
         }
 
         [Fact]
-        public void K7_ExcluiContrato()
+        public void ExcluiContrato()
         {
             var vm = new ContratosDeServicosViewModel(tela);
-            var contrato = incluiContrato(vm, "K7");
+            var contrato = incluiContrato(vm, "103/2026");
 
             tela.Confirmacao = false;
             vm.ExcluiContrato(linha(vm, contrato.Id.Value));
@@ -258,7 +258,7 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void K8_ConsultaContratoSomenteLeitura()
+        public void ConsultaContratoSomenteLeitura()
         {
             var vm = new ContratosDeServicosViewModel(tela);
             ContratoDeServicosDTO recebido = null;
@@ -274,10 +274,10 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void K9_HistoricoDeAlteracoes()
+        public void HistoricoDeAlteracoes()
         {
             var vm = new ContratosDeServicosViewModel(tela);
-            var id = incluiContrato(vm, "K9").Id.Value;
+            var id = incluiContrato(vm, "104/2026").Id.Value;
 
             vm.ConsultaHistoricoDeAlteracoes(linha(vm, id));
 
@@ -287,10 +287,10 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void K10_K11_AnexaEConsultaDocumentos()
+        public void AnexaEConsultaDocumentos()
         {
             var vm = new ContratosDeServicosViewModel(tela);
-            var contrato = incluiContrato(vm, "K10");
+            var contrato = incluiContrato(vm, "105/2026");
             var arquivo = Path.Combine(Path.GetTempPath(), $"anexo-{Guid.NewGuid():N}.txt");
             File.WriteAllText(arquivo, "contrato assinado");
 
@@ -304,7 +304,7 @@ namespace QuateVel.Tests
 
             Assert.True(contrato.IsPossuiAnexos);
             var documento = Assert.Single(RestClient.Get<List<DocumentoDTO>>("AdministracaoAPI/Cadastros/Lista", "Documentos", new { TipoDeDocumento = "Contrato de Serviços", IdDoDocumento = contrato.Id }));
-            Assert.Equal(("João da Silva - CONTRATO K10", Path.GetFileName(arquivo), "contrato assinado"),
+            Assert.Equal(("João da Silva - CONTRATO 105/2026", Path.GetFileName(arquivo), "contrato assinado"),
                 (documento.Descricao, documento.NomeDoArquivo, System.Text.Encoding.UTF8.GetString(documento.Conteudo)));
 
             vm.ConsultaAnexos(linha(vm, 1));
@@ -314,7 +314,7 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void K12_EditorDoContratoIncluiAlteraEExcluiItens()
+        public void EditorDoContratoIncluiAlteraEExcluiItens()
         {
             var telaDoContrato = new TelaDeContrato();
             var contrato = new ContratoDeServicosDTO { IdCliente = 4, NomeDoCliente = "Gama", DataInicio = new DateTime(2026, 3, 17), DataTermino = new DateTime(2026, 12, 31) };
@@ -349,7 +349,7 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void K12_SalvaContratoComTodasAsMensagensDeUmaVez()
+        public void SalvaContratoComTodasAsMensagensDeUmaVez()
         {
             var telaDoContrato = new TelaDeContrato();
             var contrato = new ContratoDeServicosDTO { DataInicio = new DateTime(2026, 2, 1), DataTermino = new DateTime(2026, 1, 1), NumeroContrato = new string('9', 21), FormaDeCobranca = "Cheque" };
@@ -391,7 +391,7 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void K13_EditorDoItem()
+        public void EditorDoItem()
         {
             var tela = new TelaDeItem();
             var vm = editorDoItem(tela, new ItemDTO { FormaDeRemuneracao = "Mensalidade fixa", IdContaDeReceita = 3, IdSacado = 1, VencimentoPrimeiraFatura = new DateTime(2026, 1, 1) });

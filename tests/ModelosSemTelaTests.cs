@@ -41,9 +41,9 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void S1_ServicosISSListaPesquisaOrdenaEAlteraUm()
+        public void ServicosISSListaPesquisaOrdenaEAlteraUm()
         {
-            var novo = new ServicoISSDTO { Codigo = "99.01", Descricao = "Serviço de teste S1", IdServicoNbs = 2, IdSituacaoTributaria = 1, IdClasseTributaria = 1 };
+            var novo = new ServicoISSDTO { Codigo = "99.01", Descricao = "Serviço de teste", IdServicoNbs = 2, IdSituacaoTributaria = 1, IdClasseTributaria = 1 };
             Assert.True(semCaixas(new ServicoISSViewModel(novo, false)).Salva());
             var tela = new TelaDeServicosISS();
             var vm = semCaixas(new ServicosISSViewModel(tela));
@@ -53,7 +53,7 @@ namespace QuateVel.Tests
             var linha = vm.Servicos.Single(s => s.Id == novo.Id);
             Assert.Equal(("1.1302.19.00", "000", "000001"), (linha.CodigoNbs, linha.Cst, linha.CodigoClasseTributaria));
 
-            vm.TextToSearch = "teste S1";
+            vm.TextToSearch = "Serviço de teste";
             Assert.Same(linha, Assert.Single(vm.Servicos));
             vm.TextToSearch = "";
             vm.Ordena("Descricao");
@@ -120,7 +120,7 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void S2_ReembolsosComTotaisEDescricaoObrigatoria()
+        public void ReembolsosComTotaisEDescricaoObrigatoria()
         {
             var reembolsos = new List<NotaFiscalDeServicosDTO.Reembolso> { new NotaFiscalDeServicosDTO.Reembolso { Descricao = "Pedágio", ValorDoReembolso = 100, ValorDoDesconto = 10 } };
             var vm = new ReembolsosDeNotaDeServicosViewModel(servicos, reembolsos, false);
@@ -145,7 +145,7 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void S3_SalvaRequisitosParaFaturamentoDoCliente()
+        public void SalvaRequisitosParaFaturamentoDoCliente()
         {
             var vm = new DefinicaoDeRequisitosParaFaturamentoViewModel(servicos, new RequisitosParaFaturamentoDTO { IdCliente = 2, NomeDoCliente = "Beta Comércio S.A." })
             {
@@ -162,7 +162,7 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void S4_ItemDeReciboContaUnidadeEDescricao()
+        public void ItemDeReciboContaUnidadeEDescricao()
         {
             var item = new ReciboDeServicosDTO.Item();
             var vm = new ItemDeReciboDeServicosViewModel(item, false);
@@ -181,7 +181,7 @@ namespace QuateVel.Tests
         }
 
         [Fact]
-        public void S5_ObservacoesDeFaturavelEmBrancoFicamNulas()
+        public void ObservacoesDeFaturavelEmBrancoFicamNulas()
         {
             // The view model is internal to the program
             var tipo = typeof(JustificativaDeCancelamentoDeNFSeViewModel).Assembly.GetType("QuateVel.ViewModels.ObservacoesDeFaturavelViewModel");
@@ -216,7 +216,7 @@ namespace QuateVel.Tests
         [InlineData(15, null)]
         [InlineData(1000, null)]
         [InlineData(1001, "A justificativa deve conter no máximo 1000 caracteres!")]
-        public void S6_JustificativaDeCancelamentoEntre15E1000Caracteres(int tamanho, string erro)
+        public void JustificativaDeCancelamentoEntre15E1000Caracteres(int tamanho, string erro)
         {
             var tela = new TelaFalsa();
             var vm = new JustificativaDeCancelamentoDeNFSeViewModel(tela) { Justificativa = tamanho == 0 ? null : "  " + new string('x', tamanho) + "  " };

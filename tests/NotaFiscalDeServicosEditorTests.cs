@@ -35,7 +35,7 @@ namespace QuateVel.Tests
         private static NotaFiscalDeServicosDTO.Imposto Iss(NotaFiscalDeServicosViewModel vm) =>
             vm.Nota.Impostos.SingleOrDefault(i => i.NomeDoImposto == "ISS");
 
-        // E1: client, amounts, discounts, deductions, due date and nature recompute withholdings and totals
+        // Client, amounts, discounts, deductions, due date and nature recompute withholdings and totals
         [Fact]
         public void CalculaANotaACadaAlteracao()
         {
@@ -82,7 +82,7 @@ namespace QuateVel.Tests
             });
         }
 
-        // E2: ISS service, NBS (chosen when only one) and place of service; IBS/CBS from the calculator
+        // ISS service, NBS (chosen when only one) and place of service; IBS/CBS from the calculator
         [Fact]
         public void EscolheServicosELocalDaPrestacao()
         {
@@ -110,7 +110,7 @@ namespace QuateVel.Tests
             Assert.Empty(tela.Mensagens);
         }
 
-        // E3: IBS/CBS edited in the dialog changes the note only when confirmed
+        // IBS/CBS edited in the dialog changes the note only when confirmed
         [Fact]
         public void AlteraIbsCbs()
         {
@@ -141,7 +141,7 @@ namespace QuateVel.Tests
             Assert.Equal(4115200, parametros.municipio);
         }
 
-        // E4: reimbursements (Gif) added to the note total at their net value
+        // Reimbursements (Gif) added to the note total at their net value
         [Fact]
         public void EditaReembolsos()
         {
@@ -162,7 +162,7 @@ namespace QuateVel.Tests
             Assert.Equal("Pedágio", vm.Nota.Reembolsos.Single().Descricao);
         }
 
-        // E5: service description from the items and, with billing by commitment (empenho), from the chosen template
+        // Service description from the items and, with billing by commitment (empenho), from the chosen template
         [Fact]
         public void GeraDiscriminacao()
         {
@@ -187,7 +187,7 @@ namespace QuateVel.Tests
             Assert.Equal(porItens + "\r\nDocumentos faturados: Contrato de serviços 7", vm.DiscriminacaoDosServicos);
         }
 
-        // E6: a deleted item leaves the total and the recalculated note; outside the list, a message
+        // A deleted item leaves the total and the recalculated note; outside the list, a message
         [Fact]
         public void ExcluiItem()
         {
@@ -205,7 +205,7 @@ namespace QuateVel.Tests
             Assert.Single(tela.Mensagens);
         }
 
-        // E7: the note validated and saved on the server without the totals row, and preferences stored
+        // The note validated and saved on the server without the totals row, and preferences stored
         [Fact]
         public void SalvaNota()
         {

@@ -18,7 +18,7 @@ namespace QuateVel.Tests
     [Collection("Servidor")]
     public class NotasFiscaisDeServicosTests
     {
-        // N4: a note created on the server, edited and saved goes in before the totals row
+        // A note created on the server, edited and saved goes in before the totals row
         [Fact]
         public void IncluiNota()
         {
@@ -48,7 +48,7 @@ namespace QuateVel.Tests
             Assert.Equal(4, gif.NaArvore.IdEmpresa);
         }
 
-        // N5: queue items billed in one note per client, calculated and saved together (IncluiRPSs)
+        // Queue items billed in one note per client, calculated and saved together (IncluiRPSs)
         [Fact]
         public void GeraNotasDaFila()
         {
@@ -72,7 +72,7 @@ namespace QuateVel.Tests
             Assert.Equal(2, tela.NaArvore.IdCliente);
         }
 
-        // N6 and N7: the editor opens read-only on a cancelled note and in query mode (transmitted ones: PlataformasNFSeTests)
+        // The editor opens read-only on a cancelled note and in query mode (transmitted ones: PlataformasNFSeTests)
         [Fact]
         public void AlteraEConsultaNota()
         {
@@ -93,7 +93,7 @@ namespace QuateVel.Tests
             Assert.Empty(tela.Mensagens);
         }
 
-        // N13: invoice and receivable for the net amount; an already invoiced note is refused
+        // Invoice and receivable for the net amount; an already invoiced note is refused
         [Fact]
         public void FaturaNota()
         {
@@ -110,7 +110,7 @@ namespace QuateVel.Tests
             Assert.Equal("Para esta operação selecione apenas notas ainda não faturadas!", tela.Avisos.Single());
         }
 
-        // N24: both check boxes save METODO_GERACAO_DANFSE ("1" government API, "2" system)
+        // Both check boxes save METODO_GERACAO_DANFSE ("1" government API, "2" system)
         [Fact]
         public void AlteraMetodoDeGeracaoDaDanfse()
         {

@@ -27,7 +27,7 @@ namespace QuateVel.Tests
             this.ambiente = ambiente;
         }
 
-        // N8, N9, N10 and N12 on each platform: 1 Elotech, 2 IPM, 3 Sonner, 4 Gif, 5 Betha, 6 Nacional
+        // Transmission, lot consult, viewing and cancellation on each platform: 1 Elotech, 2 IPM, 3 Sonner, 4 Gif, 5 Betha, 6 Nacional
         [Theory]
         [InlineData(1)]
         [InlineData(2)]
@@ -90,7 +90,7 @@ namespace QuateVel.Tests
                 linha => Assert.Equal(0, TelaDeNotas.Consulta(linha.Nota.Id).IdLoteDeRPS));
         }
 
-        // N12: the server refuses a note with payments received; giving up on the justification (IPM) cancels nothing
+        // The server refuses a note with payments received; giving up on the justification (IPM) cancels nothing
         [Fact]
         public void CancelamentoRecusado()
         {
@@ -107,7 +107,7 @@ namespace QuateVel.Tests
             Assert.DoesNotContain("CANCELADA", TelaDeNotas.Documento(TelaDeNotas.Consulta(ipm.Linha(i).Nota.Id)));
         }
 
-        // N10: a transmitted note can only be changed in the query view and is e-mailed with the company's template
+        // A transmitted note can only be changed in the query view and is e-mailed with the company's template
         [Fact]
         public void VisualizaEEnviaAConsultaPorEmail()
         {
@@ -141,7 +141,7 @@ namespace QuateVel.Tests
             Assert.StartsWith("%PDF", TelaDeNotas.Email(ambiente.PastaDeEmails, para).Values.Single());
         }
 
-        // N11 (Gif and Nacional): one message per client with the note PDF and chosen files, and the sending logged
+        // Gif and Nacional: one message per client with the note PDF and chosen files, and the sending logged
         [Theory]
         [InlineData(4)]
         [InlineData(6)]
@@ -184,7 +184,7 @@ namespace QuateVel.Tests
             Assert.Equal("Relatório de atendimento", TelaDeNotas.Email(ambiente.PastaDeEmails, para[0])[Path.GetFileName(anexo)]);
         }
 
-        // N13 and N14: once invoiced and transmitted, the note is saved as PDF in the chosen folder
+        // Once invoiced and transmitted, the note is saved as PDF in the chosen folder
         [Theory]
         [InlineData(3)]
         [InlineData(4)]

@@ -23,7 +23,7 @@ namespace QuateVel.Tests
             return Controle<DataGridView>(tela, "grid");
         }
 
-        // N1: the screen opens with the company/year/month tree, and a month lists its notes with the totals row
+        // The screen opens with the company/year/month tree, and a month lists its notes with the totals row
         [Fact]
         public void TelaDeNotasAbreEListaUmMes()
         {
@@ -49,7 +49,7 @@ namespace QuateVel.Tests
             Assert.True(falha.Vm.Notas.RaiseListChangedEvents);
         }
 
-        // N23: the accrual month assigned and removed through the screen's menus (permission 569),
+        // The accrual month assigned and removed through the screen's menus (with its permission),
         // answering the month dialog and the confirmation; the totals row is refused
         [Fact]
         public void AtribuiERemoveMesDeCompetencia()
@@ -88,7 +88,7 @@ namespace QuateVel.Tests
             }
         }
 
-        // N9: the lot list consults the chosen lot at its platform; seed lot 1, left without notes when
+        // The lot list consults the chosen lot at its platform; seed lot 1, left without notes when
         // its note is sent again in another lot, keeps its series and is not listed twice
         [Fact]
         public void ConsultaLoteQueFicouSemNotas()
@@ -112,7 +112,7 @@ namespace QuateVel.Tests
             }
         }
 
-        // K1: the contracts screen opens with the active contracts and the totals row
+        // The contracts screen opens with the active contracts and the totals row
         [Fact]
         public void TelaDeContratosAbreComOsAtivos()
         {
