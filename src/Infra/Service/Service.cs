@@ -1,0 +1,2 @@
+// Namespace the view models import without using any of its types.
+namespace Infra.Service { }
