@@ -804,7 +804,7 @@ namespace QuateVel.Views
         {
             try
             {
-                if (!Login.PodeAcessar((int)AcessosEnum.AtribuicaoDeCompetenciaNotasFiscaisRecebidas))
+                if (!viewModel.IsAtribuicaoDeCompetenciaHabilitada)
                 {
                     return;
                 }
@@ -872,7 +872,7 @@ namespace QuateVel.Views
         {
             try
             {
-                if (!Login.PodeAcessar((int)AcessosEnum.AtribuicaoDeCompetenciaNotasFiscaisRecebidas))
+                if (!viewModel.IsAtribuicaoDeCompetenciaHabilitada)
                 {
                     return;
                 }
