@@ -1,6 +1,9 @@
 using System;
+using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using Facilities.Caches;
+using GRBase.generico.Views;
 using QuateVel.ViewModels;
 using QuateVel.Views;
 using Xunit;
@@ -124,6 +127,63 @@ namespace QuateVel.Tests
 
                 Assert.True(grade.Rows.Count >= 2);
                 Assert.IsType<ContratosDeServicosViewModel.SumarioVM>(grade.Rows[grade.Rows.Count - 1].DataBoundItem);
+            }
+
+            // With no contract listed, the totals row alone keeps each column on its own property,
+            // and the contracts ticked afterwards are painted in them
+            using (var tela = new ContratosDeServicosView())
+            {
+                tela.Show();
+                Application.DoEvents();
+                var grade = Respostas.Controles(tela).OfType<DataGridView>().Single();
+                var ativos = Respostas.Controles(tela).OfType<CheckBox>().Single(c => c.Text == "Ativos");
+                // Each image is drawn anew, so images are compared by type
+                object valor(object v) => v is Image ? v.GetType() : v;
+                void confere()
+                {
+                    grade.DrawToBitmap(new Bitmap(grade.Width, grade.Height), grade.ClientRectangle);
+                    foreach (DataGridViewRow linha in grade.Rows)
+                        foreach (DataGridViewColumn coluna in grade.Columns)
+                            Assert.Equal(valor(linha.DataBoundItem.GetType().GetProperty(coluna.DataPropertyName).GetValue(linha.DataBoundItem)), valor(linha.Cells[coluna.Index].Value));
+                }
+                ativos.Checked = false;
+                Assert.Equal(1, grade.Rows.Count);
+                confere();
+
+                ativos.Checked = true;
+                Assert.True(grade.Rows.Count >= 2);
+                confere();
+            }
+        }
+
+        // Novo from the second template adds a template and leaves the others as they were;
+        // Excluir then deletes the new one, whose fields are shown
+        [Fact]
+        public void IncluiEExcluiModeloDeDiscriminacao()
+        {
+            const string tipo = "NOTA FISCAL DE SERVIÇOS";
+            var antes = Cache.ModeloDeDocumentoCache.Lista(tipo).ToDictionary(m => m.Id, m => m.Descricao + m.Texto);
+            using (var respostas = new Respostas())
+            using (var tela = new ModelosDeDocumentosView(tipo))
+            {
+                tela.Show();
+                Application.DoEvents();
+                var controles = Respostas.Controles(tela).ToList();
+                void clica(string botao) => controles.OfType<Button>().Single(b => b.Text == botao).PerformClick();
+                controles.OfType<ListBox>().Single().SelectedIndex = 1;
+                clica("Novo");
+                controles.OfType<TextBox>().Single(t => !t.Multiline).Text = "Modelo de teste";
+                controles.OfType<TextBox>().Single(t => t.Multiline).Text = "[Servicos]";
+                clica("Salvar");
+
+                var depois = Cache.ModeloDeDocumentoCache.Lista(tipo);
+                Assert.Equal(antes.Count + 1, depois.Count);
+                Assert.Equal(antes, depois.Where(m => antes.ContainsKey(m.Id)).ToDictionary(m => m.Id, m => m.Descricao + m.Texto));
+                Assert.Equal("[Servicos]", depois.Single(m => m.Descricao == "Modelo de teste").Texto);
+
+                clica("Excluir");
+                Assert.Equal(antes, Cache.ModeloDeDocumentoCache.Lista(tipo).ToDictionary(m => m.Id, m => m.Descricao + m.Texto));
+                Assert.Empty(respostas.Mensagens.Skip(1));
             }
         }
     }

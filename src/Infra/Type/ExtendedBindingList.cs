@@ -5,8 +5,9 @@ namespace Infra.Type
 {
     /// <summary>
     /// Grid list with search and sorting. The last row is the totals row and always stays at the end.
+    /// The columns are the properties of T, whatever row comes first.
     /// </summary>
-    public class ExtendedBindingList<T> : BindingList<T>
+    public class ExtendedBindingList<T> : BindingList<T>, ITypedList
     {
         // All items, including those the search hides
         private readonly List<T> todos = new List<T>();
@@ -62,5 +63,9 @@ namespace Infra.Type
             Propriedades.Ordena(todos, nomeDaPropriedade, direcao, 1);
             Search(busca);
         }
+
+        public PropertyDescriptorCollection GetItemProperties(PropertyDescriptor[] listAccessors) => TypeDescriptor.GetProperties(typeof(T));
+
+        public string GetListName(PropertyDescriptor[] listAccessors) => typeof(T).Name;
     }
 }

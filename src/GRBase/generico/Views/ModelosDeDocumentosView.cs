@@ -36,6 +36,10 @@ namespace GRBase.generico.Views
 
         private ModeloDeDocumentoDTO modeloSelecionado => lbModelos.SelectedItem as ModeloDeDocumentoDTO;
 
+        // The template whose fields are shown; Salvar and Excluir act on it, not on the list's
+        // selection, which a cleared data-bound list may move back to its first row
+        private ModeloDeDocumentoDTO modeloExibido;
+
         // With no template, the fields are left for a new one
         private void mostra(ModeloDeDocumentoDTO modelo)
         {
@@ -43,6 +47,7 @@ namespace GRBase.generico.Views
             {
                 lbModelos.ClearSelected();
             }
+            modeloExibido = modelo;
             txDescricao.Text = modelo?.Descricao;
             txTexto.Text = modelo?.Texto;
         }
@@ -62,7 +67,7 @@ namespace GRBase.generico.Views
             {
                 var modelo = new ModeloDeDocumentoDTO
                 {
-                    Id = modeloSelecionado?.Id ?? 0,
+                    Id = modeloExibido?.Id ?? 0,
                     TipoDeDocumento = tipoDeDocumento,
                     Descricao = txDescricao.Text,
                     Texto = txTexto.Text
@@ -75,13 +80,13 @@ namespace GRBase.generico.Views
 
         private void exclui()
         {
-            if (modeloSelecionado == null || !Confirma($"Excluir o modelo \"{modeloSelecionado.Descricao}\"?"))
+            if (modeloExibido == null || !Confirma($"Excluir o modelo \"{modeloExibido.Descricao}\"?"))
             {
                 return;
             }
             executa(() =>
             {
-                RestClient.Post("AdministracaoAPI/Cadastros/Exclui/ModelosDeDocumento", modeloSelecionado.Id);
+                RestClient.Post("AdministracaoAPI/Cadastros/Exclui/ModelosDeDocumento", modeloExibido.Id);
                 Cache.ModeloDeDocumentoCache.Atualiza();
                 carrega(0);
             });
